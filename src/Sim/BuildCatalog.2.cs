@@ -11,18 +11,10 @@
 using System;
 using System.Collections.Generic;
 using CampingManager.Content;
-using Carry = CampingManager.Content.Carry;
 using Godot;
 
 namespace CampingManager.Sim;
 
-/// <summary>The things you can build and plant on your land.</summary>
-public enum BuildKind { None, Pitch, TouringPitch, DeluxePitch, Glamping, Bungalow, Hotel, Reception, Toilets, Showers, SnackBar, Bar, MiniMarket, WifiMast, Playground, Pool, Campfire, PicnicArea, Boules, Stage, Road, Path, TentPitch,
-    Oak, Pine, Birch, Hedge, Bench, Bin, Lamp, Gnome, FlowerBed, Fountain, IceCreamStand, Bakery, CoffeeCart, Bistro, VendingMachine, BbqGrill, ClothingStand, MassageHut, Sauna, HotTub, YogaDeck, HammockGrove,
-    MiniGolf, TennisCourt, BouncyCastle, SplashPad, Arcade, Cinema, PettingZoo, BikeRental, Laundrette, FirstAid, Recycling, NightWatch, SolarPanels, BoffinShed, Underpass, DuckPond,
-    CampingPod, Treehouse, PizzaOven, PancakeHut, CocktailShack, SmoothieShed, WaterSlide, Trampolines, WonkyWheel, Carousel, HedgeMaze, Observatory, SilentDisco, HauntedOuthouse, GoatTower, UfoPad,
-    WeatherMachine, Teleporter, DroneCharger, WifiableExtender, FounderStatue, InflatableDuck, WildflowerMeadow, Flamingos,
-    CompostLoo, WindTurbine, Beehives }
 
 /// <summary>Everything you can put down.</summary>
 public static class BuildCatalog {

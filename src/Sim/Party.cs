@@ -14,7 +14,7 @@ using Godot;
 using System.Text.Json.Nodes;
 using CampingManager.Core;
 using CampingManager.Content;
-using static CampingManager.Sim.Loc;
+using static CampingManager.Loc;
 
 namespace CampingManager.Sim;
 

@@ -12,8 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CampingManager.Content;
 using CampingManager.Core;
-using CampingManager.Sim.Dialogue;
-using CampingManager.Sim.Env;
 using Godot;
 
 namespace CampingManager.Sim;

@@ -10,7 +10,6 @@ using System;
 using System.Collections.Generic;
 using CampingManager.Content;
 using CampingManager.Core;
-using CampingManager.Scene;
 using Godot;
 
 namespace CampingManager.Sim;

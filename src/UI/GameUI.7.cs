@@ -8,7 +8,6 @@
 using Godot;
 using CampingManager;
 using CampingManager.Sim;
-using CampingManager.Data;
 using CampingManager.Ads;
 
 namespace CampingManager.UI;

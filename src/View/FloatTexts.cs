@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using Godot;
 using CampingManager.Sim;
-using Loc = CampingManager.Sim.Loc;
+using Loc = CampingManager.Loc;
 
 /// <summary>飘字告警（PRD：蜂群/蜱虫 强提示——首次进入视野飘字）。
 /// 只读订阅 World.FloatText 事件，相机 160 米内世界坐标上飘 2.4 秒后消失，

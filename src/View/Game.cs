@@ -19,11 +19,6 @@ using Godot;
 
 namespace CampingManager.View;
 
-/// <summary>
-/// Select picks and follows things, Build places BuildDef, Bulldoze removes, Land buys parcels and
-/// access to features.
-/// </summary>
-public enum Tool { Select, Build, Bulldoze, Land }
 
 /// <summary>One running park game, and the owner of everything visible: layers, camera, tools, ghosts, hints.</summary>
 public partial class Game : Godot.Node3D

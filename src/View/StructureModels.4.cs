@@ -8,7 +8,6 @@
  */
 using System;
 using CampingManager.Core;
-using CampingManager.Model;
 using Godot;
 
 namespace CampingManager.View;

@@ -10,7 +10,7 @@
 using System;
 using Godot;
 using CampingManager.Core;
-using Loc = CampingManager.Core.Localization;
+using Loc = CampingManager.Loc;
 
 namespace CampingManager.View;
 

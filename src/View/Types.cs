@@ -19,6 +19,10 @@ public enum Mat
 
 public struct SignSpot { public Vector3 Pos; public float Yaw; public string Text; public float Size; public Color Color; public bool Glow; }
 
+/// <summary>
+/// Select picks and follows things, Build places BuildDef, Bulldoze removes, Land buys parcels and
+/// access to features.
+/// </summary>
 public enum Tool { Select, Build, Bulldoze, Land }
 
 /// <summary>

@@ -1,0 +1,2 @@
+namespace CampingManager.Sim;
+public static class SaveGame {} public sealed class SaveInfo {}

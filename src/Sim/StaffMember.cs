@@ -1,0 +1,2 @@
+namespace CampingManager.Sim;
+public sealed class StaffMember {}

@@ -1,0 +1,2 @@
+namespace CampingManager.Sim;
+public sealed class Structure {} public sealed class UsePoint {} public sealed class LodgingUnit {}

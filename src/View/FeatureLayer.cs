@@ -1,0 +1,2 @@
+namespace CampingManager.View;
+public sealed partial class FeatureLayer : Godot.Node3D {}
