@@ -257,7 +257,7 @@ public partial class Main : Node
         Swap(new TitleScreen());
     }
 
-    public void StartGame(MapDef map, int seed, bool demo)
+    public void StartGame(MapDef map, int seed = 0, bool demo = false)
     {
         var game = new Game
         {

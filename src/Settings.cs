@@ -205,3 +205,12 @@ public static class Settings
         cfg.Save(FilePath);
     }
 }
+
+/// <summary>Which sound level a slider sets; the values index Settings' volume table.</summary>
+public enum VolumeKind { Master, Ambience, Interface }
+
+/// <summary>How the game window is shown.</summary>
+public enum DisplayMode { Windowed, Borderless, Fullscreen }
+
+/// <summary>The player's answer to the advertising question.</summary>
+public enum AdChoice { NotAsked, Real, MadeUp }

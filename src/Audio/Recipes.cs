@@ -3867,4 +3867,11 @@ public static class Recipes
         PeopleKit.Lp(b, 6500f, 0.7071f);
         return Dsp.Finish(b, -1f, 0.02f);
     }
+    /// <summary>Game paused: the pause panel sliding open, as UiOpen.</summary>
+    [Sound(Variants = 2)]
+    public static float[] Pause(Rand r, int v) => UiOpen(r, v);
+
+    /// <summary>Game resumed: the pause panel sliding shut, as UiClose.</summary>
+    [Sound(Variants = 2)]
+    public static float[] Unpause(Rand r, int v) => UiClose(r, v);
 }

@@ -16,7 +16,7 @@ namespace CampingManager.Audio;
 /// Plays the game's sound effects through a small pool of players. It also sets up the buses they
 /// run on: Ambience, World and Interface, all feeding Master.
 /// </summary>
-public sealed class Sfx : Node
+public sealed partial class Sfx : Node
 {
     public const string AmbienceBus = "Ambience";
     public const string WorldBus = "World";
@@ -163,7 +163,7 @@ public sealed class Sfx : Node
     static float Gain(Snd s) => s switch
     {
         Snd.UiClick or Snd.UiToggle => -14,
-        Snd.UiOpen or Snd.UiClose or Snd.UiPage => -16,
+        Snd.UiOpen or Snd.UiClose or Snd.UiPage or Snd.Pause or Snd.Unpause => -16,
         Snd.UiDeny => -12,
         Snd.UiNotify or Snd.UiBadNews => -15,
         Snd.Coins or Snd.Stamp => -12,

@@ -22,7 +22,7 @@ public sealed class Rng
     public int Int(int maxExclusive) => maxExclusive <= 0 ? 0 : _r.Next(maxExclusive);
     public int IntRange(int a, int bInclusive) => _r.Next(a, bInclusive + 1);
     public bool Chance(float p) => _r.NextDouble() < p;
-    public T Pick<T>(IReadOnlyList<T> list) => list[_r.Next(list.Count)];
+    public T Pick<T>(params IReadOnlyList<T> list) => list[_r.Next(list.Count)];
     public float Sign() => _r.Next(2) == 0 ? -1f : 1f;
 
     public float Gauss(float mean, float sd)

@@ -104,7 +104,6 @@ public abstract class Agent
         var s = W.Surf[cell];
         // A path overrides the terrain factor: a path laid on sand gives W.PathSpeed, not 0.8.
         if (s == Surface.Path) return W.PathSpeed;
-        if (s is Surface.WoodFloor or Surface.StoneFloor) return 1.05f;
         float k = W.Ter[cell] switch
         {
             Terrain.Sand => 0.8f,

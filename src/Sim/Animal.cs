@@ -88,7 +88,7 @@ public sealed class Animal : Agent
             for (int i = 0; i < w.Structures.Count; i++)
             {
                 var s = w.Structures[i];
-                bool flower = s.Def.Kind is BuildKind.FlowerBed or BuildKind.Bush;
+                bool flower = s.Def.Kind is BuildKind.FlowerBed or BuildKind.Hedge;
                 if (!flower) continue;
                 float d = MathUtil.FlatDistSq(s.Center, Pos);
                 if (d < best) { best = d; patch = s; }
@@ -110,7 +110,7 @@ public sealed class Animal : Agent
             Party victim = null;
             foreach (var p in w.Parties)
             {
-                if (p.State != PartyState.Staying || p.Acc != Accommodation.CampTent) continue;
+                if (p.State != PartyState.Staying || p.Acc != Accommodation.Tent) continue;
                 // Each staying tent is skipped with a 70% chance, so the victim is not always the
                 // first in the list; the next check's 6400 means within 80 units.
                 if (!r.Chance(0.3f)) continue;
@@ -134,7 +134,7 @@ public sealed class Animal : Agent
 
         // --- goat business: potter around, eat something small
         Activity = Loc.T("Doing goat things");
-        yield return Step.Walk(GuestAI.RandomSpotNear(w, Pos, 10), null, 0.8f);
+        yield return Step.Walk(GuestAI.RandomSpotNear(w, Pos, 10, false), null, 0.8f);
         // Pauses 3 to 7 seconds facing a random direction.
         yield return Step.Act(r.Range(3f, 7f), r.Chance(0.5f) ? Anim.Eat : Anim.Idle, r.Range(0f, Mathf.Tau));
         if (r.Chance(0.15f)) Say(r.Pick(GoatLines), 2f);

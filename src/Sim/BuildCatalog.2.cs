@@ -202,7 +202,7 @@ public static class BuildCatalog {
         // Two rows of five swimmers. i % 5 picks x from -4.4 to 4.4 in steps of 2.2, and integer i
         // / 5 picks z = -2.4 or 0.0; for i = 7 that is (0.0, 0.0). Only these points pass Swim:
         // true.
-        for (int i = 0; i < 10; i++) pool.Points.Add(new UsePointDef(-4.4f + (i % 5) * 2.2f, -2.4f + (i / 5) * 2.4f, i * 0.9f, Anim.Swim, Swim: true));
+        for (int i = 0; i < 10; i++) pool.Points.Add(new UsePointDef(-4.4f + (i % 5) * 2.2f, -2.4f + (i / 5) * 2.4f, i * 0.9f, Anim.Swim, water: true));
         // Six loungers along z = 4.4, x from -6.0 to 6.0 in steps of 2.4, facing -z toward the
         // swimmers. With the ten swim points that makes 16 against Capacity 18.
         for (int i = 0; i < 6; i++) pool.Points.Add(new UsePointDef(-6.0f + i * 2.4f, 4.4f, Mathf.Pi, Anim.Lie));

@@ -198,7 +198,7 @@ public static class Expectations
 
         // Uses the Wealth enum order, from Comfortable upward. Glampers and Couples are left out;
         // both already list a proper restaurant.
-        if (p.Class >= Wealth.Comfortable && p.Tribe.Id is not (TribeId.Glampers or TribeId.Couples))
+        if (p.Class >= SocialClass.MiddleManager && p.Tribe.Id is not (TribeId.Glampers or TribeId.Couples))
             list.Add(ForPosh);
 
         // A new list is built on each call, so callers may change it freely.

@@ -44,7 +44,7 @@ public sealed class Guest : Agent
     public float BedHour, WakeHour;
 
     // needs
-    public readonly float[] Needs = new float[(int)Need.Count];
+    public readonly float[] Needs = new float[Enum.GetValues<Need>().Length];
     public float Happiness = 70f;
     /// <summary>
     /// Running total and count of Happiness samples, taken once per happiness update while the
@@ -424,7 +424,7 @@ public sealed class Guest : Agent
         if (Believes(BeliefFx.Cheerful)) temper += 6;
         if (Believes(BeliefFx.TuesdayCursed) && W.Clock.DayOfWeek == 1) temper -= 8;
         if (Has(Trait.Hangry) && Needs[(int)Need.Hunger] < 30) temper -= 12;
-        if (W.Knows(ScienceId.FiveStarService) && Party.Acc is Accommodation.Glamping or Accommodation.CampingPod or Accommodation.Apartment)
+        if (W.Knows(ScienceId.FiveStarService) && Party.Acc is Accommodation.Glamping or Accommodation.Hotel)
             temper += 5;
         if (Party.State is PartyState.Arriving or PartyState.Staying)
             temper += Party.StayBias;
@@ -514,7 +514,7 @@ public sealed class Guest : Agent
             Memory[k] = (Memory.TryGetValue(k, out float old) ? old : 0f) + mood;
             // Complaints and negative moods are counted as negative stats, positive moods as
             // positive ones, and zero-mood non-complaints are not counted.
-            if (complaint || mood < 0) W.Stats.Count(k);
+            if (complaint || mood < 0) W.Stats.Count(k, complaint);
             else if (mood > 0) W.Stats.Count(k, false);
         }
         // Only 40 percent of bubbled thoughts are shown as speech.
@@ -544,7 +544,7 @@ public sealed class Guest : Agent
             Think(ThoughtKind.Litter, null, 240f);
         // Only lawn purists or guests with low dirt tolerance notice worn ground.
         if (Has(Trait.LawnPurist) || DirtTol < 30f)
-            if (W.WearAround(cell) > 0.55f) Think(ThoughtKind.Muddy, null, 240f);
+            if (W.WearAround(cell, 1) > 0.55f) Think(ThoughtKind.Muddy, null, 240f);
         // The noise threshold is 16 plus half of NoiseTol, so a tolerance of 40 gives 36.
         if (W.NoiseMap[cell] > 16f + NoiseTol * 0.5f)
             Think(ThoughtKind.NoiseDay, null, 240f);
@@ -574,7 +574,7 @@ public sealed class Guest : Agent
             if (r.Chance(W.NearFirstAid(Pos) ? 0.1f : (Hat == Hat.SunHat ? 0.16f : 0.25f)))
                 Think(ThoughtKind.Heat, null, 400f);
         }
-        else if (W.Weather == Weather.Clear && r.Chance(0.04f))
+        else if (W.Weather == Weather.Sunny && r.Chance(0.04f))
             Think(ThoughtKind.NiceWeather, null, 600f);
 
         // View and wifi checks run only within 10 units of the party's home spot, since the
@@ -688,7 +688,7 @@ public sealed class Guest : Agent
         // Wear builds only on owned, bare grass cells with no structure; it grows twice as fast
         // when wetness is above 0.5 and caps at 1, so a dry cell goes from 0 to 1 in about 222
         // seconds of walking.
-        if (W.Surf[cell] == (byte)Surface.Grass && W.StructAt[cell] < 0 && W.Ter[cell] == (byte)Terrain.None && W.IsOwned(cell))
+        if (W.Surf[cell] == Surface.None && W.StructAt[cell] < 0 && W.Ter[cell] == Terrain.Grass && W.IsOwned(cell))
             W.Wear[cell] = MathF.Min(1f, W.Wear[cell] + dt * (W.Wetness > 0.5f ? 0.009f : 0.0045f));
     }
 

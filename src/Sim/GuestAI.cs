@@ -106,7 +106,7 @@ public static class GuestAI
         // Rain or storm blocks ice cream and opens the poncho bid below.
         bool wrapWeather = weather is Weather.Rain or Weather.Storm;
         // Sun means a heatwave, or clear skies with a temperature above 25.
-        bool sun = weather == Weather.Heatwave || (weather == Weather.Clear && g.W.Temperature > 25);
+        bool sun = weather == Weather.Heatwave || (weather == Weather.Sunny && g.W.Temperature > 25);
         // Children bid for ice cream in any dry weather, adults only in sun. A sunny child with
         // thirst 40 bids 24 + 16 + (80 − 40) × 0.25 = 50.
         if (!wrapWeather && (sun || g.Child) && fu < 85 && g.W.Has(Service.IceCream))
@@ -262,7 +262,7 @@ public static class GuestAI
         // gives a thought first.
         if (!walk.Ok || s.Removed) yield break;
         // Broken gives DoorStuck; any other unusable state gives DoorShut.
-        if (!s.IsUsable(g.W)) { g.Think(s.Broken ? ThoughtKind.DoorStuck : ThoughtKind.DoorShut, null, 150); yield break; }
+        if (!s.IsUsable(g.W)) { g.Think(s.Broken ? ThoughtKind.Broken : ThoughtKind.Closed, null, 150); yield break; }
 
         int cap = s.Def.Capacity;
         // The guest joins the line before the try, so the finally below pairs it with Remove even
@@ -427,7 +427,7 @@ public static class GuestAI
             int c = w.Idx(x, y);
             // A cell qualifies with a tree or a hedge, bush, shrub or flower bed on it; with no
             // structure the null-conditional fails the pattern and the cell is skipped.
-            if (w.Tree[c] <= 0 && w.StructureAtCell(c)?.Def.Kind is not (BuildKind.Hedge or BuildKind.Bush or BuildKind.Shrub or BuildKind.FlowerBed)) continue;
+            if (w.Tree[c] <= 0 && w.StructureAtCell(c)?.Def.Kind is not (BuildKind.Hedge or BuildKind.FlowerBed)) continue;
             // stand just beside it, on a walkable cell
             foreach (var (dx, dy) in new[] { (1, 0), (-1, 0), (0, 1), (0, -1) })
             {
@@ -483,8 +483,8 @@ public static class GuestAI
         var shop = Best(g, Service.Groceries);
         // Every class below Loaded counts as cheap, as do cheapskates; a BigSpender below Loaded
         // is both cheap and flash.
-        bool cheap = g.Has(Trait.Cheapskate) || g.Class < SocialClass.Loaded;
-        bool flash = (int)g.Class >= (int)SocialClass.Loaded || g.Has(Trait.BigSpender);
+        bool cheap = g.Has(Trait.Cheapskate) || g.Class < SocialClass.GolfClub;
+        bool flash = (int)g.Class >= (int)SocialClass.GolfClub || g.Has(Trait.BigSpender);
         float h = w.Clock.Hour;
         // Bakery only before 11:30; restaurant only for adults at lunch (12:00–14:30) or dinner
         // (18:00–22:30).
@@ -620,7 +620,7 @@ public static class GuestAI
         // a shared grill near the pitch tempts grill masters, evening cooks and those with only a kitchenette
         if (toShare)
             toShare = g.Has(Trait.GrillMaster) || (h >= 17f && w.Rng.Chance(0.55f)) ||
-                (p.Acc is Accommodation.Bungalow or Accommodation.Lodge && w.Rng.Chance(0.6f));
+                (p.Acc is Accommodation.Bungalow && w.Rng.Chance(0.6f));
         // SharedGrill takes its own meal from the party supplies.
         if (toShare) { foreach (var x in SharedGrill(g, share)) yield return x; yield break; }
         g.Activity = Loc.T("Heading back to cook");
@@ -646,9 +646,9 @@ public static class GuestAI
         }
         else
         {
-            g.Activity = p.Acc is Accommodation.Bungalow or Accommodation.Lodge ? Loc.T("Cooking in the kitchenette") : Loc.T("Cooking on a wobbly camping stove");
+            g.Activity = p.Acc is Accommodation.Bungalow ? Loc.T("Cooking in the kitchenette") : Loc.T("Cooking on a wobbly camping stove");
             // indoors it's invisible; on the stove it's outside, back turned
-            if (p.Acc is Accommodation.Hotel or Accommodation.Bungalow or Accommodation.Lodge) { yield return Step.Walk(p.Home); yield return Step.Hide(14f); }
+            if (p.Acc is Accommodation.Hotel or Accommodation.Bungalow) { yield return Step.Walk(p.Home); yield return Step.Hide(14f); }
             else yield return Step.Act(14f, Anim.Eat, p.HomeYaw + MathF.PI);
             // Ordinary cooking gives 58 hunger × FoodMul and 20 thirst, against 78 hunger plus fun
             // and social for a barbecue.
@@ -808,10 +808,10 @@ public static class GuestAI
         g.Activity = Loc.T("Waking up");
         // More than 8 disturbed chunks is a bad night; the second thought blames a snorer from
         // another party sleeping within 20 (squared distance under 400).
-        if (g.SleepDisturb > 8) { g.SleptBadlyFlag = true; g.Think(ThoughtKind.SleptBadly, null, 150); bool snorer = w.Guests.Any(o => o != g && o.Has(Trait.Snorer) && o.Party != g.Party && MathUtil.FlatDistSq(o.Party.Home, g.Party.Home) < 400); g.Think(snorer ? ThoughtKind.SleptBadlySnorer : ThoughtKind.SleptBadlyGeneral, null, 150); }
+        if (g.SleepDisturb > 8) { g.SleptBadlyFlag = true; g.Think(ThoughtKind.SleptBadly, null, 150); bool snorer = w.Guests.Any(o => o != g && o.Has(Trait.Snorer) && o.Party != g.Party && MathUtil.FlatDistSq(o.Party.Home, g.Party.Home) < 400); g.Think(snorer ? ThoughtKind.Snoring : ThoughtKind.SleptBadly, null, 150); }
         else g.Think(ThoughtKind.Slept, null, 900);
         if (walked) g.Think(ThoughtKind.Sleepwalk, null, 150);
-        yield return Step.Act(2.5f, Anim.Wake);
+        yield return Step.Act(2.5f, Anim.Idle);
     }
 
     public static IEnumerable<Step> Nap(Guest g)
@@ -898,7 +898,7 @@ public static class GuestAI
         AddPoints(Service.Campfire, LeisureKind.Campfire, wet * (h > 20 ? 1.8f : 1f), s => UsePoints(g, s, Service.Campfire, ThoughtKind.Campfire, 0.9f, 30, 70));
         AddPoints(Service.Seat, LeisureKind.Bench, wet * (g.Age > 60 ? 2f : 1f), s => UsePoints(g, s, Service.Seat, ThoughtKind.Bench, 0.45f, 18, 40));
         AddPoints(Service.Picnic, LeisureKind.Picnic, wet * 0.5f, s => UsePoints(g, s, Service.Picnic, ThoughtKind.Picnic, 0.4f, 15, 35));
-        float sunny = w.Weather == Weather.Heatwave ? 2.5f : w.Weather == Weather.Clear ? 1.3f : 1f;
+        float sunny = w.Weather == Weather.Heatwave ? 2.5f : w.Weather == Weather.Sunny ? 1.3f : 1f;
         float sport = w.SportMul;
         var ice = rain ? null : Best(g, Service.IceCream);
         // Ice cream is only offered in dry weather.
@@ -1232,7 +1232,7 @@ public static class GuestAI
                         if (anim == Anim.Lie) g.AddNeed(Need.Energy, 1.5f);
                         // Sun exposure counts in clear weather or a heatwave between 10:30 and
                         // 17:00 while lying, playing or surfing.
-                        bool burning = w.Weather is Weather.Clear or Weather.Heatwave && hr > 10.5f && hr < 17f && anim is Anim.Lie or Anim.Play or Anim.Surf;
+                        bool burning = w.Weather is Weather.Sunny or Weather.Heatwave && hr > 10.5f && hr < 17f && anim is Anim.Lie or Anim.Play or Anim.Surf;
                         // Sunburn-prone guests and sunscreen sceptics burn every exposed tick,
                         // others on 12% of them.
                         if (burning && (g.Has(Trait.SunburnProne) || g.Believes(BeliefFx.NoSunscreen) || r.Chance(0.12f)))
@@ -1310,7 +1310,7 @@ public static class GuestAI
                 // Pauses on 30% of legs; bird watchers swap the poles for binoculars during the
                 // pause.
                 g.Carry = g.Has(Trait.BirdWatcher) ? Carry.Binoculars : Carry.Poles;
-                yield return Step.Act(4f, Anim.LookAround);
+                yield return Step.Act(4f, Anim.Watch);
                 g.Carry = Carry.Poles;
             }
             // An urgent need or the feature closing ends the hike after the current leg.
@@ -1525,7 +1525,7 @@ public static class GuestAI
         };
         // Hotels, bungalows and lodges: adults carry a bag in, hide for 3 units, then idle in
         // 1-unit steps while the party is still in Setup.
-        if (p.Acc is Accommodation.Hotel or Accommodation.Bungalow or Accommodation.Lodge)
+        if (p.Acc is Accommodation.Hotel or Accommodation.Bungalow)
         {
             g.Carry = g.Child ? Carry.None : Carry.Bag;
             yield return Step.Walk(p.Home);
@@ -1552,7 +1552,7 @@ public static class GuestAI
         g.Activity = Loc.T("Packing up (it never fits back in the bag)");
         // Indoor guests pack at home, others near the setup spot; each then waits in 2-unit steps
         // while the state stays PackUp.
-        yield return Step.Walk(p.Acc is Accommodation.Hotel or Accommodation.Bungalow or Accommodation.Lodge
+        yield return Step.Walk(p.Acc is Accommodation.Hotel or Accommodation.Bungalow
             ? p.Home
             : p.SetupSpot + new Vector3(r.Range(-1.5f, 1.5f), 0, r.Range(-1.5f, 1.5f)));
         while (p.State == PartyState.PackUp)
@@ -1619,7 +1619,7 @@ public static class GuestAI
             if (ride.Def.Kind == BuildKind.UfoPad && g.Believes(BeliefFx.LovesAliens)) score *= 2.5f;
             // Ghost train, haunted maze and haunted outhouse weigh ×1.5 after 20:00 or before
             // 4:00.
-            if (ride.Def.Kind is BuildKind.GhostTrain or BuildKind.HauntedMaze or BuildKind.HauntedOuthouse && (h > 20 || h < 4)) score *= 1.5f;
+            if (ride.Def.Kind is BuildKind.HauntedOuthouse && (h > 20 || h < 4)) score *= 1.5f;
             score *= RidePull * (g.RidesTried.Contains(ride.Def.Kind) ? 1f : RideNovelty);
             // Weight is divided by 1 + dist / RideReach, using the queue-inflated score for hidden
             // rides.
@@ -1684,7 +1684,7 @@ public static class GuestAI
             if (!walk.Ok) NoteFail(Service.Ride, g, p.Approach);
             if (!walk.Ok || s.Removed) yield break;
             // A ride that broke or closed during the walk charges nothing and gives a thought.
-            if (!s.IsUsable(w)) { g.Think(s.Broken ? ThoughtKind.DoorStuck : ThoughtKind.DoorShut, null, 150); yield break; }
+            if (!s.IsUsable(w)) { g.Think(s.Broken ? ThoughtKind.Broken : ThoughtKind.Closed, null, 150); yield break; }
             // Riders pay on arrival, before riding.
             if (pays) g.Pay(s, price, rd.Income);
             g.CurrentService = Service.Ride;
@@ -2108,7 +2108,7 @@ public static class GuestAI
         foreach (var x in Counter(g, s, 6f, Loc.N("Browsing the racks at {0}"), Loc.N("Clothing"), served)) yield return x;
         if (!served.Ok) yield break;
         bool rain = w.Weather is Weather.Rain or Weather.Storm;
-        bool sun = w.Weather is Weather.Clear or Weather.Heatwave;
+        bool sun = w.Weather is Weather.Sunny or Weather.Heatwave;
         // The item is chosen after paying: rain without a poncho, then sun without a sun hat, else
         // a camp shirt, so a guest who already has a poncho in rain gets a shirt.
         if (rain && !g.Poncho)
@@ -2130,7 +2130,7 @@ public static class GuestAI
             g.Think(ThoughtKind.NewShirt, null, 900);
         }
         g.Carry = Carry.Bag;
-        yield return Step.Act(2f, Anim.Wake);
+        yield return Step.Act(2f, Anim.Idle);
         g.Carry = Carry.None;
     }
 }

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using CampingManager.Content;
 using CampingManager.Core;
 using Godot;
+using Noise = CampingManager.Core.Noise;
 
 namespace CampingManager.Sim;
 

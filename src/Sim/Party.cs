@@ -354,7 +354,7 @@ public sealed class Party
                 {
                     if (AllIdle()) OnReachedReception();
                 }
-                else if (Car != null && StateTime > 3f && Car.State == VState.Parking && Car.Speed < 0.1f && InReceptionQueue(w))
+                else if (Car != null && StateTime > 3f && Car.State == VState.Waiting && Car.Speed < 0.1f && InReceptionQueue(w))
                 {
                     // Stuck in the queue behind a blocking car: give up the bay and walk in.
                     if (Car.BlockedBy(w) != null)
@@ -592,7 +592,7 @@ public sealed class Party
         // caravans (75%) and motorhomes (50%).
         if (Acc is Accommodation.Tent or Accommodation.Caravan or Accommodation.Motorhome)
         {
-            FairyLights = rg.Chance(Tribe.Id is TribeId.Families or TribeId.Festivalgoers or TribeId.Ravers ? 0.6f : 0.2f);
+            FairyLights = rg.Chance(Tribe.Id is TribeId.Families or TribeId.Ravers ? 0.6f : 0.2f);
             Windbreak = rg.Chance(Tribe.Id is TribeId.Retirees or TribeId.SunWorshippers ? 0.55f : 0.15f);
             Awning = (Acc == Accommodation.Caravan && rg.Chance(0.75f)) || (Acc == Accommodation.Motorhome && rg.Chance(0.5f));
         }
@@ -644,7 +644,7 @@ public sealed class Party
         foreach (var g in Members)
         {
             g.Interrupt(GuestAI.PackUp(g));
-            if (g == Leader) g.Think(LeavingEarly ? ThoughtKind.LeavingEarly : ThoughtKind.Departing, null, 150f, true);
+            if (g == Leader) g.Think(LeavingEarly ? ThoughtKind.LeavingAngry : ThoughtKind.Leaving, null, 150f, true);
         }
     }
 

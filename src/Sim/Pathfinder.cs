@@ -16,6 +16,12 @@ namespace CampingManager.Sim;
 /// Drive - vehicles: roads and tunnels only.</summary>
 public sealed class Pathfinder
 {
+    /// <summary>The World.Under codes that MarkUnderpass writes: the north ramp, the tunnel and the south ramp.</summary>
+    private static class Under
+    {
+        public const byte TunnelEntry = 1, Tunnel = 2, TunnelSlope = 3;
+    }
+
     /// <summary>
     /// Directions 0 to 3 are orthogonal and 4 to 7 diagonal; Drive uses only the first four, and
     /// tunnel moves only 2 and 3, the steps along z.
@@ -76,7 +82,6 @@ public sealed class Pathfinder
             }
         }
         if (w.Surf[i] == Surface.Path) return 7;
-        if (w.Surf[i] is Surface.TarmacPath or Surface.BoardwalkPath) return 8.5f; // paved = tidy walking
         float c = t switch
         {
             Terrain.Grass => w.IsOwned(i) ? 10 : 13,

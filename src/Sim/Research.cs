@@ -48,6 +48,22 @@ public static class Sciences
     public static ScienceDef Get(ScienceId id) => ById[id];
 
     /// <summary>
+    /// Every prerequisite of id, direct or indirect, that is not in known, each once and each
+    /// after its own prerequisites; id itself is not included.
+    /// </summary>
+    public static List<ScienceId> Closure(ScienceId id, ISet<ScienceId> known)
+    {
+        var list = new List<ScienceId>();
+        void Visit(ScienceId s)
+        {
+            foreach (var r in Get(s).Requires)
+                if (!known.Contains(r) && !list.Contains(r)) { Visit(r); list.Add(r); }
+        }
+        Visit(id);
+        return list;
+    }
+
+    /// <summary>
     /// Each tier-1 entry has no prerequisites, so all of them are Available from the start; no
     /// prerequisite has a higher tier than the technology that needs it.
     /// </summary>

@@ -132,10 +132,10 @@ namespace CampingManager.Sim
             var b = c.SaveState().ToJsonString();
             loaded = c;
 
-            // Settled parties are those whose state lies between Checked and Cleaning, with
-            // Cleaning excluded. This relies on the order of the PartyState values.
-            var p0 = 0; foreach (var pt in w.Parties) { if (pt.State >= PartyState.Checked && pt.State < PartyState.Cleaning) p0++; }
-            var p1 = 0; foreach (var pt in copy.Parties) { if (pt.State >= PartyState.Checked && pt.State < PartyState.Cleaning) p1++; }
+            // Settled parties are those whose state lies between ToPitch and Departing, with
+            // Departing excluded. This relies on the order of the PartyState values.
+            var p0 = 0; foreach (var pt in w.Parties) { if (pt.State >= PartyState.ToPitch && pt.State < PartyState.Departing) p0++; }
+            var p1 = 0; foreach (var pt in copy.Parties) { if (pt.State >= PartyState.ToPitch && pt.State < PartyState.Departing) p1++; }
             Godot.GD.Print($"  day {w.Clock.Day} {w.Clock.TimeText}: {text.Length / 1024} KB json, save {write} ms, load {read} ms | " +
                            $"parties {w.Parties.Count} -> {copy.Parties.Count} (settled {p0} -> {p1}), guests {w.Guests.Count} -> {copy.Guests.Count}, " +
                            $"vehicles {w.Vehicles.Count} -> {copy.Vehicles.Count}, structures {w.Structures.Count} -> {copy.Structures.Count}");
@@ -157,7 +157,7 @@ namespace CampingManager.Sim
             // The original counts only units whose occupant is settled, while the copy counts any
             // occupant. So occupied2 may be larger, but must not be smaller.
             foreach (var s in w.Structures) foreach (var u in s.Units)
-                if (u.Occupant != null && u.Occupant.State >= PartyState.Checked && u.Occupant.State < PartyState.Cleaning) occupied++;
+                if (u.Occupant != null && u.Occupant.State >= PartyState.ToPitch && u.Occupant.State < PartyState.Departing) occupied++;
             foreach (var s in copy.Structures) foreach (var u in s.Units) if (u.Occupant != null) occupied2++;
             Expect(occupied2 >= occupied, $"occupied units {occupied} -> {occupied2}");
 

@@ -171,7 +171,7 @@ public static class SimTest
                     // Caravans skip only the stuck check. They are still checked against the
                     // barrier above.
                     if (v.Kind == VehicleKind.Caravan) continue;
-                    if (v.State == VehicleState.Driving && v.Speed < 0.05f && (v.Cur == null || v.Cur.Wait <= 0))
+                    if (v.State == VState.Driving && v.Speed < 0.05f && (v.Cur == null || v.Cur.Wait <= 0))
                     {
                         // A missing entry gives 0. Each qualifying tick adds 0.25, so a report
                         // needs 181 unbroken ticks, just over 45 seconds.
@@ -330,7 +330,7 @@ public static class SimTest
             // Parses the kind name back into the enum to look up its definition in the catalogue.
             var def = BuildCatalog.Get(System.Enum.Parse<BuildKind>(kv.Key));
             if (kv.Value.uses > 0) continue;
-            if (def.Service is Service.Peepadoodle or Service.Shower or Service.Reception) continue;
+            if (def.Service is Service.Toilet or Service.Shower or Service.Reception) continue;
             // Kinds not listed here and never used are shown as never used.
             if (def.Category is "Pitches" or "Lodging" || def.Coverage > 0) continue;   // pitches serve by sitting
             unused.Append($"{kv.Key} ");

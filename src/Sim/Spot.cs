@@ -1,3 +1,5 @@
+// A structure's use points are the same kind of place as a feature's spots.
+global using UsePoint = CampingManager.Sim.Spot;
 using Godot;
 
 namespace CampingManager.Sim

@@ -201,7 +201,7 @@ public sealed partial class World
             // Relies on PartyState's numeric order: every state from Greeted up to, but not
             // including, Gone counts as on site.
             foreach (var p in Parties)
-                if ((int)p.State >= (int)PartyState.Greeted && (int)p.State < (int)PartyState.Gone) n += p.Members.Count;
+                if ((int)p.State >= (int)PartyState.CheckIn && (int)p.State < (int)PartyState.Gone) n += p.Members.Count;
             return n;
         }
     }
@@ -337,7 +337,7 @@ public sealed partial class World
     {
         // A cell counts as clear when no structure stands on it and its surface is still grass or
         // parking.
-        bool Clear(int j) => StructAt[j] < 0 && (Surf[j] == Surface.Grass || Surf[j] == Surface.Parking);
+        bool Clear(int j) => StructAt[j] < 0 && (Surf[j] == Surface.None || Surf[j] == Surface.Parking);
         // Backwards so RemoveAt does not skip the next bay; a clear bay gets its parking surface
         // restored.
         for (int i = Bays.Count - 1; i >= 0; i--)
@@ -511,7 +511,7 @@ public sealed partial class World
         // For example, base 3 with litter 0.4 on grass with wear 0.2 gives 3 − 1 − 1 = 1; wear
         // counts only on grass.
         v -= Litter[idx] * 2.5f;
-        if (Surf[idx] == Surface.Grass) v -= Wear[idx] * 5f;
+        if (Surf[idx] == Surface.None) v -= Wear[idx] * 5f;
         return v;
     }
 
@@ -536,7 +536,7 @@ public sealed partial class World
             if (!InBounds(gx + x, gz + z)) continue;
             int c = Idx(gx + x, gz + z);
             // Only open grass without a structure counts; with no such cell the result is 0.
-            if (Surf[c] == Surface.Grass && StructAt[c] < 0) { sum += Wear[c]; n++; }
+            if (Surf[c] == Surface.None && StructAt[c] < 0) { sum += Wear[c]; n++; }
         }
         return n > 0 ? sum / n : 0;
     }
@@ -738,7 +738,7 @@ public sealed partial class World
             };
             Post(msg, Weather is Weather.Rain or Weather.Storm ? MsgKind.Bad : MsgKind.Info);
             if (Weather == Weather.Storm)
-                foreach (var g in Guests) if (g.Party.State == PartyState.Staying && g.Party.Acc == Accom.Tent) g.Think(ThoughtKind.Storm, duration: 150, force: true);
+                foreach (var g in Guests) if (g.Party.State == PartyState.Staying && g.Party.Acc == Accommodation.Tent) g.Think(ThoughtKind.Storm, null, 150, true);
         }
     }
 

@@ -45,7 +45,7 @@ public sealed partial class World
 			foreach (var s in Structures)
 			{
 				var sv = s.Def.Service;
-				if (sv == Service.Food || sv == Service.Shop || sv == Service.Bar)
+				if (sv == Service.Food || sv == Service.Groceries || sv == Service.Bar)
 				{ target = s; break; }
 			}
 			int bins = 0;
@@ -146,7 +146,7 @@ public sealed partial class World
 		}
 
 		// -------- wasps --------
-		if (h >= 11 && h <= 17 && Weather is Weather.Clear or Weather.Heatwave && Ready("wasps", 36)
+		if (h >= 11 && h <= 17 && Weather is Weather.Sunny or Weather.Heatwave && Ready("wasps", 36)
 			&& rng.Chance(0.05f * WaspMul))
 		{
 			var spots = new List<Structure>();
@@ -216,7 +216,7 @@ public sealed partial class World
 				// Only the adults in the child's party get the priority Lost thought, with a
 				// duration of 600.
 				foreach (var m in kid.Party.Members)
-					if (!m.Child) m.Think(ThoughtKind.Lost, null, 600, priority: true);
+					if (!m.Child) m.Think(ThoughtKind.Lost, null, 600, bubble: true);
 			}
 		}
 	}
@@ -228,12 +228,12 @@ public sealed partial class World
 	private static System.Collections.Generic.IEnumerable<Step> Walkabout(Guest kid, Vector3 target)
 	{
 		kid.Activity = Loc.T("Wandering off on an adventure");
-		yield return Step.Walk(target, speed: 1.1f);
+		yield return Step.Walk(target, speedMul: 1.1f);
 		kid.Activity = Loc.T("Lost, but having a great time");
 		yield return Step.Act(20, Anim.Dance);
 		// The closing Lost thought runs for only 1, so it briefly takes priority over the parents'
 		// longer worry.
-		kid.Think(ThoughtKind.Lost, null, 1f, priority: true);   // found again
+		kid.Think(ThoughtKind.Lost, null, 1f, bubble: true);   // found again
 	}
 
 	// ===================== milestones ===================
@@ -325,7 +325,7 @@ public sealed partial class World
 		// guard stops the index from overrunning if more than one entry goes.
 		for (int i = OpenOffers.Count - 1; i >= 0; i--)
 			if (i < OpenOffers.Count && SimTime >= OpenOffers[i].Expires)
-				Resolve(OpenOffers[i], OpenOffers[i].Ignored, quiet: true);
+				Resolve(OpenOffers[i], OpenOffers[i].Ignored, ignored: true);
 	}
 
 	public void PostOffer(Offer o)

@@ -340,7 +340,7 @@ public sealed partial class World
             p.OnFoot = false;
             // A party that needs a hired unit, caravan or cabin falls back to a tent when there is
             // no room for its kind, so it still arrives.
-            if (p.Acc is Accommodation.Hired or Accommodation.Caravan or Accommodation.Cabin && !HasRoomFor(p.Acc))
+            if (p.Acc is Accommodation.Glamping or Accommodation.Caravan or Accommodation.Bungalow && !HasRoomFor(p.Acc))
                 p.Acc = Accommodation.Tent;
             p.Nights = b.Nights;
             p.DepartDay = Clock.Day + p.Nights;

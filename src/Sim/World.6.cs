@@ -91,9 +91,19 @@ public sealed partial class World
         ScienceChanged?.Invoke();
     }
 
-    public void QueueScience(ScienceId id)
+    /// <summary>Queues id behind its missing prerequisites; with front, that chain moves to the head of the queue, and a head it displaces loses its points.</summary>
+    public void QueueScience(ScienceId id, bool front = false)
     {
         Research.Enqueue(id);
+        if (front && Research.Queue.Contains(id))
+        {
+            var head = Research.Current;
+            var chain = Sciences.Closure(id, Research.Known);
+            chain.Add(id);
+            Research.Queue.RemoveAll(chain.Contains);
+            Research.Queue.InsertRange(0, chain);
+            if (Research.Current != head) Research.Progress = 0;
+        }
         ScienceChanged?.Invoke();
     }
 
@@ -452,7 +462,7 @@ public sealed partial class World
         var v = p.Car;
         var u = p.Unit;
         v.State = VState.Driving;
-        EnqueueBackOut(p, start: true);
+        EnqueueBackOut(p, northward: true);
         v.Plan.Enqueue(() =>
         {
             int near = CellAtClamped(v.Pos);
@@ -572,7 +582,7 @@ public sealed partial class World
             // parked in a bay: back out and follow the lane out; otherwise turn around
             if (p.Bay != null)
             {
-                EnqueueBackOut(p, start: false);
+                EnqueueBackOut(p, northward: false);
                 EnqueueDriveOut(v, toWest);
             }
             else PlanTurnAround(v, toWest);
@@ -715,7 +725,7 @@ public sealed partial class World
         if (_ambientCount >= 7) return;
         var kind = Rng.Pick(TrafficKinds);
         // Only sedans and SUVs can tow, and they do so with a 12% chance.
-        bool canTow = kind is VehicleKind.Sedan or VehicleKind.Suv;
+        bool canTow = kind is VehicleKind.Estate or VehicleKind.Suv;
         SpawnPassingCar(kind, canTow && Rng.Chance(0.12f), !Rng.Chance(0.5f));
     }
 

@@ -85,24 +85,24 @@ public sealed partial class World
         // live lists untouched.
         var booked = new List<(float t, int n)>(_bookedArrivals);
         int requeued = 0, requeuedGuests = 0;
-        // A requeued party arrives again at its planned ArriveAt, or at the current time if that
+        // A requeued party arrives again at its SpawnTime, or at the current time if that
         // is negative. The counters later reduce the guest, party and arrival totals, so the party
         // is not counted twice when it re-arrives after loading.
         void Requeue(Party party)
         {
-            pending.Add(party.ArriveAt < 0 ? SimTime : party.ArriveAt);
-            booked.Add((SimTime, party.Size));
+            pending.Add(party.SpawnTime < 0 ? SimTime : party.SpawnTime);
+            booked.Add((SimTime, party.Members.Count));
             requeued++;
-            requeuedGuests += party.Size;
+            requeuedGuests += party.Members.Count;
         }
         var parties = new System.Text.Json.Nodes.JsonArray();
         foreach (var p in Parties)
         {
             var j = p.Save();
             // When Save returns null, the party is requeued only if it was not turned away and has
-            // not yet reached Done; otherwise it is dropped.
+            // not yet reached Departing; otherwise it is dropped.
             if (j != null) parties.Add(j);
-            else if (!p.TurnedAway && p.State < PartyState.Done) Requeue(p);
+            else if (!p.TurnedAway && p.State < PartyState.Departing) Requeue(p);
         }
         // Bus riders are never written as parties; each one is always requeued.
         foreach (var p in _busRiders) Requeue(p);
@@ -253,7 +253,7 @@ public sealed partial class World
         float simTime = J.F(o, "simTime", 0f);
         // The third argument mixes seed and time. For example, seed 5 and simTime 100 give 5 *
         // 7919 + 1300 = 40895.
-        var world = new World(def, seed, seed * 7919 + (int)(simTime * 13), newGame: false);
+        var world = new World(def, seed, seed * 7919 + (int)(simTime * 13), fresh: false);
         world.Restore(o);
         return world;
     }

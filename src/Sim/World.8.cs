@@ -26,6 +26,16 @@ namespace CampingManager.Sim
             public TribeId Tribe;
             public (string, Service[])[] Needs;
             public int Nights;
+            /// <summary>Weights of the six social classes among the group's members.</summary>
+            public readonly float[] ClassMix;
+            public readonly float ExpectBias, ValueBias;
+
+            /// <summary>A group as the Groups table lists it; it has no needs until some are given, so no booking is offered for it.</summary>
+            public GroupDef(string name, float[] classMix, float expectBias, float valueBias)
+            {
+                Name = name; Pitch = ""; Needs = Array.Empty<(string, Service[])>(); Nights = 1;
+                ClassMix = classMix; ExpectBias = expectBias; ValueBias = valueBias;
+            }
         }
 
         /// <summary>Writes the end-of-season report grade from what the week actually did, and pays the award. The grade weighs rating plus happiness plus profit against seasonal demand.</summary>

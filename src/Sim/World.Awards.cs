@@ -51,7 +51,7 @@ public partial class World
         // The structure is created only after every check passes, so a rejected entry leaves the
         // grid untouched.
         Structure s = AddStructure(d, x, z, rot, id, J.I(o, "variant"), J.F(o, "scale", 1f),
-                                   J.S(o, "name", d.Name), J.I(o, "number"), order: false);
+                                   J.S(o, "name", d.Name), J.I(o, "number"), recompute: false);
         // Wear, breakage, age and revenue counters are copied on after creation. Missing fields
         // default to zero or false.
         s.Dirt = J.F(o, "dirt"); s.Broken = J.B(o, "broken"); s.BrokenSince = J.F(o, "brokenSince");
@@ -334,7 +334,7 @@ public partial class World
         if (h < 23f && h >= 5.5f) return 1f;
         int total = 0, awake = 0;
         foreach (Guest g in Guests)
-            if (g.Party.State >= ArrState.toStay && g.Party.State <= ArrState.awaitingBeeps) { total++; if (g.Visible && !g.Asleep) awake++; }
+            if (g.Party.State >= PartyState.ToPitch && g.Party.State <= PartyState.Staying) { total++; if (g.Visible && !g.Asleep) awake++; }
         // The threshold uses integer division with a floor of 1. With 25 staying it is 2, so 3
         // awake keep 1× and 2 awake allow 3×. With 5 staying, one awake guest still allows 3×.
         return awake > Math.Max(1, total / 10) ? 1f : 3f;

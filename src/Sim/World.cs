@@ -61,7 +61,7 @@ public sealed partial class World
     public readonly float[] NoiseMap, BeautyMap;
     public readonly sbyte[] FeatureAt;     // -1 or a feature index
     public readonly bool[] WifiMap, BinMap, LightMap, AidMap, WatchMap, RecycleMap; // coverage overlays
-    public readonly byte[] Under;          // 0 none, 1 Underbridge, 2 Underpass
+    public readonly byte[] Under;          // 0 none, 1 north ramp, 2 tunnel, 3 south ramp (MarkUnderpass)
     private int _pitchCounter;
 
     public readonly Pathfinder Paths;
@@ -77,7 +77,7 @@ public sealed partial class World
 
     // ------------ world state ------------
 
-    public Weather Weather = Weather.Clear;
+    public Weather Weather = Weather.Sunny;
     public float Wetness;            // soggy ground
     public float PowerCutUntil;      // a sim time: the whole camp is off until then
     public Structure? Reception;
@@ -100,17 +100,14 @@ public sealed partial class World
     private float _envTimer;
     private float _noiseTimer;
     private const float BayMaxLength = 5.5f;
-    private static readonly Service[] Amenities = { Service.Reception, Service.Toilet, Service.Showers, Service.Laundry,
-        Service.Cleaning, Service.Parking, Service.GasPatroller, Service.Pond, Service.Playground, Service.Slide,
-        Service.GolfCart, Service.GrillWorkshop, Service.Gym, Service.PowerWalk, Service.Nightclub, Service.Stage,
-        Service.Karaoke, Service.Football, Service.Volleyball, Service.Pool, Service.Splash, Service.ScubaPool,
-        Service.BigWaterslide, Service.Tavern, Service.Cafe, Service.Bar, Service.Restaurant, Service.Market,
-        Service.Convenience, Service.Shop };
+    private static readonly Service[] Amenities = { Service.Reception, Service.Toilet, Service.Shower, Service.Laundry,
+        Service.Play, Service.MiniGolf, Service.Grill, Service.Yoga, Service.Stage, Service.Tennis, Service.Pool,
+        Service.Splash, Service.Coffee, Service.Bar, Service.Restaurant, Service.Groceries };
     /// <summary>
     /// PickCar removes these kinds from a tribe's car list, because they are never the party's
     /// drawing vehicle; caravans are attached separately as trailers.
     /// </summary>
-    private static readonly VehicleKind[] NotCars = { VehicleKind.Caravan, VehicleKind.Motorhome, VehicleKind.TourBus };
+    private static readonly VehicleKind[] NotCars = { VehicleKind.Caravan, VehicleKind.Motorhome, VehicleKind.Bus };
     private static readonly Color[] TentColors;
     private static readonly Color[] CaravanColors;
     private static readonly Color[] CaravanStripes;
@@ -218,7 +215,7 @@ public sealed partial class World
         // Dirt is averaged over all structures whose service is Toilet or Showers; with none, dirt
         // stays 0.
         foreach (var st in Structures)
-            if (st.Def.Service is Service.Toilet or Service.Showers) { dirt += st.Dirt; n++; }
+            if (st.Def.Service is Service.Toilet or Service.Shower) { dirt += st.Dirt; n++; }
         if (n > 0) dirt /= n;
         // Example: beauty 6, variety 8 and average dirt 50 give 0.3+0.2+0.2-0.2 = 0.5. Very dirty
         // facilities can push the sum below 0, where the clamp stops it.
@@ -227,7 +224,7 @@ public sealed partial class World
 
     public int FacilityVariety()
     {
-        // Counts how many of the 30 Amenities services the camp has, then adds the entries
+        // Counts how many of the Amenities services the camp has, then adds the entries
         // collected from structures with a ride or kiosk. _varietyKinds is cleared first, so the
         // result reflects only the current structures.
         int types = 0;
@@ -444,10 +441,10 @@ public sealed partial class World
         if (options.Count == 0) options.Add(VehicleKind.Hatchback);
         var car = r.Pick(options);
         // big groups don't fit in small cars
-        if (p.Members.Count >= 5 && car is VehicleKind.Hatchback or VehicleKind.Scooter or VehicleKind.Convertible)
-            car = r.Chance(0.5f) ? VehicleKind.Vw : VehicleKind.Estate;
+        if (p.Members.Count >= 5 && car is VehicleKind.Hatchback or VehicleKind.Sports)
+            car = r.Chance(0.5f) ? VehicleKind.Van : VehicleKind.Estate;
         // and some cars can't tow a caravan
-        if (p.Acc == Accommodation.Caravan && car is VehicleKind.Scooter or VehicleKind.Convertible)
+        if (p.Acc == Accommodation.Caravan && car is VehicleKind.Sports)
             car = VehicleKind.Estate;
         return car;
     }
@@ -774,7 +771,7 @@ public sealed partial class World
 
     private int _ambientCount;
 
-    private static readonly VehicleKind[] TrafficKinds = new[] { VehicleKind.Hatchback, VehicleKind.Estate, VehicleKind.Van, VehicleKind.Pickup, VehicleKind.Vw, VehicleKind.Scooter, VehicleKind.TourBus };
+    private static readonly VehicleKind[] TrafficKinds = new[] { VehicleKind.Hatchback, VehicleKind.Estate, VehicleKind.Van, VehicleKind.Pickup, VehicleKind.Banger, VehicleKind.Sports, VehicleKind.Bus };
     private static readonly Color[] Paints;
 
     // stats of the week just ended, for the rundown board
@@ -813,7 +810,7 @@ public sealed partial class World
     /// <summary>Open ground that can be built on: buildable terrain, not blocked,
     /// no feature on it.</summary>
     public bool IsBuildableTerrain(int idx) =>
-        Ter[idx] is Terrain.Grass or Terrain.Dirt or Terrain.Sand && !Blocked[idx] && FeatureAt[idx] < 0;
+        Ter[idx] is Terrain.Grass or Terrain.Sand && !Blocked[idx] && FeatureAt[idx] < 0;
 
     /// <summary>The cells just outside a footprint's front edge (its back edge
     /// when <paramref name="back"/> is set), one per unit of width.</summary>

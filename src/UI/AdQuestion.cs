@@ -76,7 +76,7 @@ public static class AdQuestion
         // setting.
         bool real = Settings.Ads == AdChoice.Real;
         // The status line appears only once the question has been answered at least once.
-        if (Settings.Ads != AdChoice.Unasked)
+        if (Settings.Ads != AdChoice.NotAsked)
         {
             // Shows only the part of the stored agreement text before its first space.
             box.AddChild(Ui.Label(real

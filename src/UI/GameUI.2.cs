@@ -105,7 +105,7 @@ public sealed partial class GameUI : Control
         // Wide enough for the caption plus the chrome around it, which StringSize
         // doesn't count.
         if (label != null) width = MathF.Max(width, MathF.Ceiling(Ui.Bold.GetStringSize(
-            label, size: 12).X) + 14);
+            label, fontSize: 12).X) + 14);
         b.CustomMinimumSize = new Vector2(width, 56);
         var col = Ui.VBox(0);
         col.Alignment = BoxContainer.AlignmentMode.Center;
@@ -398,7 +398,7 @@ public sealed partial class GameUI : Control
         _ticker.AddChild(card);
         _tickerItems.Add((card, 0));
         // Only five cards are kept; the oldest, at the front of the list, is freed first.
-        while (_tickerItems.Count > 5) { _tickerItems[0].Panel.QueueFree(); _tickerItems.RemoveAt(0); }
+        while (_tickerItems.Count > 5) { _tickerItems[0].Row.QueueFree(); _tickerItems.RemoveAt(0); }
     }
 
     /// <summary>
@@ -541,7 +541,7 @@ public sealed partial class GameUI : Control
             // Load within this process.
             saving ? null : slot => Main.Instance.LoadGame(slot),
             Loc.F("{0} - day {1}", Loc.T(W.Map.CampName), W.Clock.Day),
-            width: 330);
+            listHeight: 330);
         _pausePage.AddChild(slots);
         _pausePage.AddChild(Ui.Button(Loc.T("Back"), ShowPauseMain, 16));
         _pauseMain.Visible = false;

@@ -38,7 +38,7 @@ public sealed partial class GameUI : Control
 
         // Esc puts the open window away, unless a tool or a selection has first claim on it.
         if (_window != null)
-            if (e is InputEventKey k && k.Pressed && k.Keycode == Key.Escape && _g.Tool == Tool.None && _g.Selected == null) { CloseWindow(); GetViewport().SetInputAsHandled(); }
+            if (e is InputEventKey k && k.Pressed && k.Keycode == Key.Escape && _g.Tool == Tool.Select && _g.Selected == null) { CloseWindow(); GetViewport().SetInputAsHandled(); }
     }
 
     /// <summary>Call after anything that might change the score. It only ever says the words once.</summary>
@@ -98,7 +98,7 @@ public sealed partial class GameUI : Control
         // Caps the height at the space below the top offset and above the bottom bar, and never
         // lets it drop below 120. With an 800 px viewport and BottomClear returning 60, the cap is
         // 800 - 92 - 60 - 10 = 638.
-        float max = MathF.Max(120f, GetViewportRect().Size.Y - 92f - BottomClear(0f) - 10f);
+        float max = MathF.Max(120f, GetViewportRect().Size.Y - 92f - BottomClear(0f, 420f) - 10f);
         // With a 300 px body, need is 304 and the panel is 304 tall. With a 900 px body it is
         // capped at 638 and the content scrolls.
         float need = _inspBody.GetCombinedMinimumSize().Y + 4f;

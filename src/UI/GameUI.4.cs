@@ -388,7 +388,7 @@ namespace CampingManager.UI
                 var v = Ui.VBox(2);
                 // Later positions are shown 1-based, so queue index 2 reads "Queued #3".
                 v.AddChild(Ui.Label(queuedAt == 0 ? Loc.T("🔬 Researching") : Loc.F("Queued #{0}", queuedAt + 1), 13, Ui.Sky, true));
-                v.AddChild(Ui.Button(Loc.T("Cancel"), () => W.Unqueue(id), 12));
+                v.AddChild(Ui.Button(Loc.T("Cancel"), () => W.UnqueueScience(id), 12));
                 action = v;
             }
             else
@@ -398,7 +398,7 @@ namespace CampingManager.UI
                 // shows that number on the button.
                 foreach (var q in Sciences.Closure(id, W.Research.Known)) if (!W.Research.Has(q)) extra++;
                 // front: true puts the project at the head of the queue.
-                var b = Ui.Button(extra > 0 ? Loc.F("Research\n(+{0} first)", extra) : Loc.T("Research"), () => W.Queue(id, front: true), 13);
+                var b = Ui.Button(extra > 0 ? Loc.F("Research\n(+{0} first)", extra) : Loc.T("Research"), () => W.QueueScience(id, front: true), 13);
                 b.CustomMinimumSize = new Vector2(110, 40);
                 action = b;
             }

@@ -111,7 +111,7 @@ public sealed partial class GameUI : Control
     /// </summary>
     private void WSection(string name)
     {
-        _winBody.AddChild(Ui.Spacer(height: 6f));
+        _winBody.AddChild(Ui.Spacer(0, 6f));
         _winBody.AddChild(Ui.Label(name.ToUpperInvariant(), 13, Ui.Orange, bold: true));
         _winBody.AddChild(new HSeparator { MouseFilter = MouseFilterEnum.Ignore });
     }

@@ -87,7 +87,7 @@ namespace CampingManager.UI
             LiveList(plist, () => string.Join(",", W.Parties.Select(p => p.Id * 16 + (int)p.State)) + ((int)(W.SimTime / 20)).ToString(), l =>
             {
                 // Worst first, so the problem cases are on top without anyone sorting.
-                var parties = W.Parties.Where(p => p.State >= PartyState.Arriving && p.State < PartyState.Left && p.Members.Count > 0)
+                var parties = W.Parties.Where(p => p.State >= PartyState.Arriving && p.State < PartyState.Gone && p.Members.Count > 0)
                     .OrderBy(p => p.AverageHappiness).ToList();
                 // The placeholder is added only when the filter leaves no parties.
                 if (parties.Count == 0)

@@ -34,7 +34,7 @@ public sealed partial class GameUI
             return d.Open == 0 && d.Close == 24 ? Loc.T("Open") : d.IsOpen(W.Clock.Hour) ? Loc.F("Open until {0:00}:00", d.Close % 24) : Loc.F("Closed (opens {0:00}:00)", d.Open);
         });
         // Toilets and showers get the meter even when their DirtPerUse is zero.
-        bool hygiene = d.DirtPerUse > 0f || d.Service is Service.Toilets or Service.Showers;
+        bool hygiene = d.DirtPerUse > 0f || d.Service is Service.Toilet or Service.Shower;
         // The meter shows the inverse of Dirt, so a Dirt of 30 reads as 70.
         if (hygiene) MeterRow(Loc.T("Cleanliness"), () => 100f - s.Dirt, Loc.T("Above a guest's dirt tolerance, they complain. Loudly. Online."));
         if (d.Capacity > 1 || d.Points.Count > 0) LiveField(Loc.T("Use"), () => Loc.F("{0} inside, {1} queueing", s.Inside, s.Queue.Count));
@@ -148,30 +148,42 @@ public sealed partial class GameUI
     }
 
     /// <summary>
+    /// The index in steps of the highest rung this world has earned, or -1 when none is earned
+    /// yet. Steps are the track's rungs that apply here, in ladder order; the track names the
+    /// ladder they come from.
+    /// </summary>
+    private static int StepIndex(World w, MilestoneTrack track, System.Collections.Generic.List<Milestone> steps)
+    {
+        for (int i = steps.Count - 1; i >= 0; i--)
+            if (steps[i].Track == track && w.HasEarned(steps[i])) return i;
+        return -1;
+    }
+
+    /// <summary>
     /// Lays out one track as three stacked rows: a header, a description with a count, and a
     /// progress bar. Each live part recomputes StepIndex for the track.
     /// </summary>
     private void MilestoneRow(System.Collections.Generic.List<Milestone> steps)
     {
-        string track = steps[0].Track;
+        MilestoneTrack track = steps[0].Track;
         var top = Ui.HBox(8);
         Label tick = Ui.Label("", 16, Ui.Good, true);
         tick.CustomMinimumSize = new Vector2(16, 0);
         top.AddChild(_winBinds.Text(tick, () => StepIndex(W, track, steps) < 0 ? "​" : "✔"));
         top.AddChild(_winBinds.Text(Ui.Label("", 15, Ui.Ink, true),
-            () => steps[Math.Min(StepIndex(W, track, steps), steps.Count - 1)].Title));
+            () => steps[Math.Min(StepIndex(W, track, steps), steps.Count - 1)].Name));
         if (steps.Count > 1)
             top.AddChild(_winBinds.Text(Ui.Label("", 13, Ui.Orange),
                 () => Loc.F("level {0} of {1}", Math.Min(StepIndex(W, track, steps) + 1, steps.Count), steps.Count)));
         top.AddChild(Ui.Spacer(0, 0, true));
         string finished = steps.Count > 1 ? Loc.T("All earned") : Loc.T("Earned");
         top.AddChild(_winBinds.Text(Ui.Label("", 15, Ui.Good, true),
-            () => { int i = StepIndex(W, track, steps); return i < 0 ? Ui.Amount(steps[0].Reward) : i >= steps.Count - 1 ? finished : "→ " + Ui.Amount(steps[i + 1].Reward); }));
+            () => { int i = StepIndex(W, track, steps); return i < 0 ? MathUtil.Money(steps[0].Reward) : i >= steps.Count - 1 ? finished : "→ " + MathUtil.Money(steps[i + 1].Reward); }));
         top.AddChild(Ui.Spacer(6, 0));
         var info = Ui.HBox(8);
         info.AddChild(Ui.Spacer(16, 0));
         info.AddChild(_winBinds.Text(Ui.Label("", 13, Ui.InkSoft, wrap: true),
-            () => { int i = StepIndex(W, track, steps); return i < 0 ? Loc.T(steps[0].Desc) : i >= steps.Count - 1 ? Loc.T(steps[i].Desc) : Loc.T(steps[i].Desc) + "  🏁 " + Loc.T(steps[i + 1].Desc); }));
+            () => { int i = StepIndex(W, track, steps); return i < 0 ? Loc.T(steps[0].Text) : i >= steps.Count - 1 ? Loc.T(steps[i].Text) : Loc.T(steps[i].Text) + "  🏁 " + Loc.T(steps[i + 1].Text); }));
         info.AddChild(_winBinds.Text(Ui.Label("", 13, Ui.InkSoft),
             () => { int i = StepIndex(W, track, steps); return i >= steps.Count - 1 ? MathUtil.Money(steps.Sum(m => m.Reward)) : Loc.F("{0} of {1}", Math.Max(i, 0), steps.Count); }));
         info.AddChild(Ui.Spacer(6, 0));
@@ -182,7 +194,7 @@ public sealed partial class GameUI
         // Fills toward the next unreached step as cur over Target in percent, with Target floored
         // at 1 so a zero target does not divide by zero. A finished track stays at 100, and the
         // bar turns green at 100 or above and orange below.
-        _winBinds.Bar(watch, () => { int i = StepIndex(W, track, steps); return i < 0 ? (W.MilestoneProgress(steps[0]).cur / Math.Max(steps[0].Target, 1)) * 100f : i >= steps.Count - 1 ? 100f : (W.MilestoneProgress(steps[i + 1]).cur / Math.Max(steps[i + 1].Target, 1)) * 100f; }, v => v >= 100 ? Ui.Good : Ui.Orange);
+        _winBinds.Bar(watch, () => { int i = StepIndex(W, track, steps); return i < 0 ? (track.Value(W) / Math.Max(steps[0].Target, 1)) * 100f : i >= steps.Count - 1 ? 100f : (track.Value(W) / Math.Max(steps[i + 1].Target, 1)) * 100f; }, v => v >= 100 ? Ui.Good : Ui.Orange);
         bar.AddChild(watch);
         bar.AddChild(Ui.Spacer(6, 0));
         var box = Ui.VBox(1);

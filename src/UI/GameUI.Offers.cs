@@ -8,6 +8,7 @@
 using System;
 using System.Linq;
 using CampingManager.Audio;
+using CampingManager.Content;
 using CampingManager.Core;
 using CampingManager.Sim;
 using Godot;
@@ -63,7 +64,7 @@ public sealed partial class GameUI
     private Control OfferCard(Offer o, Binds binds, bool foldable)
     {
         var panel = new PanelContainer { MouseFilter = MouseFilterEnum.Stop };
-        StyleBoxFlat style = Ui.Box(new Color(Ui.Paper, 0.97f), 10, 10, Ui.Orange, radius: 6);
+        StyleBoxFlat style = Ui.Box(new Color(Ui.Paper, 0.97f), 6, 10, Ui.Orange);
         style.BorderWidthLeft = 5;
         panel.AddThemeStyleboxOverride("panel", style);
         VBoxContainer box = Ui.VBox(5);

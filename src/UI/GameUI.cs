@@ -65,7 +65,7 @@ public sealed partial class GameUI : Control
         _adPanel = layer;
         _adSlot = slot;
         _adOpen = ad;
-        PanelContainer card = Ui.Panel(corners: 14, padX: 18, padY: 12);
+        PanelContainer card = Ui.Panel(radius: 14, pad: 18);
         layer.AddChild(card);
         var body = Ui.VBox(8);
         body.CustomMinimumSize = new Vector2(460, 0);
@@ -393,7 +393,7 @@ public sealed partial class GameUI : Control
 
     private void BuildTopBar()
     {
-        var bar = Ui.Panel(new Color(Ui.Paper, 0.96f), corners: 12, padX: 10, padY: 8);
+        var bar = Ui.Panel(new Color(Ui.Paper, 0.96f), radius: 12, pad: 10);
         bar.SetAnchorsAndOffsetsPreset(LayoutPreset.TopWide);
         bar.OffsetLeft = 10;
         bar.OffsetRight = -10;

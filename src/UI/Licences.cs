@@ -108,8 +108,8 @@ public static class Licences
     static void DotnetTab(RichTextLabel rt)
     {
         Head(rt, Loc.T(".NET runtime"));
-        string text = FileAccess.GetFileAsString(DotnetLicence);
-        string notices = FileAccess.GetFileAsString(DotnetNotices);
+        string text = Godot.FileAccess.GetFileAsString(DotnetLicence);
+        string notices = Godot.FileAccess.GetFileAsString(DotnetNotices);
         // A file that can't be read comes back as an empty string here; if either notice is
         // missing, the error is logged and only a short summary is shown.
         if (text == "" || notices == "")

@@ -73,9 +73,9 @@ public sealed partial class SaveSlots : VBoxContainer
             _name.AddThemeFontSizeOverride("font_size", 16);
             _name.TextSubmitted += _ => SaveAs(_name.Text);
             row.AddChild(_name);
-            var save = Ui.Button(Loc.T("Save"), () => SaveAs(_name.Text), 16, Loc.T("Save the camp under this name"));
-            save.CustomMinimumSize = new Vector2(96, 38);
-            row.AddChild(save);
+            var button = Ui.Button(Loc.T("Save"), () => SaveAs(_name.Text), 16, Loc.T("Save the camp under this name"));
+            button.CustomMinimumSize = new Vector2(96, 38);
+            row.AddChild(button);
             AddChild(row);
         }
 

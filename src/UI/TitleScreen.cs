@@ -62,7 +62,7 @@ public partial class TitleScreen : Control
     /// Stays null when no save existed while the screen was built, so Load has to check it before
     /// writing.
     /// </summary>
-    Label _error;
+    Label? _error;
 
     //  ---- Build ----
     public override void _Ready()
@@ -477,12 +477,12 @@ public partial class TitleScreen : Control
         if (_fitFrames > 0) { _fitFrames--; FitNow(); }
         float dt = (float)delta;
         _orbit += dt * 0.035f;
-        // The distance swings between 28 and 40 as the sine moves between -1 and 1, completing one
-        // cycle in about 256 seconds. snap is false, so the camera eases toward the new view.
+        // The pitch swings between 28 and 40 degrees as the sine moves between -1 and 1, completing
+        // one cycle in about 256 seconds, 92 m out. snap is false, so the camera eases toward the new view.
         _bg.Cam.SetView(_orbitCenter,
-            yawTarget: 0.35f + _orbit,
-            vDist: 34 + Mathf.Sin(_orbit * 0.7f) * 6,
-            zoom: 92, snap: false);
+            yaw: 0.35f + _orbit,
+            pitchDeg: 34 + Mathf.Sin(_orbit * 0.7f) * 6,
+            dist: 92, snap: false);
 
         _quoteTimer += dt;
         float a = 1f;

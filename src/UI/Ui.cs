@@ -261,7 +261,7 @@ namespace CampingManager.UI
 			return row;
 		}
 
-		public static HBoxContainer AdPicker(Action ask, int size = 14)
+		public static HBoxContainer AdPicker(Action ask, int fontSize = 14)
 		{
 			var row = HBox(4);
 			var buttons = new List<(Button, AdChoice)>();
@@ -284,7 +284,7 @@ namespace CampingManager.UI
 					else if (Settings.Ads != AdChoice.Real)
 						ask();
 					refresh();
-				}, size, tip);
+				}, fontSize, tip);
 				b.ToggleMode = true;
 				b.SizeFlagsHorizontal = Control.SizeFlags.ExpandFill;
 				row.AddChild(b);
@@ -321,11 +321,11 @@ namespace CampingManager.UI
 			return o;
 		}
 
-		public static HBoxContainer VolumeSlider(VolumeKind kind, string label, int size = 14, float labelWidth = 84f)
+		public static HBoxContainer VolumeSlider(VolumeKind kind, string label, int fontSize = 14, float width = 84f)
 		{
 			var row = HBox(8);
-			var l = Label(label, size, Ink);
-			l.CustomMinimumSize = new Vector2(labelWidth, 0f);
+			var l = Label(label, fontSize, Ink);
+			l.CustomMinimumSize = new Vector2(width, 0f);
 			row.AddChild(l);
 
 			var s = new HSlider
@@ -401,6 +401,10 @@ namespace CampingManager.UI
 				p.AddThemeStyleboxOverride("panel", Box(c, radius, pad, null, 0, shadow));
 			return p;
 		}
+
+		/// <summary>The colour for a 0 to 100 mood or need value, on the same steps as the faces:
+		/// good from 65, gold from 45, orange from 30 and bad below that.</summary>
+		public static Color MoodColor(float v) => v >= 65f ? Good : v >= 45f ? Gold : v >= 30f ? Orange : Bad;
 
 		/// <summary>Five stars, with a half star where the rating falls near the middle.</summary>
 		public static string Stars(float rating)

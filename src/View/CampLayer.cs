@@ -41,10 +41,10 @@ public sealed partial class CampLayer : Node3D
 
     /// <summary>
     /// A party qualifies only with an assigned unit, in Setup, Staying or PackUp, and lodging as
-    /// own tent, family tent or car; this gate decides both creation and removal.
+    /// tent, caravan or motorhome; this gate decides both creation and removal.
     /// </summary>
     static bool Shows(Party p) => p.Unit != null && p.State is PartyState.Setup or PartyState.Staying or PartyState.PackUp
-                                  && p.Acc is Accommodation.OwnTent or Accommodation.FamilyTent or Accommodation.Car;
+                                  && p.Acc is Accommodation.Tent or Accommodation.Caravan or Accommodation.Motorhome;
 
     public override void _Process(double delta)
     {
@@ -99,7 +99,7 @@ public sealed partial class CampLayer : Node3D
         // offset.
         bool big = p.Members.Count > 2;
 
-        if (p.Acc == Accommodation.OwnTent)
+        if (p.Acc == Accommodation.Tent)
         {
             // Masking with 3 keeps the style in 0..3, even for a negative value; 3 falls to the
             // teepee case.
@@ -114,7 +114,7 @@ public sealed partial class CampLayer : Node3D
             c.Root.AddChild(c.Sheet);
             // The packed bag sits to the tent's right, 1.6 m away for small parties and 2.2 m for
             // big ones.
-            c.Bag = new MeshInstance3D { Mesh = BagMesh(), Position = unit.Tent + unit.Yaw.Fwd().Right() * (big ? 2.2f : 1.6f) };
+            c.Bag = new MeshInstance3D { Mesh = BagMesh(), Position = unit.Tent + MathUtil.Right(MathUtil.Fwd(unit.Yaw)) * (big ? 2.2f : 1.6f) };
             c.Root.AddChild(c.Bag);
         }
 
@@ -131,7 +131,7 @@ public sealed partial class CampLayer : Node3D
                 c.Chairs.Add(ch);
                 ch.Position = GuestAI.ChairSpot(g);
                 // Each chair faces along the horizontal direction from Home to Chair.
-                ch.Rotation = new Vector3(0, MathUtil.Flat(p.Chair - p.Home).YawOf(), 0);
+                ch.Rotation = new Vector3(0, MathUtil.YawOf(MathUtil.Flat(p.Chair - p.Home)), 0);
                 // The guest id is stored on the node so UpdateCamp can match the chair back to its
                 // owner.
                 ch.SetMeta("guest", g.Id);
@@ -141,8 +141,8 @@ public sealed partial class CampLayer : Node3D
 
         // The placement offsets below are all given in the unit's own frame: fwd along its yaw and
         // side to its right.
-        Vector3 fwd = unit.Yaw.Fwd();
-        Vector3 side = fwd.Right();
+        Vector3 fwd = MathUtil.Fwd(unit.Yaw);
+        Vector3 side = MathUtil.Right(fwd);
 
         c.Windbreak = new MeshInstance3D { Mesh = WindbreakMesh(rng.Int(WindbreakColors.Length)), Visible = false };
         c.Windbreak.Position = p.Chair - side * 1.7f;
@@ -161,13 +161,13 @@ public sealed partial class CampLayer : Node3D
 
         // String lights hang from 1.2 m above an own tent, or from 2.3 m above the setup spot for
         // other lodging.
-        Vector3 lamp = p.Acc == Accommodation.OwnTent ? unit.Tent + Vector3.Up * 1.2f : p.SetupSpot + Vector3.Up * 2.3f;
+        Vector3 lamp = p.Acc == Accommodation.Tent ? unit.Tent + Vector3.Up * 1.2f : p.SetupSpot + Vector3.Up * 2.3f;
         c.Lights = new MeshInstance3D { Mesh = FairyMesh(lamp, p.Chair + fwd * 1f - side * 1.6f), Visible = false };
         c.Root.AddChild(c.Lights);
 
         // Only families not in their own tent get a washing line, so c.Line stays null for
         // everyone else.
-        if (p.Group == GroupKind.Family && p.Acc != Accommodation.OwnTent)
+        if (p.Group == GroupKind.Family && p.Acc != Accommodation.Tent)
         {
             c.Line = new MeshInstance3D
             {
@@ -227,7 +227,7 @@ public sealed partial class CampLayer : Node3D
                 if (g.Id != gid) continue;
                 // A chair turns to its owner's yaw only while that guest sits within about 0.71 m
                 // of it (squared flat distance below 0.5); otherwise it keeps its last heading.
-                if (g.Anim == Anim.Sit && g.Pos.FlatDistSq(ch.Position) < 0.5f)
+                if (g.Anim == Anim.Sit && MathUtil.FlatDistSq(g.Pos, ch.Position) < 0.5f)
                     ch.Rotation = new Vector3(0, g.Yaw, 0);
                 break;
             }
@@ -255,7 +255,7 @@ public sealed partial class CampLayer : Node3D
         if (cooking)
         {
             foreach (var g in p.Members)
-                if (g.Anim == Anim.Grill) { c.Bbq.Position = g.Pos + g.Yaw.Fwd() * 0.65f; break; }
+                if (g.Anim == Anim.Grill) { c.Bbq.Position = g.Pos + MathUtil.Fwd(g.Yaw) * 0.65f; break; }
         }
     }
 
@@ -314,11 +314,11 @@ public sealed partial class CampLayer : Node3D
                     var oZ = Vector3.Zero;
                     // The body is an ellipsoid 1.15 wide and 1.25 tall and deep (times s).
                     var R = new Vector3(1.15f, 1.25f, 1.25f) * s;
-                    k.Set(Mat.Canvas, col); k.Sphere(oZ, R, 18, 8, acMin: 0);
+                    k.Set(Mat.Canvas, col); k.Sphere(oZ, R, 18, 8, lat0: 0);
                     // The vestibule is a smaller ellipsoid centred 1 m forward, with a dark
                     // opening just in front of it.
-                    k.Set(Mat.Canvas, roof); k.Sphere(new Vector3(0, 0, 1f * s), new Vector3(0.8f, 0.85f, 0.75f) * s, 14, 6, acMin: 0);
-                    k.Set(Mat.Matte, dark); k.Sphere(new Vector3(0, 0, 1f * s + 0.01f), new Vector3(0.38f, 0.65f, 0.72f) * s, 10, 5, acMin: 0);
+                    k.Set(Mat.Canvas, roof); k.Sphere(new Vector3(0, 0, 1f * s), new Vector3(0.8f, 0.85f, 0.75f) * s, 14, 6, lat0: 0);
+                    k.Set(Mat.Matte, dark); k.Sphere(new Vector3(0, 0, 1f * s + 0.01f), new Vector3(0.38f, 0.65f, 0.72f) * s, 10, 5, lat0: 0);
                     k.Set(Mat.Metal, new Color(0.15f, 0.15f, 0.15f));
                     for (int side = 0; side < 2; side++)
                     {
@@ -673,7 +673,7 @@ public sealed partial class CampLayer : Node3D
     {
         k.Set(Mat.Metal, new Color(0.1f, 0.1f, 0.1f));
         // The bowl is a dark ellipsoid; the grate disc sits 0.01 above its centre height.
-        k.Sphere(new Vector3(0, 0.78f, 0), new Vector3(0.3f, 0.2f, 0.3f), 12, 5, acMax: 0);
+        k.Sphere(new Vector3(0, 0.78f, 0), new Vector3(0.3f, 0.2f, 0.3f), 12, 5, lat1: 0);
         k.Set(Mat.Metal, new Color(0.6f, 0.6f, 0.62f));
         k.Disc(new Vector3(0, 0.79f, 0), 0.28f, Vector3.Up, 12);
         k.Set(Mat.Metal, new Color(0.1f, 0.1f, 0.1f));

@@ -410,7 +410,7 @@ public partial class Game : Godot.Node3D
 			float cx = (px + 4f) * 3f, cz = (pz + 4f) * 3f;
 			_tags[p] = new()
 			{
-				Text = W.ParcelPrice[p].Money(), Billboard = Godot.BaseMaterial3D.BillboardModeEnum.Enabled, NoDepthTest = true, FontSize = 64,
+				Text = MathUtil.Money(W.ParcelPrice[p]), Billboard = Godot.BaseMaterial3D.BillboardModeEnum.Enabled, NoDepthTest = true, FontSize = 64,
 				OutlineSize = 16, OutlineModulate = new(0.08f, 0.08f, 0.1f, 0.85f), RenderPriority = 1,
 				Position = new(cx, Terrain.HeightAt(cx, cz) + 4f, cz),
 			};
@@ -639,9 +639,9 @@ public partial class Game : Godot.Node3D
 		if (_ghostKind != d.Kind)
 		{
 			_ghostKind = d.Kind;
-			StructModel model = StructureModels.Get(d.Kind);
+			StructModel model = StructureModels.Get(d.Kind, 0);
 			// Tree-kind models use the tree factory's mesh instead of the model mesh.
-			_ghostMesh.Mesh = model.Tree is TreeKind k ? TreeFactory.Get(k) : model.Mesh;
+			_ghostMesh.Mesh = model.Tree is TreeKind k ? TreeFactory.Get(k, 0) : model.Mesh;
 		}
 		_ghost.Visible = true;
 		_ghost.Position = center + new Vector3(0, 0.02f, 0);
@@ -659,7 +659,7 @@ public partial class Game : Godot.Node3D
 		_ghostPlate.Scale = new Vector3(fw * 3f - 0.1f, 1f, fh * 3f - 0.1f);
 		_ghostPlate.MaterialOverride = ok ? _okPlate : _badPlate;
 		// When placement is refused, the hint shows the reason instead of name and price.
-		SetHint(ok ? Loc.F("{0} - {1}   [R] rotate  [right-click] cancel", Loc.T(d.Name), cost.Money()) : Loc.T(why), !ok);
+		SetHint(ok ? Loc.F("{0} - {1}   [R] rotate  [right-click] cancel", Loc.T(d.Name), MathUtil.Money(cost)) : Loc.T(why), !ok);
 		// Only one road touched: remember which way its mark faces.
 		if (all.Count == 1) HintAvoid = RoadMarks[0].Facing;
 	}
@@ -718,7 +718,7 @@ public partial class Game : Godot.Node3D
 			bool afford = W.Eco.CanAfford(cost);
 			// No paintable cell shows that first reason; otherwise the total, flagged bad when it
 			// can't all be afforded.
-			SetHint(n == 0 ? Loc.T(first) : afford ? Loc.F("{0} x{1} - {2}   drag to draw", Loc.T(d.Name), n, cost.Money()) : Loc.F("{0} x{1} - {2} (can't afford all of it)   drag to draw", Loc.T(d.Name), n, cost.Money()), n == 0 || !afford);
+			SetHint(n == 0 ? Loc.T(first) : afford ? Loc.F("{0} x{1} - {2}   drag to draw", Loc.T(d.Name), n, MathUtil.Money(cost)) : Loc.F("{0} x{1} - {2} (can't afford all of it)   drag to draw", Loc.T(d.Name), n, MathUtil.Money(cost)), n == 0 || !afford);
 		}
 		else
 		{
@@ -733,7 +733,7 @@ public partial class Game : Godot.Node3D
 				else first ??= why;
 			}
 			ShowCells(_dragList, c => { var (ox, oz) = W.XZ(c); return W.CanPlace(d, ox, oz, 0, out _, out _); });
-			SetHint(n == 0 ? Loc.T(first) : Loc.F("{0} x{1} - {2}   drag to draw", Loc.T(d.Name), n, cost.Money()), n == 0 || !W.Eco.CanAfford(cost));
+			SetHint(n == 0 ? Loc.T(first) : Loc.F("{0} x{1} - {2}   drag to draw", Loc.T(d.Name), n, MathUtil.Money(cost)), n == 0 || !W.Eco.CanAfford(cost));
 		}
 	}
 
@@ -754,7 +754,7 @@ public partial class Game : Godot.Node3D
 			_hoverFrame.Position = s.Center;
 			_hoverFrame.Visible = true;
 			// The refund shown is 40% of the cost, the same amount CommitBulldoze floats.
-			SetHint(ok ? Loc.F("Demolish {0} (refund {1})", FacilityNames.Display(s.Name), (s.Def.Cost * 0.4f).Money()) : Loc.T(why), !ok);
+			SetHint(ok ? Loc.F("Demolish {0} (refund {1})", FacilityNames.Display(s.Name), MathUtil.Money(s.Def.Cost * 0.4f)) : Loc.T(why), !ok);
 		}
 		else
 		{
@@ -765,7 +765,7 @@ public partial class Game : Godot.Node3D
 			ShowCells(_dragList, _ => any && !W.FixedRoad[cell]);
 			if (W.FixedRoad[cell]) SetHint(Loc.T(W.FixedCellReason(cell)), true);
 			else if (W.Surf[cell] != Surface.None) SetHint(W.Surf[cell] == Surface.Road ? Loc.T("Remove road") : Loc.T("Remove path"), false);
-			else if (W.Tree[cell] > 0) SetHint(Loc.F("Fell tree - {0}", 40f.Money()), false);
+			else if (W.Tree[cell] > 0) SetHint(Loc.F("Fell tree - {0}", MathUtil.Money(40f)), false);
 			else SetHint(Loc.T("Nothing to remove here"), true);
 		}
 	}
@@ -782,7 +782,7 @@ public partial class Game : Godot.Node3D
 		if (fi >= 0 && fi < W.Features.Count)
 		{
 			var f = W.Features[fi];
-			SetHint(f.Access ? Loc.F("{0}: your guests already have access", Loc.T(f.Name)) : Loc.F("Buy access to {0} - {1} (click)", Loc.T(f.Name), f.Cost.Money()), !f.Access && !W.Eco.CanAfford(f.Cost));
+			SetHint(f.Access ? Loc.F("{0}: your guests already have access", Loc.T(f.Name)) : Loc.F("Buy access to {0} - {1} (click)", Loc.T(f.Name), MathUtil.Money(f.Cost)), !f.Access && !W.Eco.CanAfford(f.Cost));
 			return;
 		}
 		int p = W.ParcelOf(cx, cz);
@@ -790,12 +790,12 @@ public partial class Game : Godot.Node3D
 		if (p < 0) { SetHint(Loc.T("Public road. Not for sale, sadly."), true); return; }
 		bool ok = W.CanBuyParcel(p, out string why);
 		// No plate over land already owned.
-		_parcelPlate.Visible = W.Parcel[p] != ParcelState.Own;
+		_parcelPlate.Visible = W.Parcel[p] != ParcelState.Owned;
 		var (px, pz) = W.ParcelOrigin(p);
 		_parcelPlate.Position = new((px + 4f) * 3f, 0.1f, (pz + 4f) * 3f);
 		_parcelPlate.MaterialOverride = ok ? _okPlate : _badPlate;
-		if (W.Parcel[p] == ParcelState.Own) SetHint(Loc.T("You own this land"), false);
-		else SetHint(ok ? Loc.F("Buy this land - {0} (click)", W.ParcelPrice[p].Money()) : Loc.F("{0} ({1})", Loc.T(why), W.ParcelPrice[p].Money()), !ok);
+		if (W.Parcel[p] == ParcelState.Owned) SetHint(Loc.T("You own this land"), false);
+		else SetHint(ok ? Loc.F("Buy this land - {0} (click)", MathUtil.Money(W.ParcelPrice[p])) : Loc.F("{0} ({1})", Loc.T(why), MathUtil.Money(W.ParcelPrice[p])), !ok);
 	}
 
 	/// <summary>
@@ -839,7 +839,7 @@ public partial class Game : Godot.Node3D
 		// its reason and plays the deny sound.
 		if (!W.CanPlace(d, ox, oz, rot, out string why, out int cost)) { W.Float(W.CellCenter(cell), why, Bad); Sfx.Play(Snd.UiDeny); return; }
 		var s = W.PlaceStructure(d, ox, oz, rot);
-		W.Float(s.Center, "-" + cost.Money(), Spent);
+		W.Float(s.Center, "-" + MathUtil.Money(cost), Spent);
 		Structures.ViewOf(s)?.PopIn();
 		Sounds?.Built(d, s.Center);
 		// Unique buildings are finished the instant you place one, they shouldn't keep accepting the same click
@@ -876,7 +876,7 @@ public partial class Game : Godot.Node3D
 		}
 		// Sound and money float both appear at the drag's last cell.
 		float spent = before - W.Eco.Money;
-		if (spent > 0) W.Float(W.CellCenter(_dragList[^1]), "-" + spent.Money(), Spent);
+		if (spent > 0) W.Float(W.CellCenter(_dragList[^1]), "-" + MathUtil.Money(spent), Spent);
 		if (spent > 0) Sounds?.Built(d, W.CellCenter(_dragList[^1]));
 		_dragList.Clear();
 	}
@@ -895,7 +895,7 @@ public partial class Game : Godot.Node3D
 					var at = s.Center;
 					W.RemoveStructure(s);
 					// The refund float uses the removed structure's own definition cost.
-					W.Float(at, "+" + (s.Def.Cost * 0.4f).Money(), Gain);
+					W.Float(at, "+" + MathUtil.Money(s.Def.Cost * 0.4f), Gain);
 					Sounds?.Demolished(at);
 				}
 				else { W.Float(s.Center, why, Bad); Sfx.Play(Snd.UiDeny); }
@@ -920,7 +920,7 @@ public partial class Game : Godot.Node3D
 		if (fi >= 0 && fi < W.Features.Count)
 		{
 			var f = W.Features[fi];
-			if (W.BuyAccess(f, out string why)) { W.Float(f.Entry, "-" + f.Cost.Money(), Spent); Sfx.Play(Snd.Stamp); }
+			if (W.BuyAccess(f, out string why)) { W.Float(f.Entry, "-" + MathUtil.Money(f.Cost), Spent); Sfx.Play(Snd.Stamp); }
 			else { W.Float(W.CellCenter(cell), why, Bad); Sfx.Play(Snd.UiDeny); }
 			return;
 		}
@@ -930,7 +930,7 @@ public partial class Game : Godot.Node3D
 		int price = W.ParcelPrice[p];
 		// A purchase zeroes the tag timer so the price tags recolour on the next frame; a failed
 		// buy that CanBuyParcel still allows shows nothing.
-		if (W.BuyParcel(p)) { W.Float(W.CellCenter(cell), "-" + price.Money(), Spent); Sfx.Play(Snd.Stamp); _tagTimer = 0; }
+		if (W.BuyParcel(p)) { W.Float(W.CellCenter(cell), "-" + MathUtil.Money(price), Spent); Sfx.Play(Snd.Stamp); _tagTimer = 0; }
 		else if (!W.CanBuyParcel(p, out string why)) { W.Float(W.CellCenter(cell), why, Bad); Sfx.Play(Snd.UiDeny); }
 	}
 

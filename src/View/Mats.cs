@@ -9,6 +9,7 @@ using System;
 using Godot;
 using CampingManager.Core;
 using CampingManager.Sim;
+using Noise = CampingManager.Core.Noise;
 
 namespace CampingManager.View;
 
@@ -141,21 +142,21 @@ public static class Mats
 
         // There are 22 slots, and each is assigned exactly once below.
         _mats = new Material[22];
-        _mats[(int)Mat.WoodMat] = Std(0.42f, 0.05f);
-        _mats[(int)Mat.WoodDark] = Std(0.88f, 0f);
-        _mats[(int)Mat.WoodTri] = Tri(WoodTex, 0.82f, 0f, 0.55f);
-        _mats[(int)Mat.PlasterMat] = Tri(PlasterTex, 0.95f, 0f, 1.4f);
-        _mats[(int)Mat.WaterSurf] = Std(0.4f, 0.75f);
-        _mats[(int)Mat.IronCast] = Std(0.1f, 1f);
+        _mats[(int)Mat.Paint] = Std(0.42f, 0.05f);
+        _mats[(int)Mat.Matte] = Std(0.88f, 0f);
+        _mats[(int)Mat.Wood] = Tri(WoodTex, 0.82f, 0f, 0.55f);
+        _mats[(int)Mat.Plaster] = Tri(PlasterTex, 0.95f, 0f, 1.4f);
+        _mats[(int)Mat.Metal] = Std(0.4f, 0.75f);
+        _mats[(int)Mat.Chrome] = Std(0.1f, 1f);
         // Overrides the 0.45 specular that Std sets.
         var brassMat = Std(0.03f, 0.2f);
         brassMat.MetallicSpecular = 0.9f;
-        _mats[(int)Mat.BrassMat] = brassMat;
-        _mats[(int)Mat.RubberMat] = Std(0.9f, 0f);
-        _mats[(int)Mat.Glass] = ShaderMat(LightCode);
+        _mats[(int)Mat.Glass] = brassMat;
+        _mats[(int)Mat.Rubber] = Std(0.9f, 0f);
+        _mats[(int)Mat.Light] = ShaderMat(LightCode);
         var windowMat = ShaderMat(WindowCode);
         windowMat.SetShaderParameter("noise_tex", NoiseTex);
-        _mats[(int)Mat.WindowGlow] = windowMat;
+        _mats[(int)Mat.Window] = windowMat;
         // Double-sided with a warm backlight, so lit canvas shows through to the inside face.
         var canvasMat = Tri(CanvasTex, 0.86f, 0f, 1.1f);
         canvasMat.CullMode = BaseMaterial3D.CullModeEnum.Disabled;
@@ -165,27 +166,27 @@ public static class Mats
         var leavesMat = ShaderMat(LeavesCode);
         leavesMat.SetShaderParameter("leaf_tex", LeafTex);
         _mats[(int)Mat.Leaves] = leavesMat;
-        _mats[(int)Mat.RoofTile] = Tri(RoofTex, 0.82f, 0f, 0.6f);
-        _mats[(int)Mat.StoneMat] = Std(0.5f, 0f);
+        _mats[(int)Mat.Roof] = Tri(RoofTex, 0.82f, 0f, 0.6f);
+        _mats[(int)Mat.Plastic] = Std(0.5f, 0f);
         _mats[(int)Mat.Gravel] = Tri(GravelTex, 0.95f, 0f, 0.7f);
         var decalMat = Std(0.04f, 0f);
         // Alpha blending lets the vertex-colour alpha fade the decal.
         decalMat.Transparency = BaseMaterial3D.TransparencyEnum.Alpha;
-        _mats[(int)Mat.DecalShadow] = decalMat;
+        _mats[(int)Mat.Water] = decalMat;
         var bladeMat = Std(0.95f, 0f);
         bladeMat.CullMode = BaseMaterial3D.CullModeEnum.Disabled;
-        _mats[(int)Mat.GrassBlade] = bladeMat;
-        _mats[(int)Mat.BarkMat] = Tri(BarkTex, 0.95f, 0f, 1.6f);
-        _mats[(int)Mat.Paint] = new ShaderMaterial { Shader = Shaders.Paint };
-        _mats[(int)Mat.Lamp] = new ShaderMaterial { Shader = Shaders.Lamp };
-        _mats[(int)Mat.StoveFire] = Tri(TileTex, 0.25f, 0f, 2f);
+        _mats[(int)Mat.Cloth] = bladeMat;
+        _mats[(int)Mat.Bark] = Tri(BarkTex, 0.95f, 0f, 1.6f);
+        _mats[(int)Mat.CarPaint] = new ShaderMaterial { Shader = Shaders.Paint };
+        _mats[(int)Mat.CarLamp] = new ShaderMaterial { Shader = Shaders.Lamp };
+        _mats[(int)Mat.Tile] = Tri(TileTex, 0.25f, 0f, 2f);
         // Emission is switched on in white at 1.6 energy, and the Multiply operator is selected.
         var wellMat = Std(0.5f, 0f);
         wellMat.EmissionEnabled = true;
         wellMat.Emission = Colors.White;
         wellMat.EmissionEnergyMultiplier = 1.6f;
         wellMat.EmissionOperator = BaseMaterial3D.EmissionOperatorEnum.Multiply;
-        _mats[(int)Mat.Well] = wellMat;
+        _mats[(int)Mat.Neon] = wellMat;
     }
 
     /// <summary>

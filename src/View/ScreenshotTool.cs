@@ -172,7 +172,7 @@ public partial class ScreenshotTool : Node
     {
         float sx = 0, sz = 0; int n = 0;
         // ReSharper disable once ForCanBeConvertedToForeach — 'for' is what we want
-        for (int i = 0; i < w.Parcel.Length; i++) if (w.Parcel[i] == Land.Owned)
+        for (int i = 0; i < w.Parcel.Length; i++) if (w.Parcel[i] == ParcelState.Owned)
         {
             var (px, pz) = w.ParcelOrigin(i);
             sx += (px + 4f) * 3f; sz += (pz + 4f) * 3f; n++;

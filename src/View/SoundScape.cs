@@ -666,7 +666,7 @@ public sealed partial class SoundScape : Node3D
             foreach (var v in W.Vehicles)
             {
                 // Caravans, and anything parking or parked, have no running engine.
-                if (v.Kind == VehicleKind.Caravan || v.State is VState.Parking or VState.Parked) continue;
+                if (v.Kind == VehicleKind.Caravan || v.State is VState.Waiting or VState.Parked) continue;
                 float d2 = v.Pos.DistanceSquaredTo(_ground);
                 // Only vehicles within 120 m of the focus are considered.
                 if (d2 >= 120 * 120) continue;
@@ -1191,12 +1191,12 @@ public sealed partial class SoundScape : Node3D
     /// <summary>The pull on the handbrake, the doors, and somebody going round the back to the boot.</summary>
     private void Arrived(Vehicle v, VState was)
     {
-        // Handles the two transitions with sounds: Pulling to Parked, and Parked to Pulling. Other
+        // Handles the two transitions with sounds: Driving to Parked, and Parked to Driving. Other
         // changes are silent.
         var at = v.Pos + Vector3.Up * 0.6f;
 
         // Pulled up and parked: the brake, the doors, sometimes the boot.
-        if (v.State == VState.Parked && was == VState.Pulling)
+        if (v.State == VState.Parked && was == VState.Driving)
         {
             // A bus gets the air brake and, 0.9 s later, its door, and nothing else.
             if (v.Kind == VehicleKind.Bus) { Shot(Snd.AirBrake, at, 0, 8); Later(0.9f, Snd.BusDoor, v.DoorPoint(0)); return; }
@@ -1208,7 +1208,7 @@ public sealed partial class SoundScape : Node3D
             if (_r.Chance(0.4f)) Later(_r.Range(4f, 7f), Snd.CarBoot, v.RearPoint, 0, 5);
         }
         // Pulling away: a door, then the starter.
-        else if (v.State == VState.Pulling && was == VState.Parked)
+        else if (v.State == VState.Driving && was == VState.Parked)
         {
             // Leaving: a bus door, or a car door followed 0.7 s later by the starter.
             if (v.Kind == VehicleKind.Bus) Shot(Snd.BusDoor, v.DoorPoint(0), 0, 6, 0.95f);
@@ -1306,7 +1306,7 @@ public sealed partial class SoundScape : Node3D
         var b = W.Barrier;
         if (b == null || b.Rising == _boomRising) return;
         _boomRising = b.Rising;
-        Shot(b.Rising ? Snd.BoomUp : Snd.BoomDown, b.Pivot, 0, 5);
+        Shot(b.Rising ? Snd.BarrierUp : Snd.BarrierDown, b.Pivot, 0, 5);
     }
     /// <summary>
     /// The barrier's Rising state as of the last frame.
@@ -1358,7 +1358,7 @@ public sealed partial class SoundScape : Node3D
         // && binds tighter than ||, so any surface digs, and so do scenery items of the listed
         // kinds. Everything else thuds. Both carry 400 m, so zoomed-out building is heard.
         if (d.IsSurface || d.Category == "Scenery"
-            && d.Kind is BuildKind.Stone or BuildKind.Boulder or BuildKind.TreeStump or BuildKind.Palm or BuildKind.Lamppost)
+            && d.Kind is BuildKind.Oak or BuildKind.Pine or BuildKind.Birch or BuildKind.Hedge or BuildKind.FlowerBed or BuildKind.Lamp)
             Shot(Snd.Dig, at, 0, 8, 1, 400);
         else
             Shot(Snd.BuildThud, at + Vector3.Up, 0, 10, 1, 400);
@@ -1455,7 +1455,7 @@ public sealed partial class SoundScape : Node3D
             var p = _ground + new Vector3(_r.Range(-35, 35), 0, _r.Range(-35, 35));
             int c = W.CellAt(p);
             if (c >= 0 && (W.Tree[c] > 0 || W.StructureAtCell(c)?.Def.Kind
-                    is BuildKind.Stone or BuildKind.Boulder or BuildKind.TreeStump or BuildKind.Palm))
+                    is BuildKind.Oak or BuildKind.Pine or BuildKind.Birch or BuildKind.Hedge))
                 return p + Vector3.Up * 5;
         }
         return _ground + new Vector3(_r.Range(-30, 30), 6, _r.Range(-30, 30));

@@ -177,7 +177,7 @@ public static partial class StructureModels
             // Crate i == 2 uses a scale stretched along z.
             for (int fish = 0; fish < 7; fish++)
                 k.Sphere(new(x + r.Range(PoolWaterY, .12f), .95f, 1.85f + r.Range(-.22f, .22f)),
-                    i == 2 ? new(.05f, .04f, .1f) : new(.05f, .05f, .05f), 6, 4, min: -1f, max: 1f);
+                    i == 2 ? new(.05f, .04f, .1f) : new(.05f, .05f, .05f), 6, 4, lat0: -1f, lat1: 1f);
         }
 
         // Congélateur : coffre blanc, couvercle vitré, un motif.
@@ -232,7 +232,7 @@ public static partial class StructureModels
         k.Set(Mat.Metal, new(.62f, .63f, .65f));
         k.Cyl(new(0, 13, 0), new(0, 14.6f, 0), .03f, .02f, 6, true, true);
         // The red light caps the pole that ends at 14.6, and m.Height 15 clears it.
-        k.Set(Mat.Light, new(1, .08f, .05f)); k.Sphere(new(0, 14.65f, 0), new(.09f, .09f, .09f), 8, 5, min: -1f, max: 1f);
+        k.Set(Mat.Light, new(1, .08f, .05f)); k.Sphere(new(0, 14.65f, 0), new(.09f, .09f, .09f), 8, 5, lat0: -1f, lat1: 1f);
 
         k.Set(Mat.Plastic, new(.75f, .76f, .72f));
         k.Box(new(0.75f, 0.75f, 0.75f), new(0.6f, 1.1f, .45f), false);
@@ -366,7 +366,7 @@ public static partial class StructureModels
         // The dish is yawed .6, tilted -.6 about x, and flattened by the .08 z scale. The Pop that
         // follows restores the untilted frame.
         k.Push(new Transform3D(new Basis(Up, .6f) * new Basis(Right, -0.6f), new(.8f, 3.2f, -.6f)));
-        k.Sphere(Vector3.Zero, new(.35f, .35f, .08f), 10, 5, min: -1f, max: .1f);
+        k.Sphere(Vector3.Zero, new(.35f, .35f, .08f), 10, 5, lat0: -1f, lat1: .1f);
         k.Pop();
 
         // Une lampe abat-jour chaud, près de la porte.

@@ -101,7 +101,7 @@ public static partial class StructureModels
         // Each leg starts at 1.4 × its top offset on the ground (±0.35) and rises to ±0.25 at seat
         // height, so the four legs lean inward.
         foreach (var (px, pz) in new[] { (-0.25f, -0.25f), (+0.25f, -0.25f), (-0.25f, +0.25f), (+0.25f, +0.25f) })
-            k.Beam(new Vector3(4.15f + px * 1.4f, 0, pz * 1.4f), new Vector3(4.15f + px, 1.6f, pz));
+            k.Beam(new Vector3(4.15f + px * 1.4f, 0, pz * 1.4f), new Vector3(4.15f + px, 1.6f, pz), 0.06f);
         k.Box(new Vector3(4.15f, 1.62f, 0), new Vector3(0.6f, 0.05f, 0.6f));
         k.Box(new Vector3(4.42f, 2.00f, 0), new Vector3(0.05f, 0.7f, 0.6f));
 

@@ -76,7 +76,7 @@ public static partial class StructureModels
         foreach (var kv in spots)
         {
             var at = new Vector3(kv.Key.Item1, 0, kv.Key.Item2);
-            float face = kv.Value.YawOf();
+            float face = MathUtil.YawOf(kv.Value);
             Critter(k, at, face, walkCols[i2++ % walkCols.Length]);
         }
         // a couple who wandered in
@@ -120,7 +120,7 @@ public static partial class StructureModels
         // chalkboard note under the board
         k.Set(Mat.Matte, new(0.15f, 0.12f, 0.1f, 1)); k.BoxMinMax(new(-1.3f, 1.0f, -0.61f), new(0.5f, 2.0f, -0.58f));
         k.Set(Mat.Wood, MidWood); k.BoxMinMax(new(-1.4f, 0.95f, -0.62f), new(0.6f, 1.0f, -0.3f));
-        Door(k, new Vector3(1.6f, 0.15f, -0.6f), 0.85f, 2, Vector3.Back, new(0.25f, 0.3f, 0.25f, 1), White, single: false);
+        Door(k, new Vector3(1.6f, 0.15f, -0.6f), 0.85f, 2, Vector3.Back, new(0.25f, 0.3f, 0.25f, 1), White, glass: false);
         // bikes clipped to a rack out the front + cable across
         k.Set(Mat.Metal, new(0.55f, 0.55f, 0.58f, 1));
         // Six rack loops from x -2.3 to 2.3, 0.92 apart, with a cable along the ground through
@@ -135,8 +135,8 @@ public static partial class StructureModels
         for (int i = 0; i < 5; i++)
             Bike(k, new(-2.3f + i * 0.92f + 0.1f, 0, 1.3f), 0.02f * (i - 2), bikeCols[(i + variant) % bikeCols.Length]);
         // signage
-        Board(k, m, new(0f, 2.65f, -0.5f), 0f, 2.6f, 0.36f, White, "{name}", 0.003f, new(0.15f, 0.2f, 0.3f, 1), angled: false);
-        Board(k, m, new(-0.4f, 2.25f, -0.55f), 0f, 1f, 0.3f, new(0.95f, 0.9f, 0.6f, 1), Loc.N("Brakes: optional\n(and free)"), 0.0013f, new(0.1f, 0.1f, 0.1f, 1), angled: false);
+        Board(k, m, new(0f, 2.65f, -0.5f), 0f, 2.6f, 0.36f, White, "{name}", 0.003f, new(0.15f, 0.2f, 0.3f, 1), glow: false);
+        Board(k, m, new(-0.4f, 2.25f, -0.55f), 0f, 1f, 0.3f, new(0.95f, 0.9f, 0.6f, 1), Loc.N("Brakes: optional\n(and free)"), 0.0013f, new(0.1f, 0.1f, 0.1f, 1), glow: false);
         m.Height = 3.6f;
     }
 
@@ -150,7 +150,7 @@ public static partial class StructureModels
         // (variant + 2) % 4 passes Block a value shifted two places from variant, so variant 3
         // gives 1.
         Block(k, -2.7f, -2.6f, 2.2f, 1.3f, 2.8f, (variant + 2) % 4, tiles);
-        Door(k, new Vector3(-1.6f, 0.15f, 1.3f), 0.95f, 2.1f, Vector3.Back, new(0.25f, 0.4f, 0.65f, 1), White, single: true);
+        Door(k, new Vector3(-1.6f, 0.15f, 1.3f), 0.95f, 2.1f, Vector3.Back, new(0.25f, 0.4f, 0.65f, 1), White, glass: true);
         k.Set(Mat.Plaster, White); k.BoxMinMax(new(-0.6f, 0.95f, 0.7f), new(1.9f, 1.75f, 1.25f));
         // porthole doors upfront
         for (int i = 0; i < 3; i++)
@@ -181,8 +181,8 @@ public static partial class StructureModels
         k.Set(Mat.Metal, new(0.6f, 0.6f, 0.62f, 1)); k.Cyl(new(-2, 2.8f, -1.8f), new(-2, 3.4f, -1.8f), 0.09f, 0.09f, 8, true, true);
         // The smoke origin sits 0.1 above the chimney mouth at 3.4.
         m.Smoke = new Vector3(-2, 3.5f, -1.8f);
-        Board(k, m, new(0.6f, 2.45f, 1.35f), 0f, 2.6f, 0.38f, new(0.2f, 0.3f, 0.5f, 1), "{name}", 0.003f, White, angled: false);
-        Board(k, m, new(-1.6f, 2.45f, 1.35f), 0f, 0.8f, 0.36f, White, Loc.N("Lost socks are\nnon-refundable"), 0.0011f, new(0.1f, 0.1f, 0.1f, 1), angled: false);
+        Board(k, m, new(0.6f, 2.45f, 1.35f), 0f, 2.6f, 0.38f, new(0.2f, 0.3f, 0.5f, 1), "{name}", 0.003f, White, glow: false);
+        Board(k, m, new(-1.6f, 2.45f, 1.35f), 0f, 0.8f, 0.36f, White, Loc.N("Lost socks are\nnon-refundable"), 0.0011f, new(0.1f, 0.1f, 0.1f, 1), glow: false);
         m.Lights.Add(new() { Pos = new(0, 2.4f, 1.9f), Color = new(0.9f, 0.95f, 1f, 1f), Range = 7f, Energy = 1.1f }); // clinical strip-light glow through the glass
         m.Height = 3.5f;
     }
@@ -204,9 +204,9 @@ public static partial class StructureModels
         // and 2.45.
         k.Set(Mat.Paint, green); k.BoxMinMax(new(-2.62f, 2.2f, -2.62f), new(2.62f, 2.45f, 1.32f)); // belt
         FlatRoof(k, -2.6f, -2.6f, 2.6f, 1.3f, 2.8f, 0.3f, new(0.85f, 0.85f, 0.83f, 1));
-        Door(k, new Vector3(-1, 0.15f, 1.3f), 1.1f, 2, Vector3.Back, White, green, single: true);
-        Window(k, new Vector3(1.3f, 1.4f, 1.3f), 1.2f, 0.9f, Vector3.Back, green, shade: true, glow: true);
-        Window(k, new Vector3(2.6f, 1.4f, -0.6f), 1.2f, 0.9f, Vector3.Right, green, shade: true, glow: true);
+        Door(k, new Vector3(-1, 0.15f, 1.3f), 1.1f, 2, Vector3.Back, White, green, glass: true);
+        Window(k, new Vector3(1.3f, 1.4f, 1.3f), 1.2f, 0.9f, Vector3.Back, green, sill: true, mullion: true);
+        Window(k, new Vector3(2.6f, 1.4f, -0.6f), 1.2f, 0.9f, Vector3.Right, green, sill: true, mullion: true);
         // huge rooftop cross, facing every way
         k.Set(Mat.Plaster, White); k.Box(new(0, 3.55f, -0.6f), new(1.1f, 1.0f, 1.1f));
         Cross(new(0, 3.55f, -0.03f), 0.85f, Vector3.Back);
@@ -214,8 +214,8 @@ public static partial class StructureModels
         Cross(new(-0.58f, 3.55f, -0.6f), 0.85f, Vector3.Left);
         // outside bench + notice
         Bench(k, new Vector3(1.4f, 0, 2.4f), Mathf.Pi, 1.6f);
-        Board(k, m, new Vector3(-0.3f, 2.33f, 1.35f), 0f, 3.6f, 0.24f, green, "{name}", 0.0024f, White, angled: false);
-        Board(k, m, new Vector3(-1, 1.55f, 1.39f), 0f, 0.6f, 0.32f, White, Loc.N("After-sun: free\nSympathy: limited"), 0.0011f, new(0.1f, 0.1f, 0.1f, 1), angled: false);
+        Board(k, m, new Vector3(-0.3f, 2.33f, 1.35f), 0f, 3.6f, 0.24f, green, "{name}", 0.0024f, White, glow: false);
+        Board(k, m, new Vector3(-1, 1.55f, 1.39f), 0f, 0.6f, 0.32f, White, Loc.N("After-sun: free\nSympathy: limited"), 0.0011f, new(0.1f, 0.1f, 0.1f, 1), glow: false);
         m.Lights.Add(new() { Pos = new(0, 2.6f, 1.9f), Color = new(0.9f, 1f, 0.95f, 1f), Range = 8f, Energy = 1.2f }); // lobby striplight
         // Height 4.2 clears the cube's top at 4.05.
         m.Height = 4.2f;
@@ -231,7 +231,7 @@ public static partial class StructureModels
         {
             var (label, col) = bins[i]; float x = -1.85f + i * 1.85f;
             k.Set(Mat.Plastic, col); k.BoxMinMax(new(x - 0.75f, 0.1f, -1.2f), new(x + 0.75f, 1.45f, 0.4f));
-            k.Lathe(new(x, 1.45f, -0.4f), new Vector2[] { new(0.78f, 0), new(0.55f, 0.25f), new(0f, 0.3f) }, 4, yaw: true); // lid
+            k.Push(new Vector3(x, 1.45f, -0.4f), Mathf.Pi / 4); k.Lathe(Vector3.Zero, new Vector2[] { new(0.78f, 0), new(0.55f, 0.25f), new(0f, 0.3f) }, 4); k.Pop(); // lid, turned square to the bin
             // The slot strip at z 0.41 sits 0.01 in front of the bin face at 0.4, and its label a
             // further 0.01 out; these signs go straight into Signs instead of through Board.
             k.Set(Mat.Matte, new(0.05f, 0.05f, 0.05f, 1)); k.Box(new(x, 1.15f, 0.41f), new(0.6f, 0.12f, 0.02f));
@@ -256,9 +256,9 @@ public static partial class StructureModels
         // squat kiosk with a neon-lit roof overhang
         k.Set(Mat.Wood, new(0.25f, 0.32f, 0.42f, 1)); k.BoxMinMax(new(-0.7f, 0.1f, -0.9f), new(0.7f, 2.3f, 0.5f));
         k.GableRoof(new Vector3(0f, 0.1f, -0.2f), 1.4f, 1.4f, 2.2f, 2.75f, 0.2f, Mat.Roof, new(0.18f, 0.2f, 0.22f, 1), Mat.Wood, new(0.25f, 0.32f, 0.42f, 1), 0.12f);
-        Window(k, new Vector3(0f, 1.55f, 0.5f), 0.9f, 0.6f, Vector3.Back, White, shade: true, glow: false);
-        Window(k, new Vector3(0.7f, 1.55f, -0.2f), 0.7f, 0.6f, Vector3.Right, White, shade: true, glow: false);
-        Window(k, new Vector3(-0.7f, 1.55f, -0.2f), 0.7f, 0.6f, Vector3.Left, White, shade: true, glow: false);
+        Window(k, new Vector3(0f, 1.55f, 0.5f), 0.9f, 0.6f, Vector3.Back, White, sill: true, mullion: false);
+        Window(k, new Vector3(0.7f, 1.55f, -0.2f), 0.7f, 0.6f, Vector3.Right, White, sill: true, mullion: false);
+        Window(k, new Vector3(-0.7f, 1.55f, -0.2f), 0.7f, 0.6f, Vector3.Left, White, sill: true, mullion: false);
         // The lamp post runs from 2.75 to 2.95 and the sphere, centred at 3.05 with radius 0.13,
         // tops out at 3.18, under the Height of 3.2.
         k.Set(Mat.Metal, Anthracite); k.Cyl(new(0f, 2.75f, -0.2f), new(0f, 2.95f, -0.2f), 0.04f, 0.04f, 6, true, true);
@@ -268,8 +268,8 @@ public static partial class StructureModels
         // Turns the chair 0.4 of a full turn, about 144 degrees.
         Chair(k, new Vector3(0.55f, 0, 1.05f), Mathf.Tau * 0.4f, new(0.3f, 0.3f, 0.32f, 1));
         k.Set(Mat.Metal, new(0.6f, 0.2f, 0.15f, 1)); k.Cyl(new(-0.3f, 0, 1.1f), new(-0.3f, 0.32f, 1.1f), 0.05f, 0.05f, 8, true, true);
-        Board(k, m, new Vector3(0f, 2.15f, 0.52f), 0f, 1.2f, 0.22f, new(0.1f, 0.12f, 0.18f, 1), Loc.N("SHHH."), 0.003f, new(1f, 0.85f, 0.4f, 1), angled: true);
-        Board(k, m, new Vector3(0f, 0.75f, 0.52f), 0f, 1f, 0.42f, White, Loc.N("Quiet hours 22-07.\nI WILL whisper at you."), 0.0011f, new(0.1f, 0.1f, 0.1f, 1), angled: false);
+        Board(k, m, new Vector3(0f, 2.15f, 0.52f), 0f, 1.2f, 0.22f, new(0.1f, 0.12f, 0.18f, 1), Loc.N("SHHH."), 0.003f, new(1f, 0.85f, 0.4f, 1), glow: true);
+        Board(k, m, new Vector3(0f, 0.75f, 0.52f), 0f, 1f, 0.42f, White, Loc.N("Quiet hours 22-07.\nI WILL whisper at you."), 0.0011f, new(0.1f, 0.1f, 0.1f, 1), glow: false);
         m.Lights.Add(new() { Pos = new(0, 3f, 0.3f), Color = new(1f, 0.75f, 0.4f, 1), Range = 10f, Energy = 1.4f }); // the neon that half the camp sleeps under
         m.Height = 3.2f;
     }
@@ -302,7 +302,7 @@ public static partial class StructureModels
         }
         k.Set(Mat.Plastic, new(0.85f, 0.85f, 0.82f, 1)); k.Box(new(2.6f, 0.45f, 2.6f), new(0.4f, 0.6f, 0.25f));
         k.Set(Mat.Light, new(0.3f, 1f, 0.4f, 0.9f)); k.Box(new(2.6f, 0.62f, 2.73f), new(0.06f, 0.06f, 0.01f));
-        Board(k, m, new(2.6f, 0.38f, 2.74f), 0f, 0.3f, 0.16f, new(0.85f, 0.85f, 0.82f, 1), Loc.N("sun in\nmoney out"), 0.0006f, new(0.1f, 0.1f, 0.1f, 1), angled: false);
+        Board(k, m, new(2.6f, 0.38f, 2.74f), 0f, 0.3f, 0.16f, new(0.85f, 0.85f, 0.82f, 1), Loc.N("sun in\nmoney out"), 0.0006f, new(0.1f, 0.1f, 0.1f, 1), glow: false);
         m.Height = 2f;
     }
 }

@@ -141,7 +141,7 @@ public static partial class StructureModels
             float hi = conc ? -0.32f : 0.35f;
             // Covered walls stop at the ceiling height of -0.32; open walls rise to 0.35, above
             // ground, to form a parapet.
-            k.Set(conc ? Mat.White : Plaster, conc ? concrete : plaster);
+            k.Set(conc ? Matte : Plaster, conc ? concrete : plaster);
             // Each wall's normal points into the path, Right for the left wall and Left for the
             // right.
             k.QuadO(new(-1.25f, fa, a), new(-1.25f, fb, b), new(-1.25f, hi, b), new(-1.25f, hi, a), Vector3.Right);

@@ -282,7 +282,7 @@ public static partial class StructureModels
         // tall, and accepts its ends in either order. For example, (-5.75, -5.75) to (5.75, -5.75)
         // becomes x -6.13 to 6.13 and z -6.13 to -5.37.
         void Wall(float ax, float az, float bx, float bz)
-        { var mn = new Vector3(Mathf.Min(ax, bx) - 0.38f, 0, Mathf.Min(az, bz) - 0.38f); var mx = new Vector3(Mathf.Max(ax, bx) + 0.38f, 2.0f, Mathf.Max(az, bz) + 0.38f); LeafBox(k, r, mn, mx, Shade(leaf, r), 4.5f); }
+        { var mn = new Vector3(Mathf.Min(ax, bx) - 0.38f, 0, Mathf.Min(az, bz) - 0.38f); var mx = new Vector3(Mathf.Max(ax, bx) + 0.38f, 2.0f, Mathf.Max(az, bz) + 0.38f); LeafBox(k, r, mn, mx, Shade(leaf, r, 0.1f), 4.5f); }
         Wall(-5.75f, -5.75f, 5.75f, -5.75f); Wall(-5.75f, -5.75f, -5.75f, 5.75f); Wall(5.75f, -5.75f, 5.75f, 5.75f);
         // The front wall is split at x ±1.2, leaving the entrance between the gate posts at ±1.15.
         Wall(-5.75f, 5.75f, -1.2f, 5.75f); Wall(1.2f, 5.75f, 5.75f, 5.75f);

@@ -133,7 +133,7 @@ public static partial class StructureModels
         // Angles step by a sixth of a turn, placing the spheres evenly around the bottom of the
         // sheet.
         for (int i = 0; i < 6; i++) { float a = i / 6f * Mathf.Tau; k.Sphere(hc + new Vector3(MathF.Sin(a) * .5f, .15f, MathF.Cos(a) * .5f), new(.14f, .12f, .14f), 6, 4); }
-        k.Set(Mat.Matte, new(.05f, .05f, .05f)); k.Sphere(hc + new(-.1f, 1.5f, .3f), new(.05f, .08f, .03f), 6, 4); k.Sphere(hc + new(.12f, 1.5f, .29f), new(.05f, .08f, .03f), 6, 4); k.Sphere(hc + new(.01f, 1.28f, .34f), new(.06f, .09f, .03f), 6, 4); // two eyes + mouth
+        k.Set(Mat.Matte, new(.05f, .05f, .05f)); k.Sphere(hc + new Vector3(-.1f, 1.5f, .3f), new(.05f, .08f, .03f), 6, 4); k.Sphere(hc + new Vector3(.12f, 1.5f, .29f), new(.05f, .08f, .03f), 6, 4); k.Sphere(hc + new Vector3(.01f, 1.28f, .34f), new(.06f, .09f, .03f), 6, 4); // two eyes + mouth
         // dead tree with a hanging bucket
         k.Set(Mat.Bark, new(.22f, .2f, .19f));
         Vector3 tr = new(-2.2f, 0, -2.0f);

@@ -541,7 +541,7 @@ public sealed partial class TerrainView : Node3D
             _buyable[i] = _w.Parcel[i] == ParcelState.ForSale
                 ? (byte)(_w.ParcelReachable(i) ? 255 : 110) : (byte)0;
 
-        // Channels per extended cell: R wear (0..1 → 0..255), G deck, B unassigned parcel, A
+        // Channels per extended cell: R wear (0..1 → 0..255), G deck, B owned parcel, A
         // buyable mask; margin cells stay all zero.
         for (int ez = 0; ez < _eh; ez++)
             for (int ex = 0; ex < _ew; ex++)
@@ -565,12 +565,12 @@ public sealed partial class TerrainView : Node3D
                     if (s != null && s.Def.Category != "Scenery" && s.Def.Category != "Pitches")
                     {
                         var (lx, lz) = LocalCell(s, mx, mz);
-                        if (s.Def.IsSolid(lx, lz) || s.Def.Ground != GroundStyle.None) deck = 255;
+                        if (s.Def.IsSolid(lx, lz) || s.Def.Ground != GroundStyle.Grass) deck = 255;
                     }
                 }
                 _d[o + 1] = deck;
                 int pi = _w.ParcelOf(mx, mz);
-                _d[o + 2] = (byte)(pi >= 0 && _w.Parcel[pi] == ParcelState.Unassigned ? 255 : 0);
+                _d[o + 2] = (byte)(pi >= 0 && _w.Parcel[pi] == ParcelState.Owned ? 255 : 0);
                 _d[o + 3] = pi >= 0 ? _buyable[pi] : (byte)0;
             }
     }
@@ -799,4 +799,57 @@ public sealed partial class TerrainView : Node3D
 
     // holes cut into the ground under structures; at most MaxHoles, the first ones win.
     private const int MaxHoles = 48;
+
+    /// <summary>
+    /// Sends the ground and water shaders the same world rectangles (x0, z0, x1, z1) to discard:
+    /// each pool and water-slide basin, and each underpass's two open ramps (|z| from 6 to 15 m
+    /// along its length; the covered middle keeps its ground). A rotated rectangle is cut by its
+    /// bounding box.
+    /// </summary>
+    private void UpdateHoles()
+    {
+        var rects = new List<Rect2>();
+        foreach (var s in _w.Structures)
+        {
+            switch (s.Def.Kind)
+            {
+                case BuildKind.Pool: rects.Add(PoolBasin); break;
+                case BuildKind.WaterSlide: rects.Add(StructureModels.SlideBasin); break;
+                case BuildKind.Underpass:
+                    rects.Add(new Rect2(-1.25f, -15f, 2.5f, 9f));
+                    rects.Add(new Rect2(-1.25f, 6f, 2.5f, 9f));
+                    break;
+                default: continue;
+            }
+            // The rectangles just added are still local to s; turn them into world boxes.
+            for (int i = rects.Count - (s.Def.Kind == BuildKind.Underpass ? 2 : 1); i < rects.Count; i++)
+                rects[i] = HoleToWorld(rects[i], s.Center, s.Yaw);
+        }
+        int n = Math.Min(rects.Count, MaxHoles);
+        var packed = new Vector4[MaxHoles];
+        for (int i = 0; i < n; i++)
+            packed[i] = new Vector4(rects[i].Position.X, rects[i].Position.Y, rects[i].End.X, rects[i].End.Y);
+        foreach (var m in new[] { _groundMat, _waterMat })
+        {
+            if (m == null) continue;
+            m.SetShaderParameter("holes", packed);
+            m.SetShaderParameter("hole_count", n);
+        }
+    }
+
+    /// <summary>
+    /// Bounding box in world x/z of a local x/z rectangle turned by yaw about centre; at yaw 0 it
+    /// is only moved, so (-1, -2, 2, 4) about (10, 0, 20) becomes (9, 18, 2, 4).
+    /// </summary>
+    public static Rect2 HoleToWorld(Rect2 local, Vector3 centre, float yaw)
+    {
+        float minX = float.MaxValue, minZ = float.MaxValue, maxX = float.MinValue, maxZ = float.MinValue;
+        foreach (var c in new[] { local.Position, new Vector2(local.End.X, local.Position.Y), local.End, new Vector2(local.Position.X, local.End.Y) })
+        {
+            var w = Structure.RotY(new Vector3(c.X, 0, c.Y), yaw) + centre;
+            minX = Math.Min(minX, w.X); maxX = Math.Max(maxX, w.X);
+            minZ = Math.Min(minZ, w.Z); maxZ = Math.Max(maxZ, w.Z);
+        }
+        return new Rect2(minX, minZ, maxX - minX, maxZ - minZ);
+    }
 }

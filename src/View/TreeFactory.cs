@@ -105,7 +105,7 @@ public static class TreeFactory
         // while their normals differ.
         var tt = tint; tt.A = Ao(c); // store per-card AO in alpha -> interpolated across
         kit.Col = tt;
-        kit.QuadS(a, b, d2, d, N(a), N(b), N(d2), N(d), uv00: new Vector2(0, 1), uv11: new Vector2(1, 0));
+        kit.QuadS(a, b, d2, d, N(a), N(b), N(d2), N(d), uv0: new Vector2(0, 1), uv1: new Vector2(1, 0));
     }
 
     /// <summary>
@@ -284,14 +284,14 @@ public static class TreeFactory
                 // All four corners share one normal, tilted outward and up, so each quad lights
                 // flat.
                 var n = (radial * 0.6f + Vector3.Up * 0.8f).Normalized();
-                kit.QuadS(p0, p1, p2, p3, n, n, n, n, uv00: new Vector2(0.15f, 0.1f), uv11: new Vector2(0.85f, 0.95f));
+                kit.QuadS(p0, p1, p2, p3, n, n, n, n, uv0: new Vector2(0.15f, 0.1f), uv1: new Vector2(0.85f, 0.95f));
                 // extra steeper card over each quad (a little lushness / pyramid read)
                 var inI = new Vector3(0f, y + 0.55f, 0f) + radial * 0.1f;
                 var outI = new Vector3(0f, y - tierR * 0.15f, 0f) + radial * tierR * 0.7f;
                 var pn = (radial * 0.8f + Vector3.Up * 0.5f).Normalized();
                 kit.QuadS(inI - tangent * width * 0.3f, inI + tangent * width * 0.3f,
                           outI + tangent * width * 0.35f, outI - tangent * width * 0.35f,
-                          pn, pn, pn, pn, uv00: new Vector2(0.1f, 0.1f), uv11: new Vector2(0.9f, 0.9f));
+                          pn, pn, pn, pn, uv0: new Vector2(0.1f, 0.1f), uv1: new Vector2(0.9f, 0.9f));
             }
         }
         // small top cross-card so the crown doesn't close on a flat disk
@@ -306,7 +306,7 @@ public static class TreeFactory
             float a = i * Mathf.Pi / 3f;
             var d = new Vector3(Mathf.Cos(a), 0f, Mathf.Sin(a)) * 0.45f;
             kit.QuadS(pip - d - new Vector3(0, 1.2f, 0), pip + d - new Vector3(0, 1.2f, 0), pip + d * 0.2f, pip - d * 0.2f,
-                      topN, topN, topN, topN, uv00: new Vector2(0.2f, 1f), uv11: new Vector2(0.8f, 0f));
+                      topN, topN, topN, topN, uv0: new Vector2(0.2f, 1f), uv1: new Vector2(0.8f, 0f));
         }
     }
 }

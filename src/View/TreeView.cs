@@ -12,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using CampingManager.Core;
 using CampingManager.Sim;
+using Noise = CampingManager.Core.Noise;
 
 namespace CampingManager.View;
 
@@ -167,8 +168,7 @@ public sealed partial class TreeView : Node3D
                 int idx = _w.Idx(ix, iz);
                 // keep the backdrop clear beside built-up edge cells.
                 var rt = _w.Ter[idx];
-                if (rt == Terrain.BleachersSand || rt == Terrain.BleachersInterior || rt == Terrain.CourtPlaza
-                    || rt == Terrain.BuildingExterior || rt == Terrain.CampusGroundYard || rt == Terrain.OutdoorBasketballCourtFloor || rt == Terrain.OutdoorBasketballCourtLines) continue;
+                if (rt is Terrain.PublicRoad or Terrain.Verge or Terrain.Track or Terrain.FestivalGround) continue;
                 var pos = new Vector3((x + 0.2f + Noise.Hash(x, z, 62) * 0.6f) * 3f, 0f,
                                        (z + 0.2f + Noise.Hash(x, z, 63) * 0.6f) * 3f);
                 if (Mathf.Abs(pos.Z - southRow) < BackdropAvoidNear) continue;

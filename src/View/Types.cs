@@ -26,8 +26,8 @@ public struct SignSpot { public Vector3 Pos; public float Yaw; public string Tex
 public enum Tool { Select, Build, Bulldoze, Land }
 
 /// <summary>
-/// Starting at 1 leaves 0, the default, matching no tree.
+/// None is 0, the default, matching no tree; the kinds start at 1.
 /// </summary>
-public enum TreeKind { Oak = 1, Pine, Birch }
+public enum TreeKind { None, Oak, Pine, Birch }
 
 public struct Who { public bool Child; public bool Old; public bool Talking; public CampingManager.Sim.Carry Carry; }

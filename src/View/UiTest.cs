@@ -147,7 +147,7 @@ public partial class UiTest : Node
                 $"{strips.Count} of {hedges - 1} marked");
             // A right click on the map drops the tool, and the marks are expected to go with it.
             await ClickWorld(w.CellCenter(pcx, pcz), MouseButton.Right);
-            Check("right click cancels tool", _g.Tool == Tool.None && strips.Count == 0,
+            Check("right click cancels tool", _g.Tool == Tool.Select && strips.Count == 0,
                 $"{_g.Tool}, {strips.Count} marked");
 
             // Inspector: click reception
@@ -388,7 +388,7 @@ public partial class UiTest : Node
             await Type("Bob 2");
             // Key 1 is a speed hotkey, so a digit leaking past the box would show as a change of
             // speed or tool.
-            Check("typing stays in the name box", name?.Text == "Bob 2" && _g.Tool == Tool.None && _g.Speed == speedBefore,
+            Check("typing stays in the name box", name?.Text == "Bob 2" && _g.Tool == Tool.Select && _g.Speed == speedBefore,
                 $"'{name?.Text}' tool={_g.Tool} speed={_g.Speed}");
             await Click(FindButton("Save"));
             Check("save written", SaveGame.Exists("Bob 2") && FindLabel("Saved as \"Bob 2\".") != null,

@@ -646,9 +646,9 @@ public static class VehicleModels
             kit.Box(new Vector3(-rx, rl + 0.06f, -0.2f), new Vector3(0.05f, 0.05f, s.L * 0.45f), false);
         }
         // roof box
-        if (style == 3 && (kind is VehicleKind.Sedan or VehicleKind.Hatchback or VehicleKind.Estate or VehicleKind.Banger))
+        if (style == 3 && (kind is VehicleKind.Hatchback or VehicleKind.Estate or VehicleKind.Banger))
         {
-            // The roof box goes only on style 3 of Sedan, Hatchback, Estate and Banger. Hatchbacks
+            // The roof box goes only on style 3 of Hatchback, Estate and Banger. Hatchbacks
             // and estates of that style also have rails, and the box centre sits 0.22 m above the
             // roof.
             kit.Set(Mat.Plastic, new Color(0.12f, 0.12f, 0.14f, 1f));

@@ -187,7 +187,7 @@ public sealed class VehicleView
         }
         // A parked, unhitched caravan or motor home shows the awning its owner bought.
         bool awning = v.Owner != null && v.Owner.Awning && v.State == VState.Parked
-            && !v.Hitched && v.Kind is VehicleKind.Caravan or VehicleKind.MotorHome;
+            && !v.Hitched && v.Kind is VehicleKind.Caravan or VehicleKind.Motorhome;
         // The awning node is made on first need and afterwards only shown or hidden, so hitching
         // up hides it without rebuilding.
         if (awning && _awning == null)

@@ -1,2 +1,0 @@
-namespace CampingManager;
-public enum VolumeKind { Master, Interface, Ambience } public enum DisplayMode { Windowed, Borderless, Fullscreen } public enum AdChoice { NotAsked, Unasked, Real, MadeUp }
