@@ -11,7 +11,10 @@ namespace CampingManager.Ads;
 /// never shown.
 public sealed class Ad
 {
-    public ImageTexture Picture;
+    /// The picture, decoded from the fetched bytes the first time it is drawn.
+    public ImageTexture Picture => _picture ??= AdClient.Decode(Bytes);
+    internal byte[] Bytes;
+    ImageTexture _picture;
     public Vector2 Size;
     public string Label;
     public string Alt;

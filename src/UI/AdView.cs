@@ -61,7 +61,7 @@ public sealed partial class AdView : Control
         _picture.Pressed += _slot.Open;
         AddChild(_picture);
 
-        _label = Ui.Button("", _slot.OpenInfo, tip: Loc.T("About this ad"));
+        _label = Ui.Button("", _slot.OpenInfo, tooltip: Loc.T("About this ad"));
         // Dark ink on a white box, in every button state.
         foreach (string k in new[] { "normal", "hover", "pressed", "disabled" })
         {

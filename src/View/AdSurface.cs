@@ -352,6 +352,14 @@ public sealed partial class AdSurface : Node3D
         return n < 3 ? 0f : Area(kept[..n]);
     }
 
+    /// The area of a polygon whose points go round its rim in either direction.
+    private static float Area(ReadOnlySpan<Vector2> points)
+    {
+        float twice = 0f;
+        for (int i = 0; i < points.Length; i++) twice += points[i].Cross(points[(i + 1) % points.Length]);
+        return MathF.Abs(twice) * 0.5f;
+    }
+
     /// <summary>
     /// In order around the rim, so consecutive corners form the quad's edges for Area and clipping.
     /// </summary>
