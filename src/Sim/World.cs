@@ -108,9 +108,9 @@ public sealed partial class World
     /// drawing vehicle; caravans are attached separately as trailers.
     /// </summary>
     private static readonly VehicleKind[] NotCars = { VehicleKind.Caravan, VehicleKind.Motorhome, VehicleKind.Bus };
-    private static readonly Color[] TentColors;
-    private static readonly Color[] CaravanColors;
-    private static readonly Color[] CaravanStripes;
+    private static readonly Color[] TentColors = { new("3F7F4F"), new("D9822B"), new("2F6DA8"), new("C23B3B"), new("E3C449"), new("7A5BA6"), new("4BA3A0") };
+    private static readonly Color[] CaravanColors = { new("F2EFE6"), new("E8E1CF"), new("DCE3E8"), new("F0E6D0"), new("E9EDF0") };
+    private static readonly Color[] CaravanStripes = { new("2F6DA8"), new("B33A3A"), new("6B8E3A"), new("8A6A3C"), new("3A3A3A") };
     /// <summary>
     /// One weight per hour of the day, 24 in all, summing to 83.35. ScheduleArrivals uses
     /// weight/ProfileSum as that hour's share of the day's expected parties, so 20 expected parties
@@ -154,21 +154,21 @@ public sealed partial class World
     /// </summary>
     private static readonly string[] BadBands = { "Brother and Brother", "EMO-LO-FAMILY", "The Knitting Circle", "Anti-Social Anarchists", "Wanky Wankalot" };
     private static readonly string[] GoodBands = { "Yellow from Pants", "Drunken Floaters", "Sonny Jim and the Youth", "Everyone Lies to Me", "Queer as Folk" };
-    private static readonly string[] Resignations;
+    private static readonly string[] Resignations = { "Too many geese.", "I have seen things in the toilet block that I cannot unsee.", "Going back to accountancy.", "The pay is bad and the tent pegs are worse.", "Gone fishing. For good." };
     public int Advertising;
 
-    private static readonly string[] AerobicsShouts;
-    private static readonly string[] MachineHiccups;
-    private static readonly string[] LandingNotes;
+    private static readonly string[] AerobicsShouts = { "And stretch!", "Knees up!", "Feel the burn!", "Two more!", "Lovely, everyone!" };
+    private static readonly string[] MachineHiccups = { "It rained frogs for a minute.", "A small cloud followed the manager around.", "It snowed on one tent only.", "The sky went a funny colour." };
+    private static readonly string[] LandingNotes = { "Nice landing.", "Mind the ducks.", "Only slightly singed the grass.", "Smooth as butter." };
     public const float TeleportMinTrip = 75f;
     public int TeleportsTotal;
-    private static readonly string[] Eurekas;
-    private static readonly string[] BoffinBangs;
+    private static readonly string[] Eurekas = { "The boffins have done it!", "Science wins again!", "Nobody was hurt this time!", "After many cups of tea," };
+    private static readonly string[] BoffinBangs = { "The boffins have lost their eyebrows.", "Nobody is sure what it was meant to do.", "The smoke smells of toast." };
     public const float HoneyBase = 45f;
     public const float HoneyPerFlower = 5f;
     public const float HoneyRange = 25f;
     public const int HoneyFlowers = 12;
-    private static readonly string[] BeeNews;
+    private static readonly string[] BeeNews = { "The bees are busy.", "A bee was seen wearing a tiny hat.", "The queen bee approves of the flowers." };
     public const float LaneOffset = 0.75f;
     public const float CampSpeed = 5.2f;
     public const float RoadSpeed = 12f;
@@ -772,7 +772,7 @@ public sealed partial class World
     private int _ambientCount;
 
     private static readonly VehicleKind[] TrafficKinds = new[] { VehicleKind.Hatchback, VehicleKind.Estate, VehicleKind.Van, VehicleKind.Pickup, VehicleKind.Banger, VehicleKind.Sports, VehicleKind.Bus };
-    private static readonly Color[] Paints;
+    private static readonly Color[] Paints = { new("C23B3B"), new("2F6DA8"), new("E8E8E8"), new("2B2B2B"), new("8C9198"), new("3F7F4F"), new("E3C449"), new("6E4B2A") };
 
     // stats of the week just ended, for the rundown board
     public const int SeasonLength = 7;
