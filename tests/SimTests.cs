@@ -1,7 +1,8 @@
 /*
  * Tests of the simulation as Main's game and SimTest run it: a built camp runs a day with its
  * offers answered, guests arrive and nothing in their behaviour throws; and the money rules the
- * camp rests on (loans capped, repaying limited by debt and cash, nothing booked for no amount).
+ * camp rests on (loans capped, repaying limited by debt and cash, nothing booked for no amount),
+ * walking paths, and the research queue with its prerequisites.
  */
 using CampingManager.Sim;
 using Xunit;
@@ -45,5 +46,39 @@ public sealed class SimTests
         eco.Earn(-5, "Pitches");
         eco.Spend(0, "Wages");
         Assert.Equal((income, 0f), (eco.TotalIncome, eco.Money));
+    }
+
+    [Fact]
+    public void AWalkGoesCellByCellOverWalkableGround()
+    {
+        var w = new World(Maps.All[0], 7);
+        AutoBuilder.Build(w, 1);
+        int from = w.Paths.NearestWalkable(w.W * (w.H / 2) + w.W / 4), to = w.Paths.NearestWalkable(w.W * (w.H / 2) + 3 * w.W / 4);
+        var path = new List<int>();
+        Assert.True(w.Paths.Walk(from, to, path));
+        Assert.Equal(to, path[^1]);
+        for (int i = 1; i < path.Count; i++)
+        {
+            Assert.True(w.Paths.Walkable(path[i]));
+            Assert.True(Math.Abs(path[i] % w.W - path[i - 1] % w.W) <= 1 && Math.Abs(path[i] / w.W - path[i - 1] / w.W) <= 1);
+        }
+    }
+
+    [Fact]
+    public void ResearchQueuesPrerequisitesFirstAndDropsDependantsWithThem()
+    {
+        var w = new World(Maps.All[0], 1);
+        ScienceDef deep = Sciences.All.First(d => d.Requires.Any(r => Sciences.Get(r).Requires.Length > 0));
+        w.Research.Enqueue(deep.Id);
+        Assert.Equal(deep.Id, w.Research.Queue[^1]);
+        foreach (ScienceId r in deep.Requires) Assert.True(w.Research.Queue.IndexOf(r) < w.Research.Queue.Count - 1);
+
+        ScienceDef other = Sciences.All.First(d => d.Requires.Length == 0 && !w.Research.Queue.Contains(d.Id));
+        w.Research.Progress = 5;
+        w.QueueScience(other.Id, front: true);
+        Assert.Equal((other.Id, 0f), (w.Research.Current!.Value, w.Research.Progress));
+
+        w.Research.Dequeue(deep.Requires[0]);
+        Assert.DoesNotContain(deep.Id, w.Research.Queue);
     }
 }
