@@ -17,7 +17,7 @@ public sealed class AdTests : IDisposable
 
     sealed record Call(string Method, string Path, string Query, string Agent);
 
-    readonly HttpListener _server = new();
+    readonly HttpListener _server;
     readonly List<Call> _calls = [];
     readonly string _url;
     volatile Mood _mood;
