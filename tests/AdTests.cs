@@ -94,6 +94,8 @@ public sealed class AdTests : IDisposable
         Call ask = Assert.Single(Calls("/serve/app/"));
         Assert.Equal(("GET", "/serve/app/0042", "?lang=en&section=roadside"), (ask.Method, ask.Path, ask.Query));
         Assert.Equal(AdClient.UserAgent, ask.Agent);
+        Assert.StartsWith("TentTycoon/", ask.Agent);
+        Assert.EndsWith(")", ask.Agent);
         Assert.Equal(("Anzeige", "A test banner", 970f, 1.5f), (slot.Ad!.Label, slot.Ad.Alt, slot.Ad.Size.X, slot.Ad.ViewableSeconds));
 
         // Asked once in this era, and a second sign with the same picture does not fetch it again.

@@ -51,7 +51,7 @@ public sealed class AdClient
 
     /// <summary>The game, its version and the kind of system, and nothing about the player.</summary>
     public static readonly string UserAgent =
-        $"CampingManager/{typeof(AdClient).Assembly.GetName().Version?.ToString(3)} ({RuntimeInformation.OSDescription}; {RuntimeInformation.OSArchitecture})";
+        $"TentTycoon/{typeof(AdClient).Assembly.GetName().Version?.ToString(3)} ({RuntimeInformation.OSDescription}; {RuntimeInformation.OSArchitecture})";
 
     private static readonly Stopwatch Clock = Stopwatch.StartNew();
 
