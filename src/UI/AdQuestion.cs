@@ -68,7 +68,7 @@ public static class AdQuestion
             var bullet = Ui.Label("•", 14, Ui.InkSoft, false, false);
             bullet.SizeFlagsVertical = Control.SizeFlags.ShrinkBegin;
             row.AddChild(bullet);
-            row.AddChild(Ui.Label(Loc.F(text, "Robin Hale"), 14, Ui.InkSoft, false, true));
+            row.AddChild(Ui.Label(Loc.F(text, Licences.Publisher), 14, Ui.InkSoft, false, true));
             box.AddChild(row);
         }
         box.AddChild(Ui.Label(Loc.T("You can change your mind at any time, in the menu or on the title screen."), 14, Ui.Ink, false, true));

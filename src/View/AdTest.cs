@@ -178,7 +178,7 @@ public partial class AdTest : Node
             && !Find<Button>(_g.Ui, b => b.Text == "Real ads").ButtonPressed,
             $"choice {Settings.Ads}");
         Check("the question says who is asking",
-            Find<Label>(_g.Ui, l => l.Text.Contains("run by the game's developer, RenleTra.")) != null,
+            Find<Label>(_g.Ui, l => l.Text.Contains($"run by the game's developer, {Licences.Publisher}.")) != null,
             "name shown");
 
         // The tick is asked for: yes with it is what agrees, yes without it is turned away.
