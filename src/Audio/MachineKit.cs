@@ -465,7 +465,7 @@ internal static class MachineKit
                 // A pulse at 0.3 for 70 % of the period and -0.7 for 30 %, which averages to zero
                 // (0.3 x 0.7 = 0.7 x 0.3). The step up at phase 0 and the step down at 0.7 each
                 // get a PolyBLEP correction.
-                float v = (ph < 0.7f ? 0.3f : -0.7f) + Blep(ph, T) - Blep((ph - 0.7f + 1f) % 1f, T);
+                float v = (ph < 0.7f ? 0.3f : -0.7f) + 0.5f * (Blep(ph, T) - Blep((ph - 0.7f + 1f) % 1f, T));
                 tmp[i] += e * v;
                 // A change in the integer part of p marks the start of a new period, so one pop is
                 // added per cycle.
