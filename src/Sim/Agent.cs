@@ -162,6 +162,7 @@ public abstract class Agent
     {
         if (Behavior == null) return false; // interrupted while waiting – the result is moot
         bool more;
+        var started = Behavior;
         try
         {
             // MoveNext runs the behaviour's own code up to its next yield, and that code may call
@@ -175,7 +176,7 @@ public abstract class Agent
             GD.PushError($"Behaviour of agent {Id} failed: {ex}");
             more = false;
         }
-        if (Behavior == null) return false; // the behaviour interrupted itself – don't touch the new one
+        if (Behavior != started) return false; // the behaviour interrupted itself – don't touch the new one
         if (!more)
         {
             var old = Behavior;
