@@ -356,7 +356,7 @@ public static class GuestAI
         // guest got inside.
         foreach (var s in UseBuilding(g, loo, g.W.Rng.Range(5, 9), true, Loc.N("Using {0}"), served)) yield return s;
         if (g.Party == null) yield break;   // left for good during the wait
-        if (loo.Removed) yield break;
+        if (!served.Ok || loo.Removed) yield break;
         // Pay-per-flush and luxury-roll effects apply only to guests who were served.
         if (served.Ok) ToiletRules(g, loo);
         g.SetNeed(Need.Bladder, 100);
@@ -455,8 +455,9 @@ public static class GuestAI
             var loo = Best(g, Service.Toilet);
             if (loo != null)
             {
-                foreach (var s in UseBuilding(g, loo, 6, true, Loc.N("Washing in the sink at {0}"))) yield return s;
-                g.AddNeed(Need.Hygiene, 30);
+                var washed = new Served();
+                foreach (var s in UseBuilding(g, loo, 6, true, Loc.N("Washing in the sink at {0}"), washed)) yield return s;
+                if (washed.Ok) g.AddNeed(Need.Hygiene, 30);
             }
             else if (g.GetNeed(Need.Hygiene) < 20) g.Think(ThoughtKind.Smelly, null, 400);
             yield break;
@@ -466,8 +467,9 @@ public static class GuestAI
         // hunger below 15.
         if (!g.PriceAcceptable(sh, out price, g.GetNeed(Need.Hygiene) < 20)) yield break;
         // The price is fixed before queueing and charged only after the shower.
-        foreach (var s in UseBuilding(g, sh, w.Rng.Range(9, 15), true, Loc.N("Showering at {0}"))) yield return s;
-        if (sh.Removed) yield break;   // demolished mid-shower — no takings
+        var served = new Served();
+        foreach (var s in UseBuilding(g, sh, w.Rng.Range(9, 15), true, Loc.N("Showering at {0}"), served)) yield return s;
+        if (!served.Ok || sh.Removed) yield break;   // demolished mid-shower — no takings
         g.Pay(sh, price, Loc.N("Showers"));
         g.SetNeed(Need.Hygiene, 100);
         // A shower soothes 0.05 of sunburn, not below zero.
@@ -531,8 +533,9 @@ public static class GuestAI
             yield break;
         }
         // Four visible units at the counter; the food itself is eaten afterwards in EatSomewhere.
-        foreach (var x in UseBuilding(g, s, 4f, false, Loc.N("Ordering at {0}"))) yield return x;
-        if (s.Removed) yield break;   // the shop went while you waited for your chips
+        var served = new Served();
+        foreach (var x in UseBuilding(g, s, 4f, false, Loc.N("Ordering at {0}"), served)) yield return x;
+        if (!served.Ok || s.Removed) yield break;   // the shop went while you waited for your chips
         g.Pay(s, price, Loc.N("Snack bar"));
         // Snack bar food restores 68 hunger × FoodMul and 15 thirst.
         g.AddNeed(Need.Hunger, 68 * w.FoodMul);
@@ -589,8 +592,9 @@ public static class GuestAI
         float price;
         // A refused price ends the trip before queueing.
         if (!g.PriceAcceptable(s, out price)) yield break;
-        foreach (var x in UseBuilding(g, s, 6f, true, Loc.N("Shopping at {0}"))) yield return x;
-        if (s.Removed) yield break;   // nothing sold, nothing rung up
+        var served = new Served();
+        foreach (var x in UseBuilding(g, s, 6f, true, Loc.N("Shopping at {0}"), served)) yield return x;
+        if (!served.Ok || s.Removed) yield break;   // nothing sold, nothing rung up
         g.Pay(s, price, Loc.N("Mini-market"));
         // One trip stocks two meals per member: a party of 4 gains 8 meals.
         g.Party.Meals += g.Party.Members.Count * 2;
@@ -681,8 +685,9 @@ public static class GuestAI
             // A drink costs half the snack price rounded to the nearest 0.5: a price of 5 gives
             // 2.5, a price of 3.4 gives round(3.4) / 2 = 1.5.
             price = MathF.Round(price * 0.5f * 2) / 2;
-            foreach (var s in UseBuilding(g, snack, 3f, false, Loc.N("Buying a drink at {0}"))) yield return s;
-            if (snack.Removed) yield break;
+            var served = new Served();
+            foreach (var s in UseBuilding(g, snack, 3f, false, Loc.N("Buying a drink at {0}"), served)) yield return s;
+            if (!served.Ok || snack.Removed) yield break;
             g.Pay(snack, price, Loc.N("Snack bar"));
             g.AddNeed(Need.Thirst, 60);
             g.Carry = Carry.Drink;
@@ -720,8 +725,9 @@ public static class GuestAI
         var w = g.W;
         float price;
         if (!g.PriceAcceptable(s, out price)) yield break;
-        foreach (var step in UseBuilding(g, s, 3f, false, Loc.N("Ordering at {0}"))) yield return step;
-        if (s.Removed) yield break;
+        var served = new Served();
+        foreach (var step in UseBuilding(g, s, 3f, false, Loc.N("Ordering at {0}"), served)) yield return step;
+        if (!served.Ok || s.Removed) yield break;
         g.Pay(s, price, Loc.N("Bar"));
         // Once the drink is bought, a free bar spot is sought; without one the guest drinks
         // standing for 10 units for 45 thirst.
