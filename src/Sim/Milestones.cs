@@ -363,7 +363,7 @@ public static class Milestones
                 "The visitors left a tip in a currency the bank had to look up. It was worth a lot."));
 
         Add("Happenings",
-            w => w.CountOf(BuildKind.InflatableDuck) + w.CountOf(BuildKind.FounderStatue) >= 2 ? 1 : 0, null,
+            w => w.CountOf(BuildKind.InflatableDuck) > 0 && w.CountOf(BuildKind.FounderStatue) > 0 ? 1 : 0, null,
             ("taste", 1, 750, "No Accounting for Taste", "Own a giant duck and a statue of yourself",
                 "An art collective paid to study the place. They called it 'brave'."));
 
