@@ -135,9 +135,9 @@ public sealed partial class GameUI
         WSection(Loc.T("Group bookings"));
         var list = Ui.VBox(8);
         _winBody.AddChild(list);
-        // The key tracks each booking's state flags plus the structure count, because the listed
-        // needs and unit totals depend on what is built.
-        LiveList(list, () => string.Join(",", W.Bookings.Select(b => $"{b.Id}{b.Started}{b.Settled}{b.CheckedIn}{b.TurnedAway}")) + W.Structures.Count, l =>
+        // The key tracks each booking's state flags plus the structure count and the free unit
+        // count, because the listed needs and unit totals depend on what is built and occupied.
+        LiveList(list, () => string.Join(",", W.Bookings.Select(b => $"{b.Id}{b.Started}{b.Settled}{b.CheckedIn}{b.TurnedAway}")) + W.Structures.Count + "@" + W.CountUnits(true), l =>
         {
             if (W.Bookings.Count == 0) l.AddChild(Ui.Label(Loc.T("No group bookings yet. Accept one when it turns up."), 14, Ui.InkSoft, wrap: true));
             foreach (Booking b in W.Bookings.AsEnumerable().Reverse())
