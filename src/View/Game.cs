@@ -377,6 +377,7 @@ public partial class Game : Godot.Node3D
 		Tool = t;
 		BuildDef = t == Tool.Build ? def : null;
 		_dragging = false;
+		_leftDown = false;
 		_dragList.Clear();
 		Terrain.SetOverlay(t == Tool.Land ? 1 : 0);
 		Structures.Marks.Kind = BuildDef?.Kind;
@@ -1005,7 +1006,7 @@ public partial class Game : Godot.Node3D
 				case Key.Escape:
 					// Escape steps back one level at a time: the drag, then the tool, then the
 					// selection, and only then the menu.
-					if (_dragging) _dragging = false;
+					if (_dragging) { _dragging = false; _leftDown = false; }
 					else if (Tool != Tool.Select) SetTool(Tool.Select);
 					else if (Selected != null) Select(null);
 					else MenuRequested?.Invoke();
@@ -1042,7 +1043,7 @@ public partial class Game : Godot.Node3D
 				if (mb.Pressed) { _rightPress = mb.Position; }
 				else if (mb.Position.DistanceTo(_rightPress) < 6f)
 				{
-					if (_dragging) _dragging = false;
+					if (_dragging) { _dragging = false; _leftDown = false; }
 					else if (Tool != Tool.Select) SetTool(Tool.Select);
 				}
 			}
