@@ -316,7 +316,7 @@ public static class Mats
                 float fy = y % 16 / 16f;
                 float v = 0.75f + fy * 0.25f - (xo == 0 ? 0.25f : 0f) - (y % 16 == 0 ? 0.35f : 0f);
                 // A hash per scale varies its brightness, so neighbouring scales differ.
-                v *= 0.88f + Noise.Hash(x / 16 + row * 7, row, 3) * 0.24f;
+                v *= 0.88f + Noise.Hash((x + (row % 2) * 8) % W / 16 + row * 7, row, 3) * 0.24f;
                 img.SetPixel(x, y, new Color(v, v, v));
             }
         return Tex(img);
