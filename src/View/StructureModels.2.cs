@@ -176,7 +176,7 @@ public static partial class StructureModels
             // Seven spheres per crate are jittered through r, so the layout depends on r's state.
             // Crate i == 2 uses a scale stretched along z.
             for (int fish = 0; fish < 7; fish++)
-                k.Sphere(new(x + r.Range(PoolWaterY, .12f), .95f, 1.85f + r.Range(-.22f, .22f)),
+                k.Sphere(new(x + r.Range(-.12f, .12f), .95f, 1.85f + r.Range(-.22f, .22f)),
                     i == 2 ? new(.05f, .04f, .1f) : new(.05f, .05f, .05f), 6, 4, lat0: -1f, lat1: 1f);
         }
 
