@@ -276,7 +276,7 @@ public static partial class StructureModels
         k.Box(o + t * (w + .08f) * .5f, Sz(n, .08f, h, .08f));
         k.Box(o - t * (w + .08f) * .5f, Sz(n, .08f, h, .08f));
         k.Set(Mat.Chrome, new Color(.8f, .78f, .7f, 1));
-        k.Box(bottom + n * .08f + t * w * .36f - Vector3.Up * .05f, Sz(n, .12f, .03f, .04f));
+        k.Box(c + n * .08f + t * w * .36f - Vector3.Up * .05f, Sz(n, .12f, .03f, .04f));
     }
 
     /// <summary>
@@ -386,7 +386,7 @@ public static partial class StructureModels
         {
             float pick = r.F() * tot;
             Vector3 p = pick < top
-                ? new(r.Range(lo.X, hi.X), hi.Y + r.Range(PoolWaterY, .08f), r.Range(lo.Z, hi.Z))
+                ? new(r.Range(lo.X, hi.X), hi.Y + r.Range(-.1f, .08f), r.Range(lo.Z, hi.Z))
                 : pick < top + 2 * side
                     ? new(r.Chance(.5f) ? lo.X - r.Range(-.1f, .08f) : hi.X + r.Range(-.1f, .08f), r.Range(lo.Y + .1f, hi.Y), r.Range(lo.Z, hi.Z))
                     : new(r.Range(lo.X, hi.X), r.Range(lo.Y + .1f, hi.Y), r.Chance(.5f) ? lo.Z - r.Range(-.1f, .08f) : hi.Z + r.Range(-.1f, .08f));
