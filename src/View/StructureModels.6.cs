@@ -286,7 +286,7 @@ public static partial class StructureModels
             float cx = -1.9f + i * 1.25f;
             // Cabinet centres are -1.9 + 1.25 i, and any centre within 0.6 of x = 0 is skipped to
             // keep the 1 m door clear. The one at -0.65 is just outside that range and is kept.
-            if (MathF.Abs(cx) < 0.6f) continue; // door gap
+            if (MathF.Abs(cx) <= 0.6f) continue; // door gap
             // Colours are keyed on `i`, not on a count of drawn cabinets, so a skipped slot does
             // not shift the colours of the others.
             k.Set(Mat.Paint, Bright[(i + variant) % 4]);
