@@ -285,8 +285,8 @@ public static partial class StructureModels
 			k.Beam(new Vector3(t, 0.71f, i % 2 == 0 ? -0.08f : 0.08f), new Vector3(t1, 0.71f, i % 2 == 0 ? 0.08f : -0.08f), 0.04f, 0.03f);
 		}
 		k.Set(Mat.Metal, new(0.3f, 0.3f, 0.3f));
-		k.Box(new Vector3(-0.7f, PoolWaterY, 0f), new Vector3(0.08f, 0.3f, 0.08f));
-		k.Box(new Vector3(0.7f, PoolWaterY, 0f), new Vector3(0.08f, 0.3f, 0.08f));
+		k.Box(new Vector3(-0.7f, -0.12f, 0f), new Vector3(0.08f, 0.3f, 0.08f));
+		k.Box(new Vector3(0.7f, -0.12f, 0f), new Vector3(0.08f, 0.3f, 0.08f));
 		k.Pop();
 		// Name panel above the hatch.
 		Board(k, m, new Vector3(0, 2.75f, 1.87f), 0, 3.6f, 0.4f, new(0.12f, 0.1f, 0.08f), "{name}", 0.0034f, new(1, 0.85f, 0.4f), true);
