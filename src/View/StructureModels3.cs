@@ -59,7 +59,7 @@ public static partial class StructureModels
         foreach (float z in new float[] { -3.3f, -2.9f }) k.Cyl(new(-3.9f, 4f, z), new(3.9f, 4f, z), .07f, .07f, 8);
         // Successive segments swap their start and end z between -3.3 and -2.9, which produces the
         // zigzag between the two chords.
-        for (int i = 0; i < 13; i++) k.Cyl(new(-3.9f + i * .65f, 4, i % 2 == 0 ? -3.3f : -2.9f), new(-3.9f + (i + 1) * .65f, 4, i % 2 == 0 ? -2.9f : -3.3f), .03f, .03f, 4); // X lattice
+        for (int i = 0; i < 12; i++) k.Cyl(new(-3.9f + i * .65f, 4, i % 2 == 0 ? -3.3f : -2.9f), new(-3.9f + (i + 1) * .65f, 4, i % 2 == 0 ? -2.9f : -3.3f), .03f, .03f, 4); // X lattice
         // arm + wire + mirror ball, and a giant headphone hanging from the gantry
         k.Cyl(new(0, 4, -1.6f), new(0, 4, -3.1f), 0.04f, 0.04f, 5);
         k.Cyl(new(0, 4, -1.6f), new(0, 3.55f, -1.6f), .015f, .015f, 4);
@@ -179,11 +179,12 @@ public static partial class StructureModels
     {
         k.Set(Mat.Plaster, new(.35f, .36f, .38f)); k.Cyl(new(0, 0, 0), new(0, .04f, 0), 4.3f, 4.3f, 36); // pad
         k.Set(Mat.Paint, new(.95f, .8f, .1f));
-        // Yellow discs of radius 4.1 and 2.9 are covered by the grey discs of 3.9 and 2.7 drawn
-        // 0.005 higher. Only two yellow bands, each 0.2 wide, remain visible.
-        foreach (float r in new float[] { 4.1f, 2.9f }) k.Cyl(new(0, .04f, 0), new(0, .05f, 0), r, r, 36, false, true);
+        // Yellow discs of radius 4.1 and 2.9 are each covered by a grey disc of 3.9 and 2.7 whose
+        // top is 0.004 higher, with the inner pair stacked above the outer pair. Only two yellow
+        // bands, each 0.2 wide, remain visible.
+        foreach (float r in new float[] { 4.1f, 2.9f }) k.Cyl(new(0, .04f, 0), new(0, r < 3 ? .058f : .05f, 0), r, r, 36, false, true);
         k.Set(Mat.Plaster, new(.35f, .36f, .38f));
-        foreach (float r in new float[] { 3.9f, 2.7f }) k.Cyl(new(0, .045f, 0), new(0, .055f, 0), r, r, 36, false, true);
+        foreach (float r in new float[] { 3.9f, 2.7f }) k.Cyl(new(0, .045f, 0), new(0, r < 3 ? .062f : .054f, 0), r, r, 36, false, true);
         k.Set(Mat.Paint, White);
         // Adding a quarter turn plus PI/4 gives angles of 45, 135, 225 and 315 degrees. Passing
         // the same a as yaw aligns each stripe's long side radially.
