@@ -193,7 +193,7 @@ public sealed class StructureView
             };
             Root.AddChild(sl);
             // Gives the initial aim; Update re-aims every light each frame while the show is on.
-            sl.LookAtFromPosition(sh, new Vector3(sh.X * 0.3f, 0.9f, -2.8f), Vector3.Up);
+            sl.Transform = new Transform3D(Basis.Identity, sh).LookingAt(new Vector3(sh.X * 0.3f, 0.9f, -2.8f), Vector3.Up);
             _show.Add(sl);
         }
     }
@@ -353,7 +353,7 @@ public sealed class StructureView
                     l.LightColor = Color.FromHsv(hue, 0.75f, 1f);
                     var to = l.Position;
                     var aim = new Vector3(MathF.Sin(_t * 0.9f + i * 2.1f) * 3, 0.9f, -2.8f + MathF.Cos(_t * 0.7f + i) * 0.8f);
-                    l.LookAtFromPosition(to, aim, Vector3.Up);
+                    l.Transform = new Transform3D(Basis.Identity, to).LookingAt(aim, Vector3.Up);
                 }
             }
         }
