@@ -666,8 +666,8 @@ public static class VehicleModels
             kit.Box(new Vector3(0, 0.75f, -nx - 0.2f),
                 new Vector3(1f, 0.04f, 0.3f), false);
             kit.Set(Mat.Rubber, new Color(0.08f, 0.08f, 0.08f, 1f));
-            kit.Torus(new Vector3(0.45f, 1.05f, -nx - 0.25f), Vector3.Right, 0.3f, 0.025f, 14, 4);
-            kit.Torus(new Vector3(-0.45f, 1.05f, -nx - 0.25f), Vector3.Right, 0.3f, 0.025f, 14, 4);
+            kit.Torus(new Vector3(0.45f, 1.05f, -nx - 0.25f), Vector3.Back, 0.3f, 0.025f, 14, 4);
+            kit.Torus(new Vector3(-0.45f, 1.05f, -nx - 0.25f), Vector3.Back, 0.3f, 0.025f, 14, 4);
             kit.Set(Mat.CarPaint, AccentMark);
             kit.Beam(new Vector3(0.45f, 1.05f, -nx - 0.25f), new Vector3(0f, 1.3f, -nx - 0.25f), 0.03f, null);
             kit.Beam(new Vector3(-0.45f, 1.05f, -nx - 0.25f), new Vector3(0f, 1.3f, -nx - 0.25f), 0.03f, null);
@@ -745,8 +745,8 @@ public static class VehicleModels
                 float a = s / 5f * Mathf.Tau;
                 var o = new Vector3(0, Mathf.Cos(a), Mathf.Sin(a));  // spoke direction
                 kit.Box(new Vector3(face + side * 0.004f, 0, 0) + o * r * 0.4f,
-                    new Vector3(0.008f, r * 0.1f + Math.Abs(o.Z) * r * 0.16f,
-                        r * 0.1f + Math.Abs(o.Y) * r * 0.16f), false);
+                    new Vector3(0.008f, r * 0.1f + Math.Abs(o.Y) * r * 0.16f,
+                        r * 0.1f + Math.Abs(o.Z) * r * 0.16f), false);
             }
             kit.Set(Mat.Chrome, new Color(0.85f, 0.85f, 0.88f, 1f));
             // Chrome hub cap of radius 0.16 · r, 6 mm outside the face, so it covers the rim and
