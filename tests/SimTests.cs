@@ -2,7 +2,8 @@
  * Tests of the simulation as Main's game and SimTest run it: a built camp runs a day with its
  * offers answered, guests arrive and nothing in their behaviour throws; and the money rules the
  * camp rests on (loans capped, repaying limited by debt and cash, nothing booked for no amount),
- * walking paths, and the research queue with its prerequisites.
+ * walking paths, the research queue with its prerequisites, a guest who never gets into the
+ * shower paying nothing, and a behaviour that hands over to another one.
  */
 using CampingManager.Sim;
 using Xunit;
@@ -80,5 +81,54 @@ public sealed class SimTests
 
         w.Research.Dequeue(deep.Requires[0]);
         Assert.DoesNotContain(deep.Id, w.Research.Queue);
+    }
+
+    [Fact]
+    public void AGuestWhoNeverReachesTheShowerIsNeitherChargedNorWashed()
+    {
+        var w = new World(Maps.All[0], 1234);
+        AutoBuilder.Build(w, 1);
+        w.AnswerOffers = true;
+        while (w.Guests.Count == 0)
+        {
+            w.Tick(0.25f);
+            while (w.OpenOffers.Count > 0) w.Resolve(w.OpenOffers[0], 0, false);
+        }
+        Guest g = w.Guests[0];
+        g.Party.Wallet = 1000;
+        g.SetNeed(Need.Hygiene, 10);
+        float income = w.Eco.TotalIncome;
+        using var steps = GuestAI.Shower(g).GetEnumerator();
+        Assert.True(steps.MoveNext());
+        Assert.Equal(StepKind.Walk, steps.Current.Kind);
+        steps.Current.Ok = false;
+        Assert.False(steps.MoveNext());
+        Assert.Equal((1000f, 10f, income), (g.Party.Wallet, g.GetNeed(Need.Hygiene), w.Eco.TotalIncome));
+    }
+
+    /// <summary>An agent that the test steps by hand.</summary>
+    private sealed class Stepped : Agent
+    {
+        public void Step(float dt) => RunBehavior(dt);
+    }
+
+    [Fact]
+    public void ABehaviourThatHandsOverToAnotherLetsTheNewOneRun()
+    {
+        var a = new Stepped();
+        IEnumerable<Step> Next() { yield return Step.Act(1f, Anim.Sit); }
+        IEnumerable<Step> HandOver(bool andStop)
+        {
+            a.Interrupt(Next());
+            if (andStop) yield break;
+            yield return Step.Act(1f, Anim.Idle);
+        }
+        foreach (bool andStop in new[] { false, true })
+        {
+            a.Interrupt(HandOver(andStop));
+            a.Step(0.1f);
+            a.Step(0.1f);
+            Assert.Equal(Anim.Sit, a.CurrentStep?.Anim);
+        }
     }
 }
