@@ -283,7 +283,7 @@ public static partial class StructureModels
         // hat
         k.Set(Mat.Matte, new(.55f, .57f, .62f)); k.Sphere(new(0, 3.67f, 0), new(.08f, .07f, .13f), 8, 5);
         k.Sphere(new(0, 3.75f, .1f), new(.045f, .05f, .05f), 6, 4);
-        k.Set(Mat.Matte, White); k.Sphere(new(.12f, 3.55f, PoolWaterY), new(.05f, .1f, .03f), 6, 4);
+        k.Set(Mat.Matte, White); k.Sphere(new(.12f, 3.55f, -.12f), new(.05f, .1f, .03f), 6, 4);
         // plaque on the plinth
         Board(k, m, new(0, .85f, .76f), 0, 1.2f, .6f, bronze.Darkened(.3f), Loc.N("OUR FOUNDER\n{camp}\n\"It seemed like a good idea\""), .0013f, new(1, .9f, .6f), false);
         // Placed in front of the plinth at z 1.8, where it lights the plaque side.

@@ -177,7 +177,7 @@ public sealed class StructureView
             _poolMat ??= MakePoolMat();
             var surf = new MeshInstance3D();
             surf.Mesh = new PlaneMesh { Size = pool.Size, Material = _poolMat };
-            surf.Position = new Vector3(pool.GetCenter().X, -0.12f, pool.GetCenter().Y);
+            surf.Position = new Vector3(pool.GetCenter().X, StructureModels.PoolWaterY, pool.GetCenter().Y);
             surf.CastShadow = GeometryInstance3D.ShadowCastingSetting.Off;
             Root.AddChild(surf);
         }
