@@ -157,7 +157,7 @@ public partial class World
         JsonObject season = J.O(o, "season");
         // Integer division rounds down to the first day of the current seven-day block. Day 10
         // gives 9 / 7 * 7 + 1 = 8.
-        int week = (Clock.Day - 1) / 7 * 7 + 1;                     // a save without the field starts the season here
+        int week = (Clock.Day - 1) / SeasonLength * SeasonLength + 1;                     // a save without the field starts the season here
         _ssDay = J.I(season, "startDay", week);
         // Defaulting to the current totals means a save without these fields counts the running
         // season from zero guests and reviews onward.
@@ -168,7 +168,7 @@ public partial class World
         foreach (JsonNode r in J.A(season, "reports"))
             SeasonReports.Add(new SeasonReport
             {
-                Season = J.E(r, "season", CampingManager.Sim.Season.Spring), Year = J.I(r, "year", 1), Days = J.I(r, "days", 7),
+                Season = J.E(r, "season", CampingManager.Sim.Season.Spring), Year = J.I(r, "year", 1), Days = J.I(r, "days", SeasonLength),
                 Guests = J.I(r, "guests"), Takings = J.F(r, "takings"), Costs = J.F(r, "costs"),
                 Rating = J.F(r, "rating", 3f), Reviews = J.I(r, "reviews"), Happiness = J.F(r, "happiness"),
                 Grade = J.S(r, "grade", "C"), Award = J.I(r, "award"), TopComplaint = J.S(r, "complaint"),
@@ -241,11 +241,11 @@ public partial class World
     /// Seven-day blocks cycle through four enum values. Days 1–7 map to value 0 and 8–14 to value
     /// 1, and day 29 wraps back to 0.
     /// </summary>
-    public static Season SeasonOf(int day) => (Season)((day - 1) / 7 % 4);
+    public static Season SeasonOf(int day) => (Season)((day - 1) / SeasonLength % 4);
     /// <summary>
     /// Runs 1..7. Day 15 gives 14 % 7 + 1 = 1, the first day of a season.
     /// </summary>
-    public int SeasonDay => (Clock.Day - 1) % 7 + 1;
+    public int SeasonDay => (Clock.Day - 1) % SeasonLength + 1;
     /// <summary>
     /// Each year is 28 days. Day 28 is still year 1, and day 29 starts year 2.
     /// </summary>

@@ -29,7 +29,7 @@ public sealed partial class World
 		Stats.PeakGuests = Math.Max(Stats.PeakGuests, GuestsOnSite);
 
 		// No surprises on the first morning.
-		if (Clock.Day == 1 && h < World.HoneyFlowers) return;
+		if (Clock.Day == 1 && h < 12) return;
 
 		var rng = Rng;
 		// The staying guests are gathered once and reused by the raccoon thoughts, the goat's
@@ -255,7 +255,7 @@ public sealed partial class World
 				// The reward is recorded before it is paid, so a later pass skips this milestone
 				// and it pays only once.
 				MilestonesEarned[m.Id] = m.Reward;
-				Eco.Earn(m.Reward, "Milestones");
+				Eco.Earn(m.Reward, Economy.MilestoneIncome);
 				string paid = MathUtil.Money(m.Reward);
 				Post(Loc.F("🏅 {0}! {1} +{2}", Loc.T(m.Name), Loc.T(m.Payer), paid), MsgKind.Money);
 				// The floating money text rises 4 units above the reception door.

@@ -305,7 +305,7 @@ public sealed partial class World
         _structById.Remove(s.Id);
         // Refunds 40% of the base price, so 500 returns 200. Tree clearing paid at placement is
         // not refunded.
-        Eco.Earn(s.Def.Cost * 0.4f, "Demolition refund");
+        Eco.Earn(s.Def.Cost * 0.4f, Economy.DemolitionIncome);
         RecomputeStatic();
         StructureRemoved?.Invoke(s);
     }
@@ -402,7 +402,7 @@ public sealed partial class World
             Surf[idx] = Surface.None;
             // Refunds 30% of the catalog price, not of the SurfaceCostMul-scaled price paid. A
             // catalog cost of 20 returns 6.
-            Eco.Earn(BuildCatalog.Get(kind).Cost * 0.3f, "Demolition refund");
+            Eco.Earn(BuildCatalog.Get(kind).Cost * 0.3f, Economy.DemolitionIncome);
             var touched = new HashSet<Structure>();
             CollectNeighbours(idx, touched);
             foreach (var s in touched) RefreshAccess(s);

@@ -63,7 +63,7 @@ public sealed partial class World
                 if (s.Def.Kind == BuildKind.BoffinShed && SimTime >= s.DisabledUntil) boffins++;
             // Example: with 8 working sheds, only 6 count, adding 30 (45 with Perpetual Motion)
             // before the season multiplier is applied.
-            float r = Research.FundingPoints[Research.Funding] + Math.Min(boffins, 6) * 5f * ShedMul;
+            float r = Research.FundingPoints[Research.Funding] + Math.Min(boffins, Research.MaxSheds) * Research.ShedPoints * ShedMul;
             return r * SeasonResearchMul;
         }
     }
@@ -208,8 +208,8 @@ public sealed partial class World
         {
             // Deposits are capped by the crowd: with 20 guests on site the cap is 12, however many
             // banks there are.
-            float nips = Math.Min(banks * HoneyBase, GuestsOnSite * 0.6f);
-            Eco.Earn(nips, Loc.N("Bottle deposits"));
+            float deposits = Math.Min(banks * 45f, GuestsOnSite * 0.6f);
+            Eco.Earn(deposits, Loc.N("Bottle deposits"));
         }
         // Hives produce nothing in winter.
         if (Season != Season.Winter)
@@ -239,8 +239,8 @@ public sealed partial class World
     {
         int flowers = 0;
         foreach (var s in Structures)
-            if (s.Def.Kind is BuildKind.FlowerBed or BuildKind.WildflowerMeadow && MathUtil.FlatDistSq(s.Center, hive.Center) < 25 * 25) flowers++;
-        return HoneyBase + Math.Min(flowers, HoneyFlowers) * 5;
+            if (s.Def.Kind is BuildKind.FlowerBed or BuildKind.WildflowerMeadow && MathUtil.FlatDistSq(s.Center, hive.Center) < HoneyRange * HoneyRange) flowers++;
+        return HoneyBase + Math.Min(flowers, HoneyFlowers) * HoneyPerFlower;
     }
 
     // ---------------------------------------------------------------------

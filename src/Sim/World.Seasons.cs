@@ -45,7 +45,7 @@ namespace CampingManager.Sim
             // previous snapshot day. For example, with Clock.Day 29 and _ssDay 10, it runs from
             // day 22 to day 28.
             int lastDay = Clock.Day - 1;
-            int first = Math.Max(_ssDay, lastDay - 7 + 1);
+            int first = Math.Max(_ssDay, lastDay - SeasonLength + 1);
             var rep = new SeasonReport
             {
                 Season = s,
@@ -81,7 +81,7 @@ namespace CampingManager.Sim
             // Rating and happiness are centred on 2.6 stars and 50, and the profit term is clamped
             // to between -2 and 3. For example, 3.6 stars and 66 happiness give 2 + 2 = 4, which
             // is a B when the profit term is zero.
-            float score = (rep.Rating - 2.6f) * 2f + (rep.Happiness - 50f) / 8f + Math.Clamp(takingsPerNightPerUnit / World.RoadSpeed, -2f, 3f);
+            float score = (rep.Rating - 2.6f) * 2f + (rep.Happiness - 50f) / 8f + Math.Clamp(takingsPerNightPerUnit / 12f, -2f, 3f);
             // A season with no new reviews loses one point.
             if (rep.Reviews == 0) score -= 1f;
             // Arms are tested from the top, so each score gets the highest grade whose threshold
@@ -96,8 +96,8 @@ namespace CampingManager.Sim
             };
             rep.Grade = grade; rep.Award = award; rep.Verdict = verdict;
             SeasonReports.Add(rep);
-            if (SeasonReports.Count > World.TreeClearCost) SeasonReports.RemoveAt(0);
-            if (rep.Award > 0) Eco.Earn(rep.Award, "Season awards");
+            if (SeasonReports.Count > 40) SeasonReports.RemoveAt(0);
+            if (rep.Award > 0) Eco.Earn(rep.Award, Economy.SeasonAwardIncome);
             string line = rep.Award > 0
                 ? Loc.F("{0} {1} report card: grade {2}. {3} guests, profit {4}, {5:0.0}★. The tourist board sends {6}.", IconOf(s), Loc.T(NameOf(s)), rep.Grade, rep.Guests, MathUtil.Money(rep.Profit), rep.Rating, MathUtil.Money(rep.Award))
                 : Loc.F("{0} {1} report card: grade {2}. {3} guests, profit {4}, {5:0.0}★.", IconOf(s), Loc.T(NameOf(s)), rep.Grade, rep.Guests, MathUtil.Money(rep.Profit), rep.Rating);
@@ -152,7 +152,6 @@ namespace CampingManager.Sim
             // Cells outside the map are treated as flat ground.
             int id = CellAt(p);
             if (id < 0) return 0f;
-            const float Drop = 3.4f;
             switch (Under[id])
             {
                 case 1:
@@ -161,7 +160,7 @@ namespace CampingManager.Sim
                     // Smoothstep eases both ends, so halfway (t = 0.5) gives -1.7.
                     float edge = UnderpassTopRow * 3f;
                     float t = Math.Clamp((p.Z - edge) / 9f, 0f, 1f);
-                    return -Drop * Ramp(t);
+                    return -TunnelDepth * Ramp(t);
                 }
                 case 3:
                 {
@@ -169,11 +168,11 @@ namespace CampingManager.Sim
                     // climbs back to 0 nine units further south.
                     float edge = SouthStart * 3f;
                     float t = Math.Clamp((p.Z - edge) / 9f, 0f, 1f);
-                    return -Drop * Ramp(1f - t);
+                    return -TunnelDepth * Ramp(1f - t);
                 }
                 // A tunnel cell has two surfaces: vehicles inside it drive on the floor, while
                 // others drive on the road deck at 0.
-                case 2: return inTunnel ? -Drop : 0f;
+                case 2: return inTunnel ? -TunnelDepth : 0f;
                 default: return 0f;
             }
         }

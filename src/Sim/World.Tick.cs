@@ -156,7 +156,7 @@ public sealed partial class World
         Eco.Spend(upkeep, Loc.N("Upkeep"));
         // Interest is 0.3% of the outstanding loan per day, for example a 100000 loan costs 300,
         // and it is charged whatever the balance.
-        if (Eco.Loan > 0) Eco.Spend(Eco.Loan * 0.003f, Loc.N("Loan interest"));
+        if (Eco.Loan > 0) Eco.Spend(Eco.Loan * Economy.DailyInterest, Loc.N("Loan interest"));
 
         DailyServices();
 
@@ -654,9 +654,9 @@ public sealed partial class World
                 float dx = (x + 0.5f) * Cell - p.X, dz = (z + 0.5f) * Cell - p.Z;
                 float d = MathF.Sqrt(dx * dx + dz * dz);
                 if (d > reach) continue;
-                // Level falls with distance over RoadSpeed and is further halved linearly out to
+                // Level falls with distance over 12 units and is further halved linearly out to
                 // the reach edge, and overlapping sources add up.
-                NoiseMap[Idx(x, z)] += level / (1 + d / RoadSpeed) * (1 - d / reach * 0.5f);
+                NoiseMap[Idx(x, z)] += level / (1 + d / 12f) * (1 - d / reach * 0.5f);
             }
         }
     }
@@ -670,12 +670,12 @@ public sealed partial class World
         {
             // Uses each def's raw day/night noise with the same distance falloff, but without the
             // occupancy, policy or guest adjustments of UpdateNoise.
-            float v = (Clock.IsNight ? s.Def.NoiseNight : s.Def.NoiseDay) / (1 + s.Center.DistanceTo(p) / RoadSpeed);
+            float v = (Clock.IsNight ? s.Def.NoiseNight : s.Def.NoiseDay) / (1 + s.Center.DistanceTo(p) / 12f);
             if (v > best) { best = v; name = FacilityNames.Display(s.Name); }
         }
         foreach (var f in Features)
         {
-            float v = f.NoiseLevel(Clock.Hour) / (1 + f.Center.DistanceTo(p) / RoadSpeed);
+            float v = f.NoiseLevel(Clock.Hour) / (1 + f.Center.DistanceTo(p) / 12f);
             if (v > best) { best = v; name = f.Name; }
         }
         return Loc.T(name);
