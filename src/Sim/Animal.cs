@@ -33,7 +33,7 @@ public sealed class Animal : Agent
         Name = w.Rng.Pick(GoatNames);
         BaseSpeed = 1.5f;
         // Range 8 to 16 times 15 puts departure 120 to 240 seconds of sim time after spawning.
-        LeaveAt = w.SimTime + 15f * w.Rng.Range(8f, 16f); // when it decides to leave
+        LeaveAt = w.SimTime + Clock.SecondsPerHour * w.Rng.Range(8f, 16f); // when it decides to leave
     }
 
     /// <summary>From the save file: the name, the leaving time and the crimes are given by the load.</summary>

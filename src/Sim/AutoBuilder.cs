@@ -93,8 +93,8 @@ public static class AutoBuilder
 
         // Parcel coordinates are cell values divided by 8, and a parcel's index is rz * w.PX + cx;
         // pr = 100 and ex = 84 give pz = 9 and pxE = 10.
-        int pz = pr / 8 - 3;                 // parcel row
-        int pxE = ex / 8;
+        int pz = pr / World.ParcelSize - 3;                 // parcel row
+        int pxE = ex / World.ParcelSize;
 
         // Buy the parcel column at the entrance and the two either side of it, two rows deep.
         for (int rz = pz; rz >= pz - 1; rz--)
@@ -320,7 +320,7 @@ public static class AutoBuilder
         foreach (var s in Sciences.All) w.CompleteScience(s.Id, true);
         // The south belt hangs off the west road at ex - 10; pxE is that road's parcel column.
         int roadX = ex - 10;
-        int pxE = roadX / 8;
+        int pxE = roadX / World.ParcelSize;
         // Buys the three parcel columns around that road from row PZ - 1 to PZ + SPZ - 1. It skips
         // columns outside 0 to PX - 1 and parcels whose entry is the default value. The second
         // loop repeats the rows from PZ with the same gates.

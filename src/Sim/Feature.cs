@@ -29,7 +29,7 @@ namespace CampingManager.Sim
         public float UfoTimer, GaryTimer;
 
         // ── schedule ────────────────────────────────────────────────────────
-        public Vector3 Center => new(((X0 + X1 + 1) * 0.5f) * 3f, 0, ((Z0 + Z1 + 1) * 0.5f) * 3f);
+        public Vector3 Center => new(((X0 + X1 + 1) * 0.5f) * World.Cell, 0, ((Z0 + Z1 + 1) * 0.5f) * World.Cell);
 
         public string Hours => Kind switch
         {

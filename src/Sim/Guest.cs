@@ -616,7 +616,7 @@ public sealed class Guest : Agent
             }
 
         // far side, lonely it is
-        if (Party.Unit != null && W.SPZ > 0 && Party.Home.Z > W.SouthStart * 3
+        if (Party.Unit != null && W.SPZ > 0 && Party.Home.Z > W.SouthStart * World.Cell
             && MathUtil.FlatDistSq(Pos, Party.Home) < 100f && r.Chance(0.04f))
             Think(ThoughtKind.FarSide, null, 2000f);
 

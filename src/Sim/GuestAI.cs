@@ -193,7 +193,7 @@ public static class GuestAI
             // Opening hours are tested at an hour pushed forward in proportion to distance,
             // wrapped at 24: from 100 away the hour rises by 100 × 1.3 / 1.9 / 15 ≈ 4.56, so at
             // 14:00 the check is made for about 18:34.
-            if (needOpen && !s.Def.IsOpen((g.W.Clock.Hour + d * 1.3f / 1.9f / 15f) % 24)) continue;
+            if (needOpen && !s.Def.IsOpen((g.W.Clock.Hour + d * 1.3f / 1.9f / Clock.SecondsPerHour) % 24)) continue;
             // Distance plus 14 per queued guest plus 1.5 per dirt point above the guest's
             // tolerance: 50 away, 2 queued, dirt 40 against tolerance 30 gives 50 + 28 + 15 = 93.
             float score = d + s.Queue.Count * 14 + MathF.Max(0, s.Dirt - g.DirtTol) * 1.5f;
@@ -1602,7 +1602,7 @@ public static class GuestAI
             if (!rd.Hidden && s.FreePointCount() == 0) continue;
             float d = MathUtil.FlatDist(g.Pos, s.Door);
             // The same distance-shifted opening check as Best.
-            if (!s.Def.IsOpen((h + d * 1.3f / 1.9f / 15f) % 24)) continue;
+            if (!s.Def.IsOpen((h + d * 1.3f / 1.9f / Clock.SecondsPerHour) % 24)) continue;
             float score = d + (rd.Hidden ? s.Queue.Count * 10 : 0);
             // Per kind only the lowest score stays: two rides of one kind at 40 and 60 yield one
             // bid, for the one at 40.
@@ -1750,7 +1750,7 @@ public static class GuestAI
             if (k.AdultsOnly && g.Child) continue;
             if (!wants(k)) continue;
             float d = MathUtil.FlatDist(g.Pos, s.Door);
-            if (d > maxDist || !s.Def.IsOpen((w.Clock.Hour + d * 1.3f / 1.9f / 15f) % 24)) continue;
+            if (d > maxDist || !s.Def.IsOpen((w.Clock.Hour + d * 1.3f / 1.9f / Clock.SecondsPerHour) % 24)) continue;
             // Same distance-shifted hours check as Best but no dirt term: distance plus 14 per
             // queued guest.
             float score = d + s.Queue.Count * 14;

@@ -187,7 +187,7 @@ public static class Maps
     /// example, cell (2, 4) gives (7.5, 0, 13.5). Fractional inputs let callers place points
     /// between centres.
     /// </summary>
-    private static Vector3 C(World w, float x, float z) => new((x + 0.5f) * 3f, 0f, (z + 0.5f) * 3f);
+    private static Vector3 C(World w, float x, float z) => new((x + 0.5f) * World.Cell, 0f, (z + 0.5f) * World.Cell);
 
     /// <summary>Deterministic small jitter per cell so features don't look gridded.</summary>
     private static float J(int x, int z, int seed, float amp) => (Noise.Hash(x, z, seed) - 0.5f) * 2f * amp;
@@ -691,14 +691,14 @@ public static class Maps
                     w.Flattened[w.Idx(x, z)] = true;
             // Packed into a Vector3 in world units: X and Z are the centre, and Y carries the
             // radius.
-            f.Circles.Add(new Vector3(cx * 3f, r * 3f, cz * 3f));
+            f.Circles.Add(new Vector3(cx * World.Cell, r * World.Cell, cz * World.Cell));
             // Visitors standing about inside the circle.
             int n = (int)(r * 2.5f);
             for (int i = 0; i < n; i++)
             {
                 float a = i / (float)n * Mathf.Tau + rng.Range(0f, .4f);
                 float rr = r * rng.Range(.25f, .8f);
-                var p = new Vector3((cx + Mathf.Cos(a) * rr) * 3f, 0, (cz + Mathf.Sin(a) * rr) * 3f);
+                var p = new Vector3((cx + Mathf.Cos(a) * rr) * World.Cell, 0, (cz + Mathf.Sin(a) * rr) * World.Cell);
                 f.Spots.Add(new Spot { Pos = p, Yaw = rng.Range(0f, Mathf.Tau), Anim = Anim.Stargaze });
             }
         }

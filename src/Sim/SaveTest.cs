@@ -101,7 +101,7 @@ namespace CampingManager.Sim
         {
             // Runs steps of 0.25 until hours × 15 is reached. For example, hours 5 gives 300 ticks
             // and 75 of tick time in total.
-            for (var s = 0f; s < hours * 15f; s += 0.25f) w.Tick(0.25f);
+            for (var s = 0f; s < hours * Clock.SecondsPerHour; s += 0.25f) w.Tick(0.25f);
         }
 
         /// <summary>

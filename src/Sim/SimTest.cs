@@ -117,7 +117,7 @@ public static class SimTest
         float t = 0;
         // One game hour is 15 seconds of Tick time. hours = 20 gives total = 300, which takes 1200
         // ticks of 0.25.
-        float total = hours * 15f;
+        float total = hours * Clock.SecondsPerHour;
         try
         {
             while (t < total)

@@ -186,7 +186,7 @@ public sealed partial class World
 			bool backup = Knows(ScienceId.SolarPower);
 			// At 15 units an hour, the backup gives 15 × 0.75 = 11.25 units (45 minutes), and
 			// without it 15 × 1.5 = 22.5 units (90 minutes).
-			PowerCutUntil = SimTime + 15f * (backup ? 45f / 60f : 90f / 60f);
+			PowerCutUntil = SimTime + Clock.SecondsPerHour * (backup ? 45f / 60f : 90f / 60f);
 			Post(backup ? Loc.T("POWER CUT! Lights out, Wi-Fi gone. The backup batteries kick in after a while. (Back in about 45 minutes.)")
 						: Loc.T("POWER CUT! Lights out, Wi-Fi gone. Somewhere, an influencer screams. (Back in about 90 minutes.)"),
 				MsgKind.Bad);
@@ -288,7 +288,7 @@ public sealed partial class World
 	/// <summary>
 	/// Sim time is converted to hours at 15 units each, and the result never goes below zero.
 	/// </summary>
-	public float BoostHoursLeft => MathF.Max(0f, (_boostUntil - SimTime) / 15f);
+	public float BoostHoursLeft => MathF.Max(0f, (_boostUntil - SimTime) / Clock.SecondsPerHour);
 
 	/// <summary>
 	/// Boosts do not stack: the stronger of the running and new multiplier wins. Time is added onto
@@ -297,7 +297,7 @@ public sealed partial class World
 	private void Boost(float mul, float days)
 	{
 		_boostMul = MathF.Max(BoostMul, mul);
-		_boostUntil = MathF.Max(_boostUntil, SimTime) + days * 24 * 15f;
+		_boostUntil = MathF.Max(_boostUntil, SimTime) + days * 24 * Clock.SecondsPerHour;
 	}
 
 	// ===================== offers ============
@@ -446,7 +446,7 @@ public sealed partial class World
 				o.Choices = new[] { Loc.F("Free gig ({0})", cheap), Loc.F("Book {0}", nice), Loc.T("A quiet night") };
 				// The offer lasts until 19:00 and at least one hour. At 14:00 that is 5 × 15 = 75
 				// units.
-				o.Expires = SimTime + MathF.Max(1f, 19f - Clock.Hour) * 15f;
+				o.Expires = SimTime + MathF.Max(1f, 19f - Clock.Hour) * Clock.SecondsPerHour;
 				break;
 
 			case OfferKind.FarmerPlot:

@@ -309,7 +309,7 @@ public sealed partial class World
             // Their arrivals are jittered through the rest of the day, so you feel the day arriving
             // rather than all at once; metered by UpdateBookedArrivals.
             for (int i = 0; i < b.Parties; i++)
-                _bookedArrivals.Add((SimTime + Rng.Range(3f, 7f) * 15f, b.Id));
+                _bookedArrivals.Add((SimTime + Rng.Range(3f, 7f) * Clock.SecondsPerHour, b.Id));
             Post(b.NeedsMet
                 ? Loc.F("{0} arrive today: {1} parties. Everything they asked for is ready. Keep pitches free!", Loc.T(b.Name), b.Parties)
                 : Loc.F("{0} arrive today and there's no {1}. This could get ugly.", Loc.T(b.Name), Join(missing)),

@@ -13,7 +13,6 @@ using System.Linq;
 using CampingManager.Content;
 using CampingManager.Core;
 using Godot;
-using GVector3 = Godot.Vector3;
 
 namespace CampingManager.Sim;
 
@@ -48,7 +47,7 @@ public sealed partial class World
 
     // effects ------------------------------------------------------------------------------------
     public readonly List<ParkingBay> Bays = new();
-    private readonly List<(GVector3 Pos, float Power)> _noiseSources = new();
+    private readonly List<(Vector3 Pos, float Power)> _noiseSources = new();
     private readonly Dictionary<string, float> _eventLast = new();
     private readonly List<float> _pending = new();
     public readonly Dictionary<string, float> MilestonesEarned = new();
@@ -167,7 +166,7 @@ public sealed partial class World
         var s = new Structure
         {
             Id = id, Def = d, X = x, Z = z, Rot = rot, SX = sx, SZ = sz, Yaw = Structure.YawOfRot(rot),
-            Center = new GVector3((x + sx * 0.5f) * 3f, 0, (z + sz * 0.5f) * 3f),
+            Center = new Vector3((x + sx * 0.5f) * Cell, 0, (z + sz * 0.5f) * Cell),
             Variant = variant, Scale = scale, Name = name, Number = number,
         };
         // Stamps the id into every footprint cell. RemoveStructure clears the same rectangle back
@@ -187,7 +186,7 @@ public sealed partial class World
             var up = new UsePoint { Pos = s.ToWorld(pd.Pos), Yaw = s.WorldYaw(pd.Yaw), Anim = pd.Anim, InWater = pd.InWater };
             // Water use points also get a shore point 0.5 inside the local edge at half the depth.
             // With D = 4 that is local Z 5.5.
-            if (pd.InWater) up.Shore = s.ToWorld(new GVector3(pd.Pos.X, 0, d.D * 0.5f * 3f - 0.5f));
+            if (pd.InWater) up.Shore = s.ToWorld(new Vector3(pd.Pos.X, 0, d.D * 0.5f * Cell - 0.5f));
             s.Points.Add(up);
         }
         // One LodgingUnit per unit in the definition, all with world positions fixed at placement.
@@ -244,7 +243,7 @@ public sealed partial class World
         {
             // The probe sits at the unit's AccessX, 1.5 units beyond the front edge, in the middle
             // of the first cell in front. With D = 2 that is local Z 3 + 1.5 = 4.5.
-            var local = new GVector3(u.Def.AccessX, 0, s.Def.D * 0.5f * 3f + 1.5f);
+            var local = new Vector3(u.Def.AccessX, 0, s.Def.D * 0.5f * Cell + 1.5f);
             var wp = s.ToWorld(local);
             int acell = CellAt(wp);
             int best = -1;
@@ -298,7 +297,7 @@ public sealed partial class World
                 if (g.Pos.Y < -0.2f)
                 {
                     int gi = CellAt(g.Pos);
-                    if (gi >= 0 && gi % W == s.X) g.Pos = new GVector3(g.Pos.X, 0, g.Pos.Z);
+                    if (gi >= 0 && gi % W == s.X) g.Pos = new Vector3(g.Pos.X, 0, g.Pos.Z);
                 }
         }
         Structures.Remove(s);
@@ -541,7 +540,7 @@ public sealed partial class World
     {
         var s = new StaffMember(this, role);
         // Expects Reception to exist. New staff appear within 1 unit of its door on X and Z.
-        s.Pos = Reception.Door + new GVector3(Rng.Range(-1f, 1f), 0, Rng.Range(-1f, 1f));
+        s.Pos = Reception.Door + new Vector3(Rng.Range(-1f, 1f), 0, Rng.Range(-1f, 1f));
         Staff.Add(s);
         StaffAdded?.Invoke(s);
         Post(Loc.F("{0} joined the team as {1}. {2}", s.Name, Loc.T(StaffMember.RoleName(role)), Loc.T(s.Motto)), MsgKind.Info, s.Pos, s);
@@ -564,7 +563,7 @@ public sealed partial class World
     public event Action<int> CellChanged;
     public event Action ParcelsChanged;
     public event Action<Message> MessagePosted;
-    public event Action<GVector3, string, Godot.Color> FloatText;
+    public event Action<Vector3, string, Godot.Color> FloatText;
     public event Action<Guest> GuestAdded, GuestRemoved;
     public event Action<Vehicle> VehicleAdded, VehicleRemoved;
     public event Action<StaffMember> StaffAdded, StaffRemoved;
@@ -582,8 +581,8 @@ public sealed partial class World
         Map = map; Seed = seed; Rng = new Rng(rngSeed);
         PX = map.ParcelsX; PZ = map.ParcelsZ;
         // The map is exactly PX parcels wide, so every column belongs to some parcel.
-        W = PX * 8;
-        ParcelRows = PZ * 8;
+        W = PX * ParcelSize;
+        ParcelRows = PZ * ParcelSize;
         // Row layout with PZ = 3 and SPZ = 2: land 0-23, verge 24, lanes 25 and 26, verge 27,
         // south land 28-43, then 2 more rows for H = 46. Without south parcels, H is ParcelRows +
         // 6.
@@ -592,7 +591,7 @@ public sealed partial class World
         SouthLaneRow = ParcelRows + 2;
         SPZ = map.SouthParcelsZ;
         SouthStart = ParcelRows + 4;
-        SouthEnd = SouthStart + SPZ * 8;
+        SouthEnd = SouthStart + SPZ * ParcelSize;
         H = SPZ > 0 ? SouthEnd + 2 : ParcelRows + 6;
         int n = W * H;
         Ter = new Terrain[n]; Surf = new Surface[n]; FixedRoad = new bool[n]; StructAt = new int[n]; Tree = new byte[n];
@@ -640,20 +639,20 @@ public sealed partial class World
     public int Idx(int x, int z) => z * W + x;
     public bool InBounds(int x, int z) => x >= 0 && z >= 0 && x < W && z < H;
     public (int X, int Z) XZ(int idx) => (idx % W, idx / W);
-    public GVector3 CellCenter(int x, int z) => new((x + 0.5f) * 3f, 0, (z + 0.5f) * 3f);
-    public GVector3 CellCenter(int idx) => CellCenter(idx % W, idx / W);
-    public int CellAt(GVector3 p)
+    public Vector3 CellCenter(int x, int z) => new((x + 0.5f) * Cell, 0, (z + 0.5f) * Cell);
+    public Vector3 CellCenter(int idx) => CellCenter(idx % W, idx / W);
+    public int CellAt(Vector3 p)
     {
         // Floor keeps slightly negative positions off the map: X = -1 gives column -1, so -1 is
         // returned.
-        int x = (int)MathF.Floor(p.X / 3f), z = (int)MathF.Floor(p.Z / 3f);
+        int x = (int)MathF.Floor(p.X / Cell), z = (int)MathF.Floor(p.Z / Cell);
         return InBounds(x, z) ? Idx(x, z) : -1;
     }
-    public int CellAtClamped(GVector3 p)
+    public int CellAtClamped(Vector3 p)
     {
         // Never off the map: positions beyond the edges snap to the nearest edge cell.
-        int x = Math.Clamp((int)MathF.Floor(p.X / 3f), 0, W - 1);
-        int z = Math.Clamp((int)MathF.Floor(p.Z / 3f), 0, H - 1);
+        int x = Math.Clamp((int)MathF.Floor(p.X / Cell), 0, W - 1);
+        int z = Math.Clamp((int)MathF.Floor(p.Z / Cell), 0, H - 1);
         return Idx(x, z);
     }
 
@@ -662,16 +661,16 @@ public sealed partial class World
     {
         if (x < 0 || x >= W) return -1;
         // A north cell maps directly. With PX = 6, cell (17, 10) is in parcel 1 * 6 + 2 = 8.
-        if (z >= 0 && z < ParcelRows) return (z / 8) * PX + x / 8;
+        if (z >= 0 && z < ParcelRows) return (z / ParcelSize) * PX + x / ParcelSize;
         // South rows are offset by SouthStart and numbered after the PZ north rows.
-        if (z >= SouthStart && z < SouthEnd) return (PZ + (z - SouthStart) / 8) * PX + x / 8;
+        if (z >= SouthStart && z < SouthEnd) return (PZ + (z - SouthStart) / ParcelSize) * PX + x / ParcelSize;
         return -1;
     }
     public (int X0, int Z0) ParcelOrigin(int p)
     {
         int px = p % PX, pz = p / PX;
         // Maps a parcel back to its top-left cell, undoing the south row offset.
-        return (px * 8, pz < PZ ? pz * 8 : SouthStart + (pz - PZ) * 8);
+        return (px * ParcelSize, pz < PZ ? pz * ParcelSize : SouthStart + (pz - PZ) * ParcelSize);
     }
     public bool IsSouthParcel(int p) => p / PX >= PZ;
     public bool IsLandRow(int z) => z >= 0 && z < ParcelRows || z >= SouthStart && z < SouthEnd;
@@ -683,9 +682,9 @@ public sealed partial class World
     /// <summary>
     /// The gate sits on the verge row in the entrance column, where the fixed road starts.
     /// </summary>
-    public GVector3 EntrancePoint => CellCenter(EntranceX, VergeRow);
-    public float WorldWidth => W * 3f;
-    public float WorldDepth => H * 3f;
+    public Vector3 EntrancePoint => CellCenter(EntranceX, VergeRow);
+    public float WorldWidth => W * Cell;
+    public float WorldDepth => H * Cell;
 
     // ---- parcels (land rows, public road to the south, and the prices) --------------------------
 
@@ -697,8 +696,8 @@ public sealed partial class World
             var (x0, z0) = ParcelOrigin(p);
             // A parcel becomes public land if any of its 64 cells holds a feature or any water.
             var invalid = false; int water = 0, trees = 0, nearIdx = 0;
-            for (int z = z0; z < z0 + 8; z++)
-                for (int x = x0; x < x0 + 8; x++)
+            for (int z = z0; z < z0 + ParcelSize; z++)
+                for (int x = x0; x < x0 + ParcelSize; x++)
                 {
                     int i = Idx(x, z);
                     if (FeatureAt[i] >= 0) invalid = true;
@@ -713,7 +712,7 @@ public sealed partial class World
             // Distance counts parcel columns from the entrance plus rows from the last north row.
             // EntranceX = 20 and px = 0 give 16 / 8 = 2, so a treeless parcel next to the road
             // costs 1900 + 260 = 2160.
-            int dist = Math.Abs(px * 8 + 4 - EntranceX) / 8 + Math.Abs(pz - (PZ - 1));
+            int dist = Math.Abs(px * ParcelSize + 4 - EntranceX) / ParcelSize + Math.Abs(pz - (PZ - 1));
             ParcelPrice[p] = 1900 + dist * 130 + (nearIdx > 0 ? 1300 : 0) - trees * 5;
             // A south parcel at px = 0 and pz = PZ has distance 3. That gives 2290, then 0.85
             // times it, 1946.5, is truncated to 1946.

@@ -246,17 +246,17 @@ public sealed partial class World
     // ---------------------------------------------------------------------
     // Vehicles
 
-    public float NorthLaneZ => (NorthLaneRow + 0.5f) * 3f;
+    public float NorthLaneZ => (NorthLaneRow + 0.5f) * Cell;
 
     /// <summary>
     /// Grid cells are 3 units wide, so a row's centre line sits at (row + 0.5) × 3. Row 4 gives z =
     /// 13.5.
     /// </summary>
-    public float SouthLaneZ => (SouthLaneRow + 0.5f) * 3f;
+    public float SouthLaneZ => (SouthLaneRow + 0.5f) * Cell;
 
-    public float VergeZ => (VergeRow + 0.5f) * 3f;
+    public float VergeZ => (VergeRow + 0.5f) * Cell;
 
-    public float EntranceLaneX => (EntranceX + 0.5f) * 3f;
+    public float EntranceLaneX => (EntranceX + 0.5f) * Cell;
 
     public float OffWest => -32f;
 
@@ -264,7 +264,7 @@ public sealed partial class World
     /// Both ends of the road lie 32 units beyond the map edges, so cars appear and vanish out of
     /// view.
     /// </summary>
-    public float OffEast => W * 3f + 32f;
+    public float OffEast => W * Cell + 32f;
 
     public int EntranceCell => Idx(EntranceX, VergeRow);
 
@@ -272,11 +272,11 @@ public sealed partial class World
     /// 18 units east of the entrance lane on the north lane, clamped to stay at least 14 units
     /// inside each map edge.
     /// </summary>
-    public Vector3 BusStop => new(Math.Clamp(EntranceLaneX + 18f, 14f, W * 3f - 14f), 0, NorthLaneZ);
+    public Vector3 BusStop => new(Math.Clamp(EntranceLaneX + 18f, 14f, W * Cell - 14f), 0, NorthLaneZ);
 
     public Vector3 BusStopWait => new(BusStop.X - 2, 0, VergeZ - 0.4f);
 
-    public Vector3 WalkOffPoint(bool west) => new(west ? -12f : W * 3f + 12f, 0, VergeZ);
+    public Vector3 WalkOffPoint(bool west) => new(west ? -12f : W * Cell + 12f, 0, VergeZ);
 
     public Color RandomPaint() => Rng.Pick(Paints);
 

@@ -158,7 +158,7 @@ namespace CampingManager.Sim
                 {
                     // The north ramp falls from 0 to -3.4 over 9 units south of the row edge.
                     // Smoothstep eases both ends, so halfway (t = 0.5) gives -1.7.
-                    float edge = UnderpassTopRow * 3f;
+                    float edge = UnderpassTopRow * Cell;
                     float t = Math.Clamp((p.Z - edge) / 9f, 0f, 1f);
                     return -TunnelDepth * Ramp(t);
                 }
@@ -166,7 +166,7 @@ namespace CampingManager.Sim
                 {
                     // The south ramp mirrors the north one. It is at full depth at SouthStart and
                     // climbs back to 0 nine units further south.
-                    float edge = SouthStart * 3f;
+                    float edge = SouthStart * Cell;
                     float t = Math.Clamp((p.Z - edge) / 9f, 0f, 1f);
                     return -TunnelDepth * Ramp(1f - t);
                 }

@@ -105,7 +105,7 @@ public sealed partial class World
     private void AdvanceClock(float dt)
     {
         // One game hour lasts 15 sim seconds, so a full day is 360 s of Tick time.
-        Clock.Hour += dt / 15f;
+        Clock.Hour += dt / Clock.SecondsPerHour;
         if (Clock.Hour >= 24f)
         {
             // Subtracting 24 instead of zeroing keeps the fractional overshoot, and the day is
@@ -757,7 +757,7 @@ public sealed partial class World
     {
         // Cooldowns are in game hours, converted at 15 sim seconds per hour; a key never fired is
         // always ready.
-        if (_eventLast.TryGetValue(key, out float last) && SimTime - last < hoursCooldown * 15f) return false;
+        if (_eventLast.TryGetValue(key, out float last) && SimTime - last < hoursCooldown * Clock.SecondsPerHour) return false;
         return true;
     }
 
