@@ -6,9 +6,9 @@ namespace CampingManager.Content;
 
 /// <summary>
 /// Kinds of fun, indexing each tribe's 26-slot fun row (Tribes.Fun), so every value is 0 to 25.
-/// GuestAI reads some slots by number: Bar 8, Stroll 13, Chill 14, Stage 16, Sport 17 (bikes),
-/// Wellness 18, Arcade 19, Treats 23 and Shopping 24. The chores Toilet, Litter, Sweep and Shade
-/// share the last slot, which nothing reads, and Rides, a ride's default taste, reads Playground.
+/// GuestAI reads Bar, Stroll, Chill, Stage, Sport (bikes), Wellness, Arcade, Treats and
+/// Shopping directly. The chores Toilet, Litter, Sweep and Shade share the last slot, which
+/// nothing reads, and Rides, a ride's default taste, reads Playground.
 /// </summary>
 public enum Leisure
 {

@@ -841,8 +841,7 @@ public static class GuestAI
     {
         var w = g.W; var r = w.Rng;
         float h = w.Clock.Hour;
-        // tf holds the tribe's fun weights indexed by LeisureKind; some calls below use literal
-        // indices.
+        // tf holds the tribe's fun weights indexed by LeisureKind.
         var tf = g.Tribe.Fun;
 
         var weights = new List<float>();
@@ -898,7 +897,7 @@ public static class GuestAI
         {
             var bar = Best(g, Service.Bar);
             // Bar weight rises after 19:00 and in rain and doubles in happy hour.
-            if (bar != null) Add(tf[8] * (h > 19 ? 1.6f : 0.8f) * (rain ? 1.8f : 1f) * (w.HappyHourNow ? 2f : 1f), () => Bar(g, bar));
+            if (bar != null) Add(tf[(int)LeisureKind.Bar] * (h > 19 ? 1.6f : 0.8f) * (rain ? 1.8f : 1f) * (w.HappyHourNow ? 2f : 1f), () => Bar(g, bar));
             AddPoints(Service.Boules, LeisureKind.Boules, wet, s => UsePoints(g, s, Service.Boules, ThoughtKind.Boules, 0.9f, 30, 60));
         }
         AddPoints(Service.Campfire, LeisureKind.Campfire, wet * (h > 20 ? 1.8f : 1f), s => UsePoints(g, s, Service.Campfire, ThoughtKind.Campfire, 0.9f, 30, 70));
@@ -908,18 +907,18 @@ public static class GuestAI
         float sport = w.SportMul;
         var ice = rain ? null : Best(g, Service.IceCream);
         // Ice cream is only offered in dry weather.
-        if (ice != null) Add(tf[23] * (g.Child ? 2f : 0.8f) * sunny * 0.7f, () => IceCream(g));
+        if (ice != null) Add(tf[(int)LeisureKind.Treats] * (g.Child ? 2f : 0.8f) * sunny * 0.7f, () => IceCream(g));
         // Guests already in a camp shirt skip the clothes shop; higher classes weigh it more (0.4
         // + 0.15 per class step).
         var clothes = g.Child || g.CampShirt ? null : Best(g, Service.Clothes);
-        if (clothes != null) Add(tf[24] * (0.4f + (int)g.Class * 0.15f), () => Clothes(g, clothes));
+        if (clothes != null) Add(tf[(int)LeisureKind.Shopping] * (0.4f + (int)g.Class * 0.15f), () => Clothes(g, clothes));
         // Paid activities go through PaidPoints, which prices before any point is reserved.
         AddPoints(Service.MiniGolf, LeisureKind.Sport, wet * (g.Child ? 1.4f : 1.1f), s => PaidPoints(g, s, Service.MiniGolf, ThoughtKind.MiniGolf, 1.2f * sport, 30, 50, Loc.N("Mini golf")));
         // Tennis is cut to 0.25 for over-65s and 0.15 for children under 9.
         AddPoints(Service.Tennis, LeisureKind.Sport, wet * (g.Age > 65 ? 0.25f : g.Child && g.Age < 9 ? 0.15f : 1), s => PaidPoints(g, s, Service.Tennis, ThoughtKind.Tennis, 1.3f * sport, 30, 45, Loc.N("Tennis")));
         var bikes = Best(g, Service.Bikes);
         // Bike weight drops for over-72s and children.
-        if (bikes != null) Add(tf[17] * wet * (g.Age > 72 ? 0.3f : g.Child ? 0.5f : 1f), () => Cycling(g, bikes));
+        if (bikes != null) Add(tf[(int)LeisureKind.Sport] * wet * (g.Age > 72 ? 0.3f : g.Child ? 0.5f : 1f), () => Cycling(g, bikes));
         if (g.Child)
         {
             AddPoints(Service.Bouncy, LeisureKind.Playground, 3.5f * wet, s => PaidPoints(g, s, Service.Bouncy, ThoughtKind.Bouncy, 1.6f, 25, 45, Loc.N("Bouncy castle")));
@@ -934,7 +933,7 @@ public static class GuestAI
         AddPoints(Service.Animals, LeisureKind.Animals, wet * (g.Child ? 3f : 0.8f), s => UsePoints(g, s, Service.Animals, ThoughtKind.PettingZoo, g.Child ? 1.4f : 0.9f, 25, 45));
         var arcade = Best(g, Service.Arcade);
         // The arcade weighs ×2.5 in wet weather and ×1.5 for children and under-25s.
-        if (arcade != null) Add(tf[19] * (rain ? 2.5f : 0.8f) * ((g.Child || g.Age < 25) ? 1.5f : 1), () => Arcade(g, arcade));
+        if (arcade != null) Add(tf[(int)LeisureKind.Arcade] * (rain ? 2.5f : 0.8f) * ((g.Child || g.Age < 25) ? 1.5f : 1), () => Arcade(g, arcade));
         AddPoints(Service.Cinema, LeisureKind.Cinema, wet * 2.2f, s => PaidPoints(g, s, Service.Cinema, ThoughtKind.Cinema, 1.1f, 40, 65, Loc.N("Cinema")));
         // wellness is for grown-ups
         if (!g.Child)
@@ -942,9 +941,9 @@ public static class GuestAI
             // spa lifts wellness weights by 1.6 when energy is below 50.
             var spa = g.GetNeed(Need.Energy) < 50 ? 1.6f : 1f;
             var massage = Best(g, Service.Massage);
-            if (massage != null) Add(tf[18] * (0.5f + (int)g.Class * 0.25f) * spa, () => Massage(g, massage));
+            if (massage != null) Add(tf[(int)LeisureKind.Wellness] * (0.5f + (int)g.Class * 0.25f) * spa, () => Massage(g, massage));
             var sauna = Best(g, Service.Sauna);
-            if (sauna != null) Add(tf[18] * (rain ? 1.6f : 0.8f) * spa, () => Sauna(g, sauna));
+            if (sauna != null) Add(tf[(int)LeisureKind.Wellness] * (rain ? 1.6f : 0.8f) * spa, () => Sauna(g, sauna));
             // Hot tubs ignore rain.
             AddPoints(Service.HotTub, LeisureKind.Wellness, h > 19 ? 1.8f : 0.9f, s => PaidPoints(g, s, Service.HotTub, ThoughtKind.HotTub, 1f, 30, 55, Loc.N("Hot tub")));
             AddPoints(Service.Yoga, LeisureKind.Wellness, wet * (h < 10 ? 1.8f : 1f) * spa, s => UsePoints(g, s, Service.Yoga, ThoughtKind.Yoga, 0.8f, 30, 50));
@@ -961,13 +960,13 @@ public static class GuestAI
             // three times its taste.
             if (st.Def.Service == Service.Stage && st.ShowOn && st.FreePointCount() > 0)
             {
-                Add(tf[16] * 3f, () => UsePoints(g, st, Service.Stage, ThoughtKind.Stage, 1.2f, 40, 70));
+                Add(tf[(int)LeisureKind.Stage] * 3f, () => UsePoints(g, st, Service.Stage, ThoughtKind.Stage, 1.2f, 40, 70));
                 break;
             }
         }
         // Stroll and chill are added last; their positions are what ChillCalls counts.
-        Add(tf[13] * wet, () => Stroll(g));
-        Add(tf[14], () => Chill(g, r.Range(20, 45)));
+        Add(tf[(int)LeisureKind.Stroll] * wet, () => Stroll(g));
+        Add(tf[(int)LeisureKind.Chill], () => Chill(g, r.Range(20, 45)));
 
         // With no option left, a 20-unit chill.
         if (weights.Count == 0) { foreach (var s in Chill(g, 20)) yield return s; yield break; }
@@ -1771,7 +1770,7 @@ public static class GuestAI
             // Hunger or thirst below 70 lifts treat weight from 0.8 to 1.5: a child at 60 hunger,
             // taste 1, 120 away bids 1 × 1.8 × 1.5 × 0.6 / 2 = 0.81.
             float peckish = g.GetNeed(Need.Hunger) < 70 || g.GetNeed(Need.Thirst) < 70 ? 1.5f : 0.8f;
-            add(tf[23] * (g.Child ? 1.8f : 0.7f) * peckish * 0.6f / (1f + d / 120f), () => Kiosk(g, treat));
+            add(tf[(int)LeisureKind.Treats] * (g.Child ? 1.8f : 0.7f) * peckish * 0.6f / (1f + d / 120f), () => Kiosk(g, treat));
         }
         // Adult treats are not offered to children.
         if (g.Child) return;
@@ -1781,7 +1780,7 @@ public static class GuestAI
             float d = MathUtil.FlatDist(g.Pos, grown.Door);
             float h = w.Clock.Hour;
             // Adult treats weigh more after 19:00 or before 4:00 and double in happy hour.
-            add(tf[8] * (h > 19 || h < 4 ? 1.3f : 0.8f) * (w.HappyHourNow ? 2f : 1f) / (1f + d / 120f), () => Kiosk(g, grown));
+            add(tf[(int)LeisureKind.Bar] * (h > 19 || h < 4 ? 1.3f : 0.8f) * (w.HappyHourNow ? 2f : 1f) / (1f + d / 120f), () => Kiosk(g, grown));
         }
     }
 
