@@ -71,7 +71,6 @@ public static class FacilityNames
         [BuildKind.Stage] = new[] { "The Grand Stage of Mild Talent", "The Talent-ish Shack", "The Applause Zone" },
         [BuildKind.Reception] = new[] { "Reception" },
         [BuildKind.WifiMast] = new[] { "Wi-Fi Mast (Password: password)", "The Signal Tower of Hope", "Bars Galore Antenna" },
-        // S7 facilities
         [BuildKind.Hotel] = new[] { "Hotel Belle Vue", "The Grand Bungalow Hotel", "Hotel Splendide (2 Stars)", "The Grand Pitch Palace" },
         [BuildKind.Fountain] = new[] { "The Fountain of Mild Youth", "Wishing Well (Coins Not Refunded)", "The Splashy Statue" },
         [BuildKind.IceCreamStand] = new[] { "The Brain Freeze", "The Melty Moment", "Cone Zone", "Sprinkle Junction" },

@@ -104,14 +104,13 @@ public abstract class Agent
         var s = W.Surf[cell];
         // A path overrides the terrain factor: a path laid on sand gives W.PathSpeed, not 0.8.
         if (s == Surface.Path) return W.PathSpeed;
-        float k = W.Ter[cell] switch
+        return W.Ter[cell] switch
         {
             Terrain.Sand => 0.8f,
             Terrain.Forest => 0.85f,
             Terrain.Wheat => 0.8f,
             _ => 1f,
         };
-        return k;
     }
 
     /// <summary>Called on every walking tick for the cell the agent is on.

@@ -104,12 +104,12 @@ public static class GuestAI
 
         var weather = g.W.Weather;
         // Rain or storm blocks ice cream and opens the poncho bid below.
-        bool wrapWeather = weather is Weather.Rain or Weather.Storm;
+        bool wetWeather = weather is Weather.Rain or Weather.Storm;
         // Sun means a heatwave, or clear skies with a temperature above 25.
         bool sun = weather == Weather.Heatwave || (weather == Weather.Sunny && g.W.Temperature > 25);
         // Children bid for ice cream in any dry weather, adults only in sun. A sunny child with
         // thirst 40 bids 24 + 16 + (80 − 40) × 0.25 = 50.
-        if (!wrapWeather && (sun || g.Child) && fu < 85 && g.W.Has(Service.IceCream))
+        if (!wetWeather && (sun || g.Child) && fu < 85 && g.W.Has(Service.IceCream))
             Bid((g.Child ? 24 : 10) + (sun ? 16 : 0) + (80 - th) * 0.25f, () => IceCream(g));
 
         // Coffee is for adults between 7:00 and 17:00 with energy under 70; before 10:30 the bonus
@@ -121,7 +121,7 @@ public static class GuestAI
 
         // Adults without a poncho bid for clothes in wet weather, 25 more if they hate rain; the
         // null lets Clothes find the shop itself.
-        if (!g.Child && !g.Poncho && wrapWeather && g.W.Has(Service.Clothes))
+        if (!g.Child && !g.Poncho && wetWeather && g.W.Has(Service.Clothes))
             Bid(34 + (g.Believes(BeliefFx.HatesRain) ? 25 : 0), () => Clothes(g, null));
         else if (!g.Child && g.Hat != Hat.SunHat && sun)
         {
@@ -486,7 +486,7 @@ public static class GuestAI
         // Every class below Loaded counts as cheap, as do cheapskates; a BigSpender below Loaded
         // is both cheap and flash.
         bool cheap = g.Has(Trait.Cheapskate) || g.Class < SocialClass.GolfClub;
-        bool flash = (int)g.Class >= (int)SocialClass.GolfClub || g.Has(Trait.BigSpender);
+        bool flash = g.Class >= SocialClass.GolfClub || g.Has(Trait.BigSpender);
         float h = w.Clock.Hour;
         // Bakery only before 11:30; restaurant only for adults at lunch (12:00–14:30) or dinner
         // (18:00–22:30).
@@ -551,9 +551,9 @@ public static class GuestAI
     {
         var w = g.W;
         // Nearest seat or picnic table with a free point, within 40 of the guest.
-        Structure pitch = null; float bd = 40;
-        foreach (var q in w.Structures) if ((q.Def.Service is Service.Seat or Service.Picnic) && q.FreePointCount() > 0) { float d = MathUtil.FlatDist(g.Pos, q.Center); if (d < bd) { bd = d; pitch = q; } }
-        var seat = pitch?.FreePoint(w.Rng);
+        Structure seating = null; float bd = 40;
+        foreach (var q in w.Structures) if ((q.Def.Service is Service.Seat or Service.Picnic) && q.FreePointCount() > 0) { float d = MathUtil.FlatDist(g.Pos, q.Center); if (d < bd) { bd = d; seating = q; } }
+        var seat = seating?.FreePoint(w.Rng);
         if (seat != null)
         {
             // The seat is claimed before the walk so nobody else takes it; the finally frees it
@@ -561,7 +561,7 @@ public static class GuestAI
             seat.Occupant = g;
             try
             {
-                g.Activity = Loc.F("Eating at {0}", FacilityNames.Display(pitch.Name));
+                g.Activity = Loc.F("Eating at {0}", FacilityNames.Display(seating.Name));
                 var walk = Step.Walk(seat.Pos);
                 yield return walk;
                 // The guest sits to eat only if the seat was reached.

@@ -190,7 +190,7 @@ public static class Maps
     private static Vector3 C(World w, float x, float z) => new((x + 0.5f) * World.Cell, 0f, (z + 0.5f) * World.Cell);
 
     /// <summary>Deterministic small jitter per cell so features don't look gridded.</summary>
-    private static float J(int x, int z, int seed, float amp) => (Noise.Hash(x, z, seed) - 0.5f) * 2f * amp;
+    private static float Jitter(int x, int z, int seed, float amp) => (Noise.Hash(x, z, seed) - 0.5f) * 2f * amp;
 
     // ------------------------------------------------------------------
     // The big map's features
@@ -240,8 +240,8 @@ public static class Maps
                 if (Noise.Hash(x, z, seed + 9) < 0.42f)
                     f.Spots.Add(new Spot
                     {
-                        Pos = C(w, x + J(x, z, seed, 0.25f), z + J(z, x, seed, 0.25f)),
-                        Yaw = Mathf.Pi + J(x, z, seed + 1, 0.5f), Anim = Anim.Lie
+                        Pos = C(w, x + Jitter(x, z, seed, 0.25f), z + Jitter(z, x, seed, 0.25f)),
+                        Yaw = Mathf.Pi + Jitter(x, z, seed + 1, 0.5f), Anim = Anim.Lie
                     });
 
             // Swimmers just off the water line, and surfers bobbing further out at their favourite breaks.
@@ -253,13 +253,13 @@ public static class Maps
                 for (int row = 1; row <= 2; row++)
                     f.Spots.Add(new Spot
                     {
-                        Pos = C(w, x + J(x, row, seed, 0.3f), shore[x] - row + 0.2f),
-                        Yaw = J(x, row, seed + 2, 3f), Anim = Anim.Swim, InWater = true, Shore = shoreV
+                        Pos = C(w, x + Jitter(x, row, seed, 0.3f), shore[x] - row + 0.2f),
+                        Yaw = Jitter(x, row, seed + 2, 3f), Anim = Anim.Swim, InWater = true, Shore = shoreV
                     });
             if (x % 4 == 1)
                 f.Spots.Add(new Spot
                 {
-                    Pos = C(w, x, shore[x] - 4 + J(x, 4, seed, 0.5f)),
+                    Pos = C(w, x, shore[x] - 4 + Jitter(x, 4, seed, 0.5f)),
                     Yaw = Mathf.Pi * (Noise.Hash(x, 7, seed) < 0.5f ? 0 : 1), Anim = Anim.Surf, InWater = true, Shore = shoreV
                 });
         }
@@ -495,7 +495,7 @@ public static class Maps
 
         // A few spots for birdwatchers along the way.
         for (int i = 3; i < path.Count; i += 7)
-            f.Spots.Add(new Spot { Pos = C(w, path[i].x, path[i].z) + new Vector3(1.2f, 0, 0), Yaw = J(i, 3, seed, 3f), Anim = Anim.Watch });
+            f.Spots.Add(new Spot { Pos = C(w, path[i].x, path[i].z) + new Vector3(1.2f, 0, 0), Yaw = Jitter(i, 3, seed, 3f), Anim = Anim.Watch });
 
         return f;
     }
@@ -629,7 +629,7 @@ public static class Maps
                 // 0.61.
                 float dist = Mathf.Abs(x - midX) + (z - z0) * 0.6f;
                 if (Noise.Hash(x, z, seed) > 0.85f - dist * 0.015f) continue;
-                var p = C(w, x + J(x, z, seed, 0.3f), z + J(z, x, seed, 0.3f));
+                var p = C(w, x + Jitter(x, z, seed, 0.3f), z + Jitter(z, x, seed, 0.3f));
                 f.Spots.Add(new Spot { Pos = p, Yaw = MathUtil.YawOf(MathUtil.Flat(f.StagePos - p)), Anim = Anim.Dance });
             }
 

@@ -474,12 +474,12 @@ public static class Milestones
     private static float LandBought(World w)
     {
         // Counts every parcel now marked Owned, whether it came with the map or was bought.
-        int bought = 0;
+        int owned = 0;
         foreach (var p in w.Parcel)
-            if (p == ParcelState.Owned) bought++;
+            if (p == ParcelState.Owned) owned++;
         // Starting parcels are taken off the owned total: 12 owned on a map that began with 4
         // reads 8 bought.
-        return bought - w.Map.StartParcels.Count;
+        return owned - w.Map.StartParcels.Count;
     }
 
     // Attractions around the site whose access has been bought.

@@ -425,10 +425,9 @@ public sealed class Party
     }
     private float HelperFactor()
     {
-        int a = Adults;
         // One adult gives 1.0, two give 1.3, three or more 1.6; a party of only children works at
         // 0.7.
-        return 0.7f + 0.3f * MathF.Min(3, a);
+        return 0.7f + 0.3f * MathF.Min(3, Adults);
     }
 
     /// <summary>Walked (or driven over) the last bit of road and reached the desk.</summary>

@@ -276,12 +276,12 @@ public sealed class Pathfinder
                 if (!Drivable(n)) continue;
                 // Where either cell has something under it, only moves along z are allowed.
                 if ((w.Under[cur] != 0 || w.Under[n] != 0) && DX[d] != 0) continue;
-                float stick = 0;
+                float turnPenalty = 0;
                 int par = _parent[cur];
                 // A step that doesn't continue the parent-to-cur direction costs 0.6 extra, so a
                 // route with one turn costs its step count plus 0.6, and straighter routes win.
-                if (par >= 0 && (par % W - cx != -DX[d] || par / W - cz != -DZ[d])) stick = 0.6f;
-                float ng = _g[cur] + 1f + stick;
+                if (par >= 0 && (par % W - cx != -DX[d] || par / W - cz != -DZ[d])) turnPenalty = 0.6f;
+                float ng = _g[cur] + 1f + turnPenalty;
                 Touch(n);
                 if (_closed[n] || ng >= _g[n]) continue;
                 _g[n] = ng; _parent[n] = cur;

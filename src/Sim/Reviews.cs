@@ -79,17 +79,17 @@ public sealed class ReviewBook
             foreach (var (k, v) in g.Memory)
                 mem[k] = (mem.TryGetValue(k, out float prev) ? prev : 0) + v;
 
-        var praise = new List<ThoughtKind>();
+        var ranked = new List<ThoughtKind>();
         foreach (var k in mem.Keys)
-            if (ReviewText.Lines.ContainsKey(k)) praise.Add(k);
+            if (ReviewText.Lines.ContainsKey(k)) ranked.Add(k);
         // Strongest memories first, by absolute summed value, so positives and negatives compete
         // in one ranking.
-        praise.Sort((a, b) => System.MathF.Abs(mem[b]).CompareTo(System.MathF.Abs(mem[a])));
+        ranked.Sort((a, b) => System.MathF.Abs(mem[b]).CompareTo(System.MathF.Abs(mem[a])));
 
         var sb = new StringBuilder();
         int used = 0;
         bool positive = stars >= 3;
-        foreach (var k in praise)
+        foreach (var k in ranked)
         {
             if (used >= 2) break;
             // Up to two lines agreeing with the verdict; a sum of exactly 0 counts as negative.
@@ -99,7 +99,7 @@ public sealed class ReviewBook
             used++;
         }
         // At most one thing from the other side gets a mention.
-        foreach (var k in praise)
+        foreach (var k in ranked)
             if ((mem[k] > 0) != positive)
             {
                 string other = Loc.LowerFirst(Loc.T(rng.Pick(ReviewText.Lines[k])));

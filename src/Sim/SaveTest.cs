@@ -24,7 +24,7 @@ namespace CampingManager.Sim
     public static class SaveTest
     {
         /// <summary>User data directory the test saves into.</summary>
-        const string SvcDir = "user://savetest";
+        const string TestSaveDir = "user://savetest";
 
         public static int Run(int level, string? onlyMap = null)
         {
@@ -32,7 +32,7 @@ namespace CampingManager.Sim
             // Keep the player's directory so the finally block can restore it, even when a check
             // throws.
             var realDir = SaveGame.Dir;
-            SaveGame.Dir = Godot.ProjectSettings.GlobalizePath(SvcDir);
+            SaveGame.Dir = Godot.ProjectSettings.GlobalizePath(TestSaveDir);
             try
             {
                 foreach (var map in Maps.All)

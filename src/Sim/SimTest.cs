@@ -110,7 +110,7 @@ public static class SimTest
         var reported = new HashSet<object>();
         int day = w.Clock.Day;
         int peak = 0;
-        int inTunnelMax = 0;
+        int tunnelGuestSeconds = 0;
         int underCars = 0;
         var acts = new Dictionary<string, int>();
         var answered = new Dictionary<OfferKind, int>();
@@ -139,7 +139,7 @@ public static class SimTest
                 {
                     // Adds one per tunnel guest per sampled second, which is why the report calls
                     // this figure guest-seconds.
-                    foreach (var g in w.Guests) if (g.InTunnel) inTunnelMax++;
+                    foreach (var g in w.Guests) if (g.InTunnel) tunnelGuestSeconds++;
                     foreach (var g in w.Guests)
                         if (g.Party.State == PartyState.Staying)
                         {
@@ -268,11 +268,11 @@ public static class SimTest
             problems++;
             GD.Print($"  EXCEPTION at t={t:0.0}: {ex}");
         }
-        int onFoot = 0;
+        int farSideGuests = 0;
         // Counts the members of parties whose unit sits at or beyond SouthStart, printed later as
         // far-side guests.
         foreach (var p in w.Parties)
-            if (p.Unit != null && p.Unit.Owner.Z >= w.SouthStart) onFoot += p.Members.Count;
+            if (p.Unit != null && p.Unit.Owner.Z >= w.SouthStart) farSideGuests += p.Members.Count;
         var byState = new Dictionary<PartyState, int>();
         foreach (var p in w.Parties) byState[p.State] = byState.GetValueOrDefault(p.State) + 1;
         var ss = new System.Text.StringBuilder();
@@ -350,8 +350,8 @@ public static class SimTest
         }
         GD.Print($"  milestones: {w.MilestonesEarned.Count}/{Milestones.All.Count} reached, {MathUtil.Money(ms2)} paid for: {ms}");
         // Printed if anything was seen below the road or the layout has an underpass.
-        if (inTunnelMax + underCars > 0 || w.Structures.Exists(s => s.Def.Kind == BuildKind.Underpass))
-            GD.Print($"  underpass: {inTunnelMax} guest-seconds and {underCars} vehicle-seconds below the road, far-side guests {onFoot}");
+        if (tunnelGuestSeconds + underCars > 0 || w.Structures.Exists(s => s.Def.Kind == BuildKind.Underpass))
+            GD.Print($"  underpass: {tunnelGuestSeconds} guest-seconds and {underCars} vehicle-seconds below the road, far-side guests {farSideGuests}");
         GD.Print($"  entrance: {w.Bays.Count} bays, {w.BayParkings} cars parked to check in, barrier lifted {w.Barrier?.Lifts ?? 0} times");
         // Per service, how many walks found no path out of how many were tried.
         var failS = new System.Text.StringBuilder();

@@ -34,7 +34,7 @@ public sealed partial class World
 		var rng = Rng;
 		// The staying guests are gathered once and reused by the raccoon thoughts, the goat's
 		// guest minimum and the lost-child search.
-		var husks = StayingGuests();
+		var staying = StayingGuests();
 
 		// -------- overnight raccoon raid on the food --------
 		if (h >= 1 && h <= 4 && Ready("raccoons", 30) && rng.Chance(0.12f))
@@ -84,7 +84,7 @@ public sealed partial class World
 				Post(Loc.F("A gang of raccoons raided {0} overnight. They took the crisps and left the wrappers. More bins might discourage them.",
 					FacilityNames.Display(target.Name)), MsgKind.Bad, target.Center, target);
 				// Each staying guest has its own 30% chance to remember the raid.
-				foreach (var g in husks)
+				foreach (var g in staying)
 					if (rng.Chance(0.3f)) g.Think(ThoughtKind.Raccoons, null, 2000);
 			}
 		}
@@ -166,7 +166,7 @@ public sealed partial class World
 
 		// -------- escaped animal --------
 		if (h >= 8 && h <= 17 && Animals.Count == 0 && Ready("goat", 48f / GoatMul) && rng.Chance(0.035f * GoatMul)
-			&& husks.Count > 4)
+			&& staying.Count > 4)
 		{
 			Fired("goat");
 			var a = new Animal(this);
@@ -197,7 +197,7 @@ public sealed partial class World
 		{
 			var kids = new List<Guest>();
 			// Only children who are visible and awake can wander off.
-			foreach (var g in husks) if (g.Child && g.Visible && !g.Asleep) kids.Add(g);
+			foreach (var g in staying) if (g.Child && g.Visible && !g.Asleep) kids.Add(g);
 			if (kids.Count > 0)
 			{
 				Fired("lostkid");

@@ -695,7 +695,7 @@ public sealed partial class World
             int px = p % PX, pz = p / PX;
             var (x0, z0) = ParcelOrigin(p);
             // A parcel becomes public land if any of its 64 cells holds a feature or any water.
-            var invalid = false; int water = 0, trees = 0, nearIdx = 0;
+            var invalid = false; int water = 0, trees = 0, nearFeatureCells = 0;
             for (int z = z0; z < z0 + ParcelSize; z++)
                 for (int x = x0; x < x0 + ParcelSize; x++)
                 {
@@ -707,13 +707,13 @@ public sealed partial class World
             // near an attraction costs more
             for (int z = z0 - 6; z < z0 + 14; z++)
                 for (int x = x0 - 6; x < x0 + 14; x++)
-                    if (InBounds(x, z) && FeatureAt[Idx(x, z)] >= 0) nearIdx++;
+                    if (InBounds(x, z) && FeatureAt[Idx(x, z)] >= 0) nearFeatureCells++;
             Parcel[p] = (invalid || water > 0) ? ParcelState.Public : ParcelState.ForSale;
             // Distance counts parcel columns from the entrance plus rows from the last north row.
             // EntranceX = 20 and px = 0 give 16 / 8 = 2, so a treeless parcel next to the road
             // costs 1900 + 260 = 2160.
             int dist = Math.Abs(px * ParcelSize + 4 - EntranceX) / ParcelSize + Math.Abs(pz - (PZ - 1));
-            ParcelPrice[p] = 1900 + dist * 130 + (nearIdx > 0 ? 1300 : 0) - trees * 5;
+            ParcelPrice[p] = 1900 + dist * 130 + (nearFeatureCells > 0 ? 1300 : 0) - trees * 5;
             // A south parcel at px = 0 and pz = PZ has distance 3. That gives 2290, then 0.85
             // times it, 1946.5, is truncated to 1946.
             if (pz >= PZ) ParcelPrice[p] = (int)(ParcelPrice[p] * 0.85f);      // across the road is cheaper
@@ -725,19 +725,19 @@ public sealed partial class World
     private void SetupEntrance(bool withReception)
     {
         // fixed road from the gate up the entrance spine, trees cleared in a wider band around it
-        int solid = ParcelRows - 6;
-        for (int z = VergeRow; z >= solid; z--)
+        int roadEndRow = ParcelRows - 6;
+        for (int z = VergeRow; z >= roadEndRow; z--)
         {
             int id = Idx(EntranceX, z);
             Surf[id] = Surface.Road; FixedRoad[id] = true; Tree[id] = 0;
         }
         // Trees are cleared in a band from one row past the road's end down to the verge, from
         // EntranceX - 2 to EntranceX + 4, wider on the east where the reception stands.
-        for (int z = solid - 1; z <= VergeRow; z++)
+        for (int z = roadEndRow - 1; z <= VergeRow; z++)
             for (int x = EntranceX - 2; x <= EntranceX + 4; x++)
                 if (InBounds(x, z)) Tree[Idx(x, z)] = 0;
         // reception beside the spine, door pointed at the road
-        if (withReception) Reception = PlaceStructure(BuildCatalog.Get(BuildKind.Reception), EntranceX + 1, solid + 1, 3, free: true);
+        if (withReception) Reception = PlaceStructure(BuildCatalog.Get(BuildKind.Reception), EntranceX + 1, roadEndRow + 1, 3, free: true);
         LayCarPark();
     }
 }

@@ -481,11 +481,11 @@ public sealed partial class World
             // carry through the junction, in the lane: its bisector keeps it out of the kerb,
             // and the veer off starts short of it (its arc tangent points at the pitch)
             var route = new List<int>(_route);
-            // runYaw holds a direction vector, not an angle. It is the last step of the route, or
+            // runDir holds a direction vector, not an angle. It is the last step of the route, or
             // the car's own heading when the route is a single cell.
-            var runYaw = route.Count >= 2 ? CellDir(route[route.Count - 2], route[route.Count - 1]) : MathUtil.Fwd(v.Yaw);
+            var runDir = route.Count >= 2 ? CellDir(route[route.Count - 2], route[route.Count - 1]) : MathUtil.Fwd(v.Yaw);
             int cameFrom = route.Count >= 2 ? route[route.Count - 2] : -1;
-            var extra = CellsBeyond(u.AccessCell, runYaw, cameFrom);
+            var extra = CellsBeyond(u.AccessCell, runDir, cameFrom);
             // With no road beyond the access cell there is nowhere to reverse in from, so the car
             // goes in forwards.
             p.ForwardParked = extra.Count == 0;
@@ -503,7 +503,7 @@ public sealed partial class World
             {
                 // The final point is pulled 1.2 units back along the run, so the forward-in move
                 // starts short of the access point.
-                if (raw.Count > 1) raw[raw.Count - 1] -= runYaw * 1.2f;
+                if (raw.Count > 1) raw[raw.Count - 1] -= runDir * 1.2f;
                 EnqueueForwardIn(v, p);
             }
             else EnqueueReverseIn(v, p);

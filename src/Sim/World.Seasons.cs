@@ -77,11 +77,11 @@ namespace CampingManager.Sim
             // from inflating the profit term. Summer's 1.35 demand makes the same profit count for
             // less.
             int units = Math.Max(5, CountUnits(false));
-            float takingsPerNightPerUnit = (rep.Profit / rep.Days) / units / Math.Max(0.5f, SeasonDemandOf(s));
+            float profitPerDayPerUnit = (rep.Profit / rep.Days) / units / Math.Max(0.5f, SeasonDemandOf(s));
             // Rating and happiness are centred on 2.6 stars and 50, and the profit term is clamped
             // to between -2 and 3. For example, 3.6 stars and 66 happiness give 2 + 2 = 4, which
             // is a B when the profit term is zero.
-            float score = (rep.Rating - 2.6f) * 2f + (rep.Happiness - 50f) / 8f + Math.Clamp(takingsPerNightPerUnit / 12f, -2f, 3f);
+            float score = (rep.Rating - 2.6f) * 2f + (rep.Happiness - 50f) / 8f + Math.Clamp(profitPerDayPerUnit / 12f, -2f, 3f);
             // A season with no new reviews loses one point.
             if (rep.Reviews == 0) score -= 1f;
             // Arms are tested from the top, so each score gets the highest grade whose threshold
@@ -200,13 +200,13 @@ namespace CampingManager.Sim
                 // terrain, no structure and no surface.
                 if (!IsLandRow(r))
                 {
-                    if (Under[id] != 0 || (byte)Surf[id] != 0) { reason = Loc.T("Something is already under or on the road here"); return false; }
+                    if (Under[id] != 0 || Surf[id] != Surface.None) { reason = Loc.T("Something is already under or on the road here"); return false; }
                     continue;
                 }
                 if (!IsOwned(x, r)) { reason = r < ParcelRows ? Loc.T("You need to own the land on this side of the road") : Loc.T("You need to own the land across the road (Land tab)"); return false; }
                 if (!IsBuildableTerrain(id)) { reason = Loc.T("Unsuitable ground for digging"); return false; }
                 if (StructAt[id] >= 0) { reason = Loc.T("Something is already here"); return false; }
-                if ((byte)Surf[id] != 0) { reason = Loc.T("Remove the road or path first - connect your roads to the ramp ends"); return false; }
+                if (Surf[id] != Surface.None) { reason = Loc.T("Remove the road or path first - connect your roads to the ramp ends"); return false; }
             }
             return true;
         }

@@ -160,10 +160,9 @@ public sealed partial class World
 
         DailyServices();
 
-        int arrivalsYesterday = Guests.Count;
-        // Passes the current guest count as the arrivals figure and the review rating into the
-        // day's closing, before the per-day counters below are reset.
-        Eco.CloseDay(Clock.Day, arrivalsYesterday, Reviews.Rating);
+        // Passes the current guest count and the review rating into the day's closing, before
+        // the per-day counters below are reset.
+        Eco.CloseDay(Clock.Day, Guests.Count, Reviews.Rating);
 
         // Daily counters are zeroed only after CloseDay has read the day's figures.
         foreach (var s in Structures) { s.RevenueToday = 0; s.UsesToday = 0; }
@@ -201,7 +200,7 @@ public sealed partial class World
             // Relies on PartyState's numeric order: every state from Greeted up to, but not
             // including, Gone counts as on site.
             foreach (var p in Parties)
-                if ((int)p.State >= (int)PartyState.CheckIn && (int)p.State < (int)PartyState.Gone) n += p.Members.Count;
+                if (p.State >= PartyState.CheckIn && p.State < PartyState.Gone) n += p.Members.Count;
             return n;
         }
     }
@@ -227,7 +226,7 @@ public sealed partial class World
             // Structures count at 60% of their build cost and owned parcels at 80% of their price,
             // for example money 10000, loan 5000 and one 2000 structure give 6200.
             foreach (var s in Structures) v += s.Def.Cost * 0.6f;
-            for (int i = 0; i < Parcel.Length; i++) if ((byte)Parcel[i] == (byte)ParcelState.Owned) v += ParcelPrice[i] * 0.8f;
+            for (int i = 0; i < Parcel.Length; i++) if (Parcel[i] == ParcelState.Owned) v += ParcelPrice[i] * 0.8f;
             return v;
         }
     }

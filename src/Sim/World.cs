@@ -189,10 +189,10 @@ public sealed partial class World
         float rating = Reviews.Rating;
         float rep = 0.45f + MathF.Pow(rating / 5, 1.6f) * 1.25f;
         float dow = Clock.DayOfWeek switch { 4 => 1.45f, 5 => 1.35f, 6 => 0.7f, _ => 0.9f };
-        int amenityCount = 0;
-        foreach (var f in Features) if (f.Access) amenityCount++;
+        int accessibleFeatures = 0;
+        foreach (var f in Features) if (f.Access) accessibleFeatures++;
         float wx = Weather switch { Weather.Rain => 0.7f, Weather.Storm => 0.5f, Weather.Heatwave => 1.15f, _ => 1 };
-        return (4 + pitches * 0.66f) * rep * dow * (1 + 0.2f * Math.Min(amenityCount, 4) + 0.08f * Math.Max(0, amenityCount - 4)) * wx * DemandMul * AdDemandMul * SeasonDemand * BoostMul * (1 + 0.02f * Math.Min(FacilityVariety(), 30));
+        return (4 + pitches * 0.66f) * rep * dow * (1 + 0.2f * Math.Min(accessibleFeatures, 4) + 0.08f * Math.Max(0, accessibleFeatures - 4)) * wx * DemandMul * AdDemandMul * SeasonDemand * BoostMul * (1 + 0.02f * Math.Min(FacilityVariety(), 30));
     }
 
     /// <summary>Environment quality at a spot: natural beauty of the cell,
@@ -613,7 +613,7 @@ public sealed partial class World
         Accommodation bestAcc = p.Acc;
         float bestScore = float.MinValue;
         float bestPrice = 0f;
-        bool posh = (int)p.Class >= 3;
+        bool posh = p.Class >= SocialClass.GolfClub;
 
         foreach (var acc in Alternatives(p.Acc))
         {
