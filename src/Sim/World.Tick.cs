@@ -406,7 +406,7 @@ public sealed partial class World
                 backUp = Math.Clamp(bay.Center.Z - Barrier.Pos.Z - v.Length * 0.5f - 0.4f, 0.6f, backUp);
             // The target lies backUp metres from the bay centre, away from the car's facing
             // direction, on the lane line.
-            float sx = EntranceLaneX + (northward ? LaneOffset : -0.75f), sz = bay.Center.Z - step.Z * backUp;
+            float sx = EntranceLaneX + (northward ? LaneOffset : -LaneOffset), sz = bay.Center.Z - step.Z * backUp;
             return VPath.Move(v.Pos, v.Yaw, new Vector3(sx, 0, sz), YawOfDir(step), true, 1.6f);
         });
         // The bay is freed only after the reversing move has been dequeued, so it stays occupied
