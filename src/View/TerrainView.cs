@@ -129,7 +129,7 @@ public sealed partial class TerrainView : Node3D
     /// World-space rectangle of the extended grid in metres, passed to shaders so they can map
     /// positions to texture UVs; with Margin 24 it starts at −72 m.
     /// </summary>
-    public Vector4 Rect => new(-Margin * TexPerCell / (float)TexPerCell * 3f, -Margin * 3f,
+    public Vector4 Rect => new(-Margin * 3f, -Margin * 3f,
                                _ew * 3f, _eh * 3f); // x0,z0,w,d  (one cell = 3 m)
 
     // ============================================================
