@@ -20,7 +20,7 @@ internal static class MachineKit
     /// <summary>
     /// Sample rate used by N, Ring, Pipe and every seconds-to-samples conversion in this class.
     /// </summary>
-    private const int SR = 44100;
+    private const int SR = Rate;
 
     /// <summary>A damped sinusoid added into the buffer. The oscillator rotates a phasor instead
     /// of calling sin per sample; 1.15 x T60 samples are rendered, with an optional

@@ -21,7 +21,7 @@ using static Dsp;
 internal static class NatureKit
 {
     /// <summary>Sample rate used by every seconds-to-samples conversion in this class.</summary>
-    private const int SR = 44100;
+    private const int SR = Rate;
 
     /// <summary>Harmonic levels k^(dB/oct / 6.02) are looked up up to this harmonic number.</summary>
     private const int MaxPartials = 400;

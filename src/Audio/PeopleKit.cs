@@ -189,25 +189,25 @@ static class PeopleKit
     public static void Tick(float[] b, int at, float hz, float q, float t60, float amp, Rand r)
     {
         var f = Biquad.BandPass(hz, q);
-        // ring is the number of samples that receive noise; the noise envelope reaches −60 dB at
-        // its end.
-        var ring = Math.Max(2, N(t60));
+        // noiseLen is the number of samples that receive noise; the noise envelope reaches −60 dB
+        // at its end.
+        var noiseLen = Math.Max(2, N(t60));
         // After the noise stops, the band-pass runs on silence for about three of its decay time
         // constants, q/(π·hz) seconds each, plus 8 samples, capped at 20 ms. Example: 4500 Hz at q
         // 1 gives 9 + 8 = 17 samples.
-        var attack = Math.Min(N(0.020f), (int)(3f * q * 44100f / (MathF.PI * hz)) + 8);
+        var ringOut = Math.Min(N(0.020f), (int)(3f * q * 44100f / (MathF.PI * hz)) + 8);
         // Per-sample decay of the noise. The t60 in samples is floored at 2 so that very short
         // ticks still get a finite factor.
         var r0 = MathF.Exp(-6.9078f / MathF.Max(2f, t60 * 44100f));
         var e = 1f;
-        for (var i = 0; i < ring + attack; i++)
+        for (var i = 0; i < noiseLen + ringOut; i++)
         {
             var k = at + i;
             // Samples past the end are dropped. Samples before the start still go through the
             // filter but are not written.
             if (k >= b.Length) break;
             var x = 0f;
-            if (i < ring)
+            if (i < noiseLen)
             {
                 x = r.White() * e;
                 e *= r0;
@@ -1121,7 +1121,7 @@ static class PeopleKit
         var tiltEffort = 0f;
         // The tilt low-pass starts at the talker's Tilt frequency, limited to fMax.
         var tiltK = 1f - MathF.Exp(-MathF.Tau * MathF.Min(tk.Tilt, fMax) / sr);
-        var vib = new Drift(r, FricGain * dt * 44100f);
+        var vib = new Drift(r, 3.5f * dt * 44100f);
         var idx = 0;
         var lastEnd = -10f;
         // Rendering begins 20 ms before the first syllable, or at i0 if that is later.

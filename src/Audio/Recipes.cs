@@ -142,7 +142,7 @@ public static class Recipes
                 // makes exactly five cycles between t = 0 and t = 4, so the pattern meets itself
                 // at the loop end. At t = 0.4 with phase 0 the sine term is sin(2π·0.5) = 0,
                 // leaving 0.55 plus the drift share.
-                float density = 0.55f + 0.25f * MathF.Sin(6.2831855f * (5f * (float)t / 4f + phase)) + 0.2f * drift[at];
+                float density = 0.55f + 0.25f * MathF.Sin(Dsp.Tau * (5f * (float)t / 4f + phase)) + 0.2f * drift[at];
                 // An event survives only when r.Next() does not exceed density, so stretches with
                 // higher density keep more grain clusters.
                 if (r.Next() > density)
@@ -167,7 +167,7 @@ public static class Recipes
                 // grains.
                 if (r.Chance(0.15f))
                 {
-                    MachineKit.Ring(grit, at, r.Range(2200f, 5500f), r.Range(0.004f, 0.012f), amp * 0.5f, 0f, r.Range(0f, 6.2831855f));
+                    MachineKit.Ring(grit, at, r.Range(2200f, 5500f), r.Range(0.004f, 0.012f), amp * 0.5f, 0f, r.Range(0f, Dsp.Tau));
                 }
             }
             // A second, denser scatter of quiet grains at a fixed 0.03 base level fills the gaps
@@ -260,7 +260,7 @@ public static class Recipes
             float frac = (float)(angle / 180d - Math.Floor(angle / 180d));
             // compression is 1 when frac + 0.08 is a whole number, which is at frac = 0.92 just
             // before each boundary, and 0 at frac = 0.42. The fourth power narrows the peak.
-            float compression = MathF.Pow(0.5f + 0.5f * MathF.Cos(6.2831855f * (frac + 0.08f)), 4f);
+            float compression = MathF.Pow(0.5f + 0.5f * MathF.Cos(Dsp.Tau * (frac + 0.08f)), 4f);
             // Only variant 2 stumbles, and only between 0.42 and 0.62 s, which lies inside its
             // 1.05 s cranking span.
             bool stumble = v == 2 && t > 0.42f && t < 0.62f;
@@ -408,7 +408,7 @@ public static class Recipes
         {
             // Three small rattles start Dsp.N offsets of about 0.002, 0.009 and 0.016 after pop
             // plus up to 0.003 jitter, falling to 0.75 and 0.5 of the first.
-            MachineKit.Ring(b, pop + Dsp.N(0.002f + 0.007f * i + r.Range(0f, 0.003f)), r.Range(1100f, 2400f), r.Range(0.02f, 0.05f), 0.05f * speed * (1f - 0.25f * i), 0.0003f, r.Range(0f, 6.2831855f));
+            MachineKit.Ring(b, pop + Dsp.N(0.002f + 0.007f * i + r.Range(0f, 0.003f)), r.Range(1100f, 2400f), r.Range(0.02f, 0.05f), 0.05f * speed * (1f - 0.25f * i), 0.0003f, r.Range(0f, Dsp.Tau));
         }
         Dsp.Space(b, 0.08f, 0.3f, 0.5f);
         return Dsp.Finish(b, -1f, 0.01f);
@@ -450,7 +450,7 @@ public static class Recipes
         {
             for (int i = 0; i < 5; i++)
             {
-                MachineKit.Ring(b, s + Dsp.N(r.Range(0.001f, 0.03f)), r.Range(900f, 3000f), r.Range(0.03f, 0.06f), 0.10f, 0.0003f, r.Range(0f, 6.2831855f));
+                MachineKit.Ring(b, s + Dsp.N(r.Range(0.001f, 0.03f)), r.Range(900f, 3000f), r.Range(0.03f, 0.06f), 0.10f, 0.0003f, r.Range(0f, Dsp.Tau));
             }
         }
         Dsp.Space(b, 0.10f, 0.35f, 0.5f);
@@ -583,7 +583,7 @@ public static class Recipes
         // Four rattles scatter within Dsp.N(0.03f) of the hit at random frequencies and phases.
         for (int i = 0; i < 4; i++)
         {
-            MachineKit.Ring(b, rg + Dsp.N(r.Range(0f, 0.03f)), r.Range(1500f, 3200f), r.Range(0.03f, 0.06f), 0.07f, 0.0003f, r.Range(0f, 6.2831855f));
+            MachineKit.Ring(b, rg + Dsp.N(r.Range(0f, 0.03f)), r.Range(1500f, 3200f), r.Range(0.03f, 0.06f), 0.07f, 0.0003f, r.Range(0f, Dsp.Tau));
         }
         MachineKit.Latch(b, rg + Dsp.N(0.004f), 0.12f, r);
         // The last puff begins Dsp.N(0.10–0.16) after the hit and fades with a 60 ms constant.
@@ -717,10 +717,10 @@ public static class Recipes
             float b = burst[i], p = ph[i]; float t = i / 44100f;
             // The drum wave sums phase harmonics 1, 2, 12, 24 and 36; each product is taken modulo
             // 1 before the sine.
-            float wave = 0.35f * MathF.Sin(6.2831855f * (12f * p % 1f))
-                + 0.15f * MathF.Sin(6.2831855f * (24f * p % 1f))
-                + 0.08f * MathF.Sin(6.2831855f * (36f * p % 1f))
-                + 0.40f * MathF.Sin(6.2831855f * p) + 0.20f * MathF.Sin(6.2831855f * (2f * p % 1f));
+            float wave = 0.35f * MathF.Sin(Dsp.Tau * (12f * p % 1f))
+                + 0.15f * MathF.Sin(Dsp.Tau * (24f * p % 1f))
+                + 0.08f * MathF.Sin(Dsp.Tau * (36f * p % 1f))
+                + 0.40f * MathF.Sin(Dsp.Tau * p) + 0.20f * MathF.Sin(Dsp.Tau * (2f * p % 1f));
             // 628.31854 is 2π × 100 and 1256.6371 is 2π × 200, so these are fixed 100 and 200
             // cycle-per-second tones in t that complete whole cycles over 8 seconds.
             float motor = 0.12f * MathF.Sin(628.31854f * t) + 0.05f * MathF.Sin(1256.6371f * t + 1f);
@@ -765,9 +765,9 @@ public static class Recipes
             for (int h = 1; h <= 6; h++)
             {
                 // Harmonics 1 to 6 are summed with amplitude 1/h, each offset by h radians.
-                square += MathF.Sin(6.2831855f * (h * f0 % 1f) + h) / h;
+                square += MathF.Sin(Dsp.Tau * (h * f0 % 1f) + h) / h;
             }
-            chirp[i] = square * (0.8f + 0.2f * chDrift[i]) + 0.08f * MathF.Sin(6.2831855f * (1520f * t % 1f));
+            chirp[i] = square * (0.8f + 0.2f * chDrift[i]) + 0.08f * MathF.Sin(Dsp.Tau * (1520f * t % 1f));
         }
         float[] belt = MachineKit.LoopFilter(MachineKit.LoopWhite(r, n), new[] { Biquad.BandPass(2500f, 0.7f) });
         var mix = new float[n];
@@ -806,14 +806,14 @@ public static class Recipes
             float bp = bph[i]; float t = i / 44100f;
             // The main tone is the 12th harmonic of blade phase, 12 × 47.5 = 570 cycles per
             // second, plus the 24th at 0.35. whine varies its level by a quarter of the drift.
-            float fund = MathF.Sin(6.2831855f * (12f * bp % 1f)) * (1f + 0.25f * whine[i])
-                + 0.35f * MathF.Sin(6.2831855f * (24f * bp % 1f) + 0.7f);
+            float fund = MathF.Sin(Dsp.Tau * (12f * bp % 1f)) * (1f + 0.25f * whine[i])
+                + 0.35f * MathF.Sin(Dsp.Tau * (24f * bp % 1f) + 0.7f);
             // Fixed 100, 200 and 300 tones in t, each a whole number of cycles over four seconds.
-            float motor = 0.5f * MathF.Sin(6.2831855f * (100f * t % 1f))
-                + 0.2f * MathF.Sin(6.2831855f * (200f * t % 1f) + 0.4f)
-                + 0.08f * MathF.Sin(6.2831855f * (300f * t % 1f) + 2f);
+            float motor = 0.5f * MathF.Sin(Dsp.Tau * (100f * t % 1f))
+                + 0.2f * MathF.Sin(Dsp.Tau * (200f * t % 1f) + 0.4f)
+                + 0.08f * MathF.Sin(Dsp.Tau * (300f * t % 1f) + 2f);
             // crossing is one cycle per blade rotation.
-            float crossing = 0.3f * MathF.Sin(6.2831855f * bp);
+            float crossing = 0.3f * MathF.Sin(Dsp.Tau * bp);
             air[i] = 0.5f * fund + 0.45f * motor + crossing;
         }
         float[] hiss = MachineKit.LoopWhite(r, n);
@@ -821,7 +821,7 @@ public static class Recipes
         {
             // The hiss swells once per rotation by up to ±40 percent, then goes through a narrow
             // band-pass at 570 Hz, the same frequency as the 12th-harmonic tone.
-            hiss[i] *= 1f + 0.4f * MathF.Sin(6.2831855f * bph[i]);
+            hiss[i] *= 1f + 0.4f * MathF.Sin(Dsp.Tau * bph[i]);
         }
         hiss = MachineKit.LoopFilter(hiss, new[] { Biquad.BandPass(570f, 12f) });
         float[] dens = MachineKit.LoopPink(r, n);
@@ -829,7 +829,7 @@ public static class Recipes
         {
             // The pink layer gets a 12 percent per-rotation swell plus 0.1 of whine, then a 650 Hz
             // band-pass and a 3500 Hz low-pass.
-            dens[i] *= 1f + 0.12f * MathF.Sin(6.2831855f * bph[i]) + 0.1f * whine[i];
+            dens[i] *= 1f + 0.12f * MathF.Sin(Dsp.Tau * bph[i]) + 0.1f * whine[i];
         }
         dens = MachineKit.LoopFilter(dens, new[] { Biquad.BandPass(650f, 0.5f), Biquad.LowPass(3500f, 0.7f) });
         // rush is brown noise between a 45 Hz high-pass and a 220 Hz low-pass.
@@ -862,24 +862,24 @@ public static class Recipes
             float p = t / 6f;
             // Tones at 46 and 47.5 beat 1.5 times per second; over six seconds they make 276 and
             // 285 whole cycles.
-            float beat = MathF.Sin(6.2831855f * (46f * t % 1f))
-                + MathF.Sin(6.2831855f * (47.5f * t % 1f) + 1.3f);
+            float beat = MathF.Sin(Dsp.Tau * (46f * t % 1f))
+                + MathF.Sin(Dsp.Tau * (47.5f * t % 1f) + 1.3f);
             // tanh(1.8 × beat) saturates a sum that can reach 2, rounding the tone and adding
             // harmonics.
             float engine = MathF.Tanh(1.8f * beat);
-            float mains = 0.25f * MathF.Sin(6.2831855f * (124.67f * t % 1f))
-                + 0.18f * MathF.Sin(6.2831855f * (180.83f * t % 1f) + 2f)
-                + 0.1f * MathF.Sin(6.2831855f * (247.17f * t % 1f) + 0.5f);
+            float mains = 0.25f * MathF.Sin(Dsp.Tau * (124.67f * t % 1f))
+                + 0.18f * MathF.Sin(Dsp.Tau * (180.83f * t % 1f) + 2f)
+                + 0.1f * MathF.Sin(Dsp.Tau * (247.17f * t % 1f) + 0.5f);
             // 25.132742 is 2π × 4, so swell rises and falls four times as p goes from 0 to 1, by
             // ±0.35 plus 0.1 of mod.
             float swell = 1f + 0.35f * MathF.Sin(25.132742f * p) + 0.1f * mod[i];
             // Three close tones near 1880 beat against each other. Over six seconds each makes
             // close to a whole number of cycles. An 11.5 per second tremolo, 69 cycles per six
             // seconds, and the drone drift shape their level.
-            float gl = (MathF.Sin(6.2831855f * (1873.5f * t % 1f))
-                + MathF.Sin(6.2831855f * (1880.1667f * t % 1f) + 2f)
-                + 0.7f * MathF.Sin(6.2831855f * (1891.3333f * t % 1f) + 4f))
-                * (0.6f + 0.4f * MathF.Sin(6.2831855f * (11.5f * t % 1f)))
+            float gl = (MathF.Sin(Dsp.Tau * (1873.5f * t % 1f))
+                + MathF.Sin(Dsp.Tau * (1880.1667f * t % 1f) + 2f)
+                + 0.7f * MathF.Sin(Dsp.Tau * (1891.3333f * t % 1f) + 4f))
+                * (0.6f + 0.4f * MathF.Sin(Dsp.Tau * (11.5f * t % 1f)))
                 * (0.7f + 0.3f * drone[i]);
             // body is the swelling engine and partials plus the glitter at 0.045.
             body[i] = swell * (0.6f * engine + mains) + 0.045f * gl;
@@ -899,7 +899,7 @@ public static class Recipes
                 {
                     // The centre moves between 250 Hz and 250 × 2.8 = 700 Hz once as i / n runs
                     // from 0 to 1.
-                    sg.SetBandPass(250f * MathF.Pow(2.8f, 0.5f + 0.5f * MathF.Sin(6.2831855f * ((float)i / n + gr))), 4f);
+                    sg.SetBandPass(250f * MathF.Pow(2.8f, 0.5f + 0.5f * MathF.Sin(Dsp.Tau * ((float)i / n + gr))), 4f);
                 }
                 // Only the second pass's output remains in aurora, since each pass overwrites the
                 // array.
@@ -917,7 +917,7 @@ public static class Recipes
             float t = i / (float)n;
             // The echo delay in samples is (2.5 + 2 sin(2πt) + 0.3 mod) × 0.001 × 44100. Before
             // mod that is about 22 to 198 samples, sweeping once across the loop.
-            float d = (2.5f + 2f * MathF.Sin(6.2831855f * t) + 0.3f * mod[i]) * 0.001f * 44100f;
+            float d = (2.5f + 2f * MathF.Sin(Dsp.Tau * t) + 0.3f * mod[i]) * 0.001f * 44100f;
             // For the first samples i − d is negative; ReadLoop receives that index as it is.
             echo[i] = body[i] + 0.75f * MachineKit.ReadLoop(body, i - d);
         }
@@ -951,7 +951,7 @@ public static class Recipes
             // 1000 cycles per second they beat 13 times a second.
             x1 += f / 44100f;
             x2 += f * 1.013f / 44100f;
-            float tone = MathF.Tanh(1.5f * (MathF.Sin(6.2831855f * (float)(x1 % 1d)) + MathF.Sin(6.2831855f * (float)(x2 % 1d))));
+            float tone = MathF.Tanh(1.5f * (MathF.Sin(Dsp.Tau * (float)(x1 % 1d)) + MathF.Sin(Dsp.Tau * (float)(x2 % 1d))));
             if ((i & 15) == 0)
             {
                 // Every 16 samples the two noise bands follow 3 and 5.1 times the tone frequency,
@@ -971,7 +971,7 @@ public static class Recipes
             {
                 float t = i / 44100f;
                 phase += (3000f * MathF.Exp(-t / 0.025f) + 200f) / 44100f;
-                r1[i] += 0.5f * MathF.Sin(6.2831855f * (float)(phase % 1d)) * Dsp.AD(t, 0.002f, 0.07f);
+                r1[i] += 0.5f * MathF.Sin(Dsp.Tau * (float)(phase % 1d)) * Dsp.AD(t, 0.002f, 0.07f);
             }
         }
         // warp is 0.4 longer than r1, and that tail stays zero until Dsp.Space.
@@ -1022,12 +1022,12 @@ public static class Recipes
             {
                 // Harmonic k is weighted sin(0.3πk)/k. The weight is zero at k = 10 because
                 // sin(3π) = 0, so that harmonic drops out of the comb.
-                comb += MathF.Sin(6.2831855f * (k * p % 1f)) * MathF.Sin(3.1415927f * k * 0.3f) / k;
+                comb += MathF.Sin(Dsp.Tau * (k * p % 1f)) * MathF.Sin(MathF.PI * k * 0.3f) / k;
             }
             float nz = r.White();
             b[i] += env * (0.25f * comb
                 + 0.3f * mesh.Process(nz)
-                + 0.12f * rush.Process(nz) * (0.5f + 0.5f * MathF.Sin(6.2831855f * (float)(phase / 40d % 1d))));
+                + 0.12f * rush.Process(nz) * (0.5f + 0.5f * MathF.Sin(Dsp.Tau * (float)(phase / 40d % 1d))));
         }
         MachineKit.Tick(b, Dsp.N(release + 0.1f), 2800f, 0.1f, 0.012f, r);
         // The can lands at Dsp.N(release + 0.17f) with three low rings.
@@ -1090,7 +1090,7 @@ public static class Recipes
                 // zero.
                 float k = clicks > 1 ? (float)i / (clicks - 1) : 0f;
                 // speed is 0.55 at both ends of a run and 1 at its middle, following sin(πk).
-                float speed = 0.55f + 0.45f * MathF.Sin(3.1415927f * k);
+                float speed = 0.55f + 0.45f * MathF.Sin(MathF.PI * k);
                 MachineKit.RatchetClick(b, Dsp.N(at), r.Range(0.7f, 1f) * (0.75f + 0.25f * speed), pitch, r);
                 // The gap is divided by speed, so at a run's ends a 0.026 gap becomes about 0.047;
                 // each run starts and finishes slower than its middle.
@@ -1191,7 +1191,7 @@ public static class Recipes
                 // Variants 1 and 3 add a 1100–1500 Hz counter ring at 0.08 of each hit.
                 if (v == 1 || v == 3)
                 {
-                    MachineKit.Ring(b, Dsp.N(t), r.Range(1100f, 1500f), 0.06f, amp * 0.08f, 0f, r.Range(0f, 6.2831855f));
+                    MachineKit.Ring(b, Dsp.N(t), r.Range(1100f, 1500f), 0.06f, amp * 0.08f, 0f, r.Range(0f, Dsp.Tau));
                 }
                 // The next bounce follows after 0.02–0.06, shortened by 0.3 per bounce, and keeps
                 // only 30–60 percent of the level.
@@ -1242,7 +1242,7 @@ public static class Recipes
             // beat sets a second copy 0.03–0.07 percent sharp. At 2350 Hz and 0.0005 it sits about
             // 1.2 Hz higher, so each partial beats slowly.
             float beat = 1f + r.Range(0.0003f, 0.0007f);
-            float phase = r.Range(0f, 6.2831855f);
+            float phase = r.Range(0f, Dsp.Tau);
             float g = gain * (ratio > 2f ? upper : 1f);
             // The two copies share a phase and split the gain 0.75 to 0.25, the sharp one decaying
             // 10 percent faster.
@@ -1415,8 +1415,8 @@ public static class Recipes
         MachineKit.Ring(b, at, r.Range(75f, 95f), 0.07f, 0.6f * weight, 0.004f, 0f);
         MachineKit.Ring(b, at, r.Range(130f, 160f), 0.05f, 0.35f * weight, 0.003f, 0f);
         // Two quiet high rings with random phases give the blade's metallic edge.
-        MachineKit.Ring(b, at, r.Range(1500f, 1800f), 0.06f, 0.04f, 0f, r.Range(0f, 6.2831855f));
-        MachineKit.Ring(b, at, r.Range(2500f, 2800f), 0.04f, 0.03f, 0f, r.Range(0f, 6.2831855f));
+        MachineKit.Ring(b, at, r.Range(1500f, 1800f), 0.06f, 0.04f, 0f, r.Range(0f, Dsp.Tau));
+        MachineKit.Ring(b, at, r.Range(2500f, 2800f), 0.04f, 0.03f, 0f, r.Range(0f, Dsp.Tau));
         int push = at + Dsp.N(r.Range(0.09f, 0.13f));
         MachineKit.Crunch(b, push, 0.07f, 1200f * grit, 0.25f * grit, r);
         MachineKit.Ring(b, push, 80f, 0.05f, 0.25f * weight, 0.004f, 0f);
@@ -1626,7 +1626,7 @@ public static class Recipes
                     // u × 1.6 = 0.5. It falls back to about 1206 at u = 0.625 and ends at 1150 at
                     // u = 1, all times shift.
                     NatureKit.Voice(b, 0.16f, 0.26f,
-                        u => shift * (1300f + 650f * MathF.Sin(3.1415927f * MathF.Min(1f, u * 1.6f)) - 150f * u),
+                        u => shift * (1300f + 650f * MathF.Sin(MathF.PI * MathF.Min(1f, u * 1.6f)) - 150f * u),
                         u => NatureKit.Bell(u, 0.08f, 0.45f), u => 1.1f - 0.2f * u, tract, r, 1f);
                     break;
                 }
@@ -1991,7 +1991,7 @@ public static class Recipes
                 buffetPhase--;
             }
             // The sixth power of the raised cosine leaves one short pulse per cycle.
-            float pulse = MathF.Pow(0.5f + 0.5f * MathF.Cos(6.2831855f * buffetPhase), 6f);
+            float pulse = MathF.Pow(0.5f + 0.5f * MathF.Cos(Dsp.Tau * buffetPhase), 6f);
             // Buffet only sounds once g passes about 0.68 and reaches full level near 0.9.
             s += buffet.Process(r.White()) * pulse * Dsp.Smooth(0.68f, 0.9f, g) * 0.9f;
             b[i] = s;
@@ -2372,7 +2372,7 @@ public static class Recipes
         float[] phases = new float[freqs.Length];
         for (int k = 0; k < freqs.Length; k++)
         {
-            phases[k] = r.Range(0f, 6.2831855f);
+            phases[k] = r.Range(0f, Dsp.Tau);
         }
         for (int i = 0; i < n; i++)
         {
@@ -2380,7 +2380,7 @@ public static class Recipes
             float s = 0f;
             for (int k = 0; k < freqs.Length; k++)
             {
-                s += amps[k] * MathF.Sin(6.2831855f * freqs[k] * t + phases[k]);
+                s += amps[k] * MathF.Sin(Dsp.Tau * freqs[k] * t + phases[k]);
             }
             // 2.3561945 is 3π/4, so the 8 percent swell completes 3 cycles in 8 and meets itself
             // there.
@@ -2677,13 +2677,13 @@ public static class Recipes
         // rushEnd is 1.5 + 0.2v, within ±0.1.
         float rushEnd = 1.5f + 0.2f * v + r.Range(-0.1f, 0.1f);
         float swirl = r.Range(2.2f, 3.4f);
-        float sp = r.Range(0f, 6.2831855f);
+        float sp = r.Range(0f, Dsp.Tau);
         float rd = rushEnd + 0.4f;
         // The rush band swirls ±35 percent around 1100 Hz at 2.2–3.4 cycles per second and drops
         // 25 percent over rd. Its level fades to 0.65 and closes out between rushEnd − 0.2 and rd.
         NatureKit.NoiseBand(b, 0.1f, rd,
             t => Dsp.Smooth(0f, 0.18f, t) * (1f - 0.35f * t / rd) * (1f - Dsp.Smooth(rushEnd - 0.2f, rd, t)),
-            t => 1100f * (1f + 0.35f * MathF.Sin(6.2831855f * swirl * t + sp)) * (1f - 0.25f * t / rd),
+            t => 1100f * (1f + 0.35f * MathF.Sin(Dsp.Tau * swirl * t + sp)) * (1f - 0.25f * t / rd),
             0.5f, 1f, r, 0.6f, 25f, true);
         NatureKit.Noise(b, 0.1f, rd, t => Dsp.Smooth(0f, 0.18f, t) * (1f - Dsp.Smooth(rushEnd - 0.3f, rd, t)), 80f, 500f, 0.5f, r, 0.8f, 8f, false);
         // Rush bubbles run from 0.15 to rushEnd.
@@ -3421,7 +3421,7 @@ public static class Recipes
         int n = Dsp.N(dur);
         float peakAt = r.Range(0.35f, 0.55f);
         float shape = MathF.Log(0.5f) / MathF.Log(peakAt);
-        Func<float, float> env = x => x <= 0f || x >= 1f ? 0f : MathF.Pow(MathF.Sin(3.1415927f * MathF.Pow(x, shape)), 0.8f);
+        Func<float, float> env = x => x <= 0f || x >= 1f ? 0f : MathF.Pow(MathF.Sin(MathF.PI * MathF.Pow(x, shape)), 0.8f);
         Biquad hp = Biquad.HighPass(700f, 0.7071f);
         Biquad bp = Biquad.BandPass(3000f, 0.6f);
         Biquad lp = Biquad.LowPass(500f, 0.7071f);
@@ -3620,7 +3620,7 @@ public static class Recipes
         {
             float t = Dsp.Sec(i);
             float fLow = low * (1f + 0.35f * Dsp.Decay(t, 0.12f));
-            float wob = 1f + 0.35f * MathF.Sin(6.2831855f * wobble * t) * Dsp.Decay(t, 0.25f);
+            float wob = 1f + 0.35f * MathF.Sin(Dsp.Tau * wobble * t) * Dsp.Decay(t, 0.25f);
             phaseLow += fLow / 44100f;
             phaseMid += mid * (1f + 0.2f * Dsp.Decay(t, 0.08f)) / 44100f;
             if (phaseLow > 1f)
@@ -3631,8 +3631,8 @@ public static class Recipes
             {
                 phaseMid--;
             }
-            float s = MathF.Sin(6.2831855f * phaseLow) * Dsp.AD(t, 0.014f, 0.32f) * wob
-                + 0.45f * MathF.Sin(6.2831855f * phaseMid) * Dsp.AD(t, 0.008f, 0.12f) * wob;
+            float s = MathF.Sin(Dsp.Tau * phaseLow) * Dsp.AD(t, 0.014f, 0.32f) * wob
+                + 0.45f * MathF.Sin(Dsp.Tau * phaseMid) * Dsp.AD(t, 0.008f, 0.12f) * wob;
             b[start + i] += s;
         }
         PeopleKit.Burst(b, t0 + 0.01f, Biquad.LowPass(900f, 0.7071f), 0.03f, 0.2f, 0.12f, r);

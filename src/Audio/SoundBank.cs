@@ -179,7 +179,7 @@ public static class SoundBank
             streams[n] = new AudioStreamWav
             {
                 Format = AudioStreamWav.FormatEnum.Format16Bits,
-                MixRate = 44100,
+                MixRate = Dsp.Rate,
                 Stereo = false,
                 Data = pcm[n],
             };
@@ -278,7 +278,7 @@ public static class Wav
         return bytes;
     }
 
-    public static void Write(string path, float[] samples, int rate = 44100)
+    public static void Write(string path, float[] samples, int rate = Dsp.Rate)
     {
         var data = ToPcm16(samples);
         using var o = new BinaryWriter(File.Create(path));
