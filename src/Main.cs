@@ -98,8 +98,8 @@ public partial class Main : Node
 
         if (Has("--savetest"))
         {
-            int cases = SaveTest.Run(int.Parse(Arg("--level", "2")), Arg("--map", null));
-            GetTree().Quit(cases > 0 ? 1 : 0);
+            int problems = SaveTest.Run(int.Parse(Arg("--level", "2")), Arg("--map", null));
+            GetTree().Quit(problems > 0 ? 1 : 0);
             return;
         }
 
@@ -168,10 +168,10 @@ public partial class Main : Node
 
         if (Has("--sounds"))
         {
-            int n = SoundBank.Export(ProjectSettings.GlobalizePath(Arg("--sounds", "user://sounds")));
+            int failures = SoundBank.Export(ProjectSettings.GlobalizePath(Arg("--sounds", "user://sounds")));
             // Export's result is treated like a failure count: any nonzero value exits with code
             // 1.
-            GetTree().Quit(n > 0 ? 1 : 0);
+            GetTree().Quit(failures > 0 ? 1 : 0);
             return;
         }
 
@@ -243,7 +243,7 @@ public partial class Main : Node
         // Echo repeats are ignored, so holding F11 does not flip the mode on every key repeat; the
         // Alt check accepts both Enter keys.
         if (e is InputEventKey { Pressed: true, Echo: false } key
-            && ((Key)key.Keycode == Key.F11
+            && (key.Keycode == Key.F11
                 || (key is { AltPressed: true, Keycode: Key.Enter or Key.KpEnter })))
         {
             Settings.ToggleFullscreen();
