@@ -55,7 +55,7 @@ public sealed partial class GameUI
     {
         // Fifteen units of SimTime count as one hour here, so 45 units read "3h" and 7.5 units
         // read "30 min". The value is clamped at 0 once an offer expires.
-        float hours = MathF.Max(0, (o.Expires - W.SimTime) / 15f);
+        float hours = MathF.Max(0, (o.Expires - W.SimTime) / Clock.SecondsPerHour);
         string left = hours >= 1 ? Loc.F("{0:0}h", hours) : Loc.F("{0:0} min", hours * 60);
         // Choices[o.Ignored] is the answer named as the outcome if the player does not reply.
         return Loc.F("Answer within {0} (or it's \"{1}\")", left, Loc.T(o.Choices[o.Ignored]));
@@ -125,7 +125,7 @@ public sealed partial class GameUI
         _winBody.AddChild(offers);
         // The key holds the open offer ids plus the count of elapsed hours. The cards' own binds
         // run only once here, so the hour term is what refreshes their clocks.
-        LiveList(offers, () => string.Join(",", W.OpenOffers.Select(o => o.Id)) + "@" + ((int)(W.SimTime / 15f)), l =>
+        LiveList(offers, () => string.Join(",", W.OpenOffers.Select(o => o.Id)) + "@" + ((int)(W.SimTime / Clock.SecondsPerHour)), l =>
         {
             var offerBinds = new Binds();
             if (W.OpenOffers.Count == 0) l.AddChild(Ui.Label(Loc.T("Nothing right now. The phone is suspiciously quiet."), 14, Ui.InkSoft));

@@ -434,7 +434,7 @@ public sealed partial class GameUI : Control
         Label season, weather;
         // The time-lapse note takes precedence over the weekend note when warp is above 1.5.
         timeCol.AddChild(season = _binds.Text(Ui.Label("", 12, Ui.InkSoft, false),
-            () => Loc.F("Day {0} · {1} {2} {3}/{4}", W.Clock.Day, W.SeasonIcon, Loc.T(W.SeasonName), W.SeasonDay, 7)
+            () => Loc.F("Day {0} · {1} {2} {3}/{4}", W.Clock.Day, W.SeasonIcon, Loc.T(W.SeasonName), W.SeasonDay, World.SeasonLength)
                 + (_g.Warp > 1.5f ? "  ·  " + Loc.T("🌙 night time-lapse") : W.Clock.IsWeekend ? "  ·  " + Loc.T("weekend rush!") : "")));
         row.AddChild(timeCol);
 

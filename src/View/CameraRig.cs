@@ -79,7 +79,7 @@ public sealed partial class CameraRig : Node3D
         var center = _w.Reception != null ? _w.Reception.Center : _w.EntrancePoint;
         // Snapping makes the first rendered frame show this view without easing in from zero
         // values.
-        SetView(center + new Vector3(2, 0, -12), (float)Mathf.DegToRad(18), 48, MaxPitch, snap: true);
+        SetView(center + new Vector3(2, 0, -12), Mathf.DegToRad(18), 48, MaxPitch, snap: true);
     }
 
     /// <summary>

@@ -13,7 +13,7 @@ using Godot;
 using CampingManager.Sim;
 using Loc = CampingManager.Loc;
 
-/// <summary>飘字告警（PRD：蜂群/蜱虫 强提示——首次进入视野飘字）。
+/// <summary>飘字告警（蜂群/蜱虫 强提示——首次进入视野飘字）。
 /// 只读订阅 World.FloatText 事件，相机 160 米内世界坐标上飘 2.4 秒后消失，
 /// Label3D 池化复用，始终朝向相机。</summary>
 public sealed partial class FloatTexts : Node3D
@@ -84,15 +84,15 @@ public sealed partial class FloatTexts : Node3D
             if (it.T >= it.Life) { Recycle(it); _live.RemoveAt(i); continue; }
             float u = it.T / it.Life;
             // 距离越远放大越多：距离/40，限制在 0.6..2.6 倍
-            float palw = 1f;
+            float distScale = 1f;
             // Distance is taken to the starting point, not the risen one: 100 m gives 2.5, 200 m
             // clamps to 2.6, and 10 m clamps to 0.6.
-            if (cam != null) palw = Math.Clamp(cam.GlobalPosition.DistanceTo(it.Start) / 40f, 0.6f, 2.6f);
+            if (cam != null) distScale = Math.Clamp(cam.GlobalPosition.DistanceTo(it.Start) / 40f, 0.6f, 2.6f);
             // 0~0.08 弹出 0.4→1.15→1.0
             float pop = u < 0.08f ? Mathf.Lerp(0.4f, 1.15f, u / 0.08f) : Mathf.Lerp(1.15f, 1f, Math.Min(1f, (u - 0.08f) / 0.1f));
-            it.L.Scale = Vector3.One * palw * pop;
-            // The label rises 2.2 m times palw over its life, so distant labels climb farther.
-            it.L.Position = it.Start + Vector3.Up * (u * 2.2f * palw);
+            it.L.Scale = Vector3.One * distScale * pop;
+            // The label rises 2.2 m times distScale over its life, so distant labels climb farther.
+            it.L.Position = it.Start + Vector3.Up * (u * 2.2f * distScale);
             // Alpha stays at 1 until u = 0.65 (about 1.56 s) and then falls linearly to 0; u =
             // 0.825 gives 0.5.
             float a = u > 0.65f ? 1f - (u - 0.65f) / 0.35f : 1f;

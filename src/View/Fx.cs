@@ -78,7 +78,7 @@ public static class Fx
         return g;
     }
 
-    /// <summary>渐变上升烟尘（变大、变浅消散，Delta2 优化）。steam 改白色。</summary>
+    /// <summary>渐变上升烟尘（变大、变浅消散）。steam 改白色。</summary>
     public static GpuParticles3D Smoke(float scale = 1f, bool steam = false)
     {
         // Smoke and steam share one draw material; they differ only in their process material.
@@ -121,7 +121,7 @@ public static class Fx
         // The culling box spans y from -1 to 9 and 8 m across, so rising smoke is not culled while
         // it is above the emitter.
         p.VisibilityAabb = new Aabb(new Vector3(-4, -1, -4), new Vector3(8, 10, 8));
-        p.FixedFps = 30; // Delta2：低帧率节能（次要特效低 FPS 肉眼难辨）
+        p.FixedFps = 30; // 低帧率节能（次要特效低 FPS 肉眼难辨）
         return p;
     }
 

@@ -269,7 +269,7 @@ public partial class Game : Godot.Node3D
 	{
 		// Ticks 0.25 at a time until PrewarmHours × 15 of sim time has run; for example 2 hours
 		// gives r = 30 and 120 ticks.
-		for (float r = PrewarmHours * 15f; r > 0; r -= 0.25f) W.Tick(0.25f);
+		for (float r = PrewarmHours * Clock.SecondsPerHour; r > 0; r -= 0.25f) W.Tick(0.25f);
 		if (TargetHour >= 0)
 		{
 			// At most 1440 more ticks; stops within 0.02 of the target hour, and the 23.98 test
@@ -766,7 +766,7 @@ public partial class Game : Godot.Node3D
 			ShowCells(_dragList, _ => any && !W.FixedRoad[cell]);
 			if (W.FixedRoad[cell]) SetHint(Loc.T(W.FixedCellReason(cell)), true);
 			else if (W.Surf[cell] != Surface.None) SetHint(W.Surf[cell] == Surface.Road ? Loc.T("Remove road") : Loc.T("Remove path"), false);
-			else if (W.Tree[cell] > 0) SetHint(Loc.F("Fell tree - {0}", MathUtil.Money(40f)), false);
+			else if (W.Tree[cell] > 0) SetHint(Loc.F("Fell tree - {0}", MathUtil.Money(World.TreeClearCost)), false);
 			else SetHint(Loc.T("Nothing to remove here"), true);
 		}
 	}

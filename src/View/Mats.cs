@@ -149,9 +149,9 @@ public static class Mats
         _mats[(int)Mat.Metal] = Std(0.4f, 0.75f);
         _mats[(int)Mat.Chrome] = Std(0.1f, 1f);
         // Overrides the 0.45 specular that Std sets.
-        var brassMat = Std(0.03f, 0.2f);
-        brassMat.MetallicSpecular = 0.9f;
-        _mats[(int)Mat.Glass] = brassMat;
+        var glassMat = Std(0.03f, 0.2f);
+        glassMat.MetallicSpecular = 0.9f;
+        _mats[(int)Mat.Glass] = glassMat;
         _mats[(int)Mat.Rubber] = Std(0.9f, 0f);
         _mats[(int)Mat.Light] = ShaderMat(LightCode);
         var windowMat = ShaderMat(WindowCode);
@@ -169,24 +169,24 @@ public static class Mats
         _mats[(int)Mat.Roof] = Tri(RoofTex, 0.82f, 0f, 0.6f);
         _mats[(int)Mat.Plastic] = Std(0.5f, 0f);
         _mats[(int)Mat.Gravel] = Tri(GravelTex, 0.95f, 0f, 0.7f);
-        var decalMat = Std(0.04f, 0f);
+        var waterMat = Std(0.04f, 0f);
         // Alpha blending lets the vertex-colour alpha fade the decal.
-        decalMat.Transparency = BaseMaterial3D.TransparencyEnum.Alpha;
-        _mats[(int)Mat.Water] = decalMat;
-        var bladeMat = Std(0.95f, 0f);
-        bladeMat.CullMode = BaseMaterial3D.CullModeEnum.Disabled;
-        _mats[(int)Mat.Cloth] = bladeMat;
+        waterMat.Transparency = BaseMaterial3D.TransparencyEnum.Alpha;
+        _mats[(int)Mat.Water] = waterMat;
+        var clothMat = Std(0.95f, 0f);
+        clothMat.CullMode = BaseMaterial3D.CullModeEnum.Disabled;
+        _mats[(int)Mat.Cloth] = clothMat;
         _mats[(int)Mat.Bark] = Tri(BarkTex, 0.95f, 0f, 1.6f);
         _mats[(int)Mat.CarPaint] = new ShaderMaterial { Shader = Shaders.Paint };
         _mats[(int)Mat.CarLamp] = new ShaderMaterial { Shader = Shaders.Lamp };
         _mats[(int)Mat.Tile] = Tri(TileTex, 0.25f, 0f, 2f);
         // Emission is switched on in white at 1.6 energy, and the Multiply operator is selected.
-        var wellMat = Std(0.5f, 0f);
-        wellMat.EmissionEnabled = true;
-        wellMat.Emission = Colors.White;
-        wellMat.EmissionEnergyMultiplier = 1.6f;
-        wellMat.EmissionOperator = BaseMaterial3D.EmissionOperatorEnum.Multiply;
-        _mats[(int)Mat.Neon] = wellMat;
+        var neonMat = Std(0.5f, 0f);
+        neonMat.EmissionEnabled = true;
+        neonMat.Emission = Colors.White;
+        neonMat.EmissionEnergyMultiplier = 1.6f;
+        neonMat.EmissionOperator = BaseMaterial3D.EmissionOperatorEnum.Multiply;
+        _mats[(int)Mat.Neon] = neonMat;
     }
 
     /// <summary>

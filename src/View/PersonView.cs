@@ -150,8 +150,8 @@ public sealed class PersonView
         Color shirt, pants; Color accent = Colors.White;
         switch (s.Role)
         {
-            case StaffRole.Cleaner: shirt = new Color("#1a9e8f"); pants = new Color("#4a5560"); _hat = 1; accent = new Color("#1a9e8f"); break;
-            case StaffRole.Handyman: shirt = new Color("#ff8a1c"); pants = new Color("#24365c"); _hat = 10; accent = new Color("#f5c518"); break;
+            case StaffRole.Cleaner: shirt = new Color("#1a9e8f"); pants = new Color("#4a5560"); _hat = (int)Hat.Cap; accent = new Color("#1a9e8f"); break;
+            case StaffRole.Handyman: shirt = new Color("#ff8a1c"); pants = new Color("#24365c"); _hat = (int)Hat.Helmet; accent = new Color("#f5c518"); break;
             case StaffRole.Entertainer:
             {
                 // IndexOf returns -1 for an unknown costume, which Max turns into index 0.
@@ -162,7 +162,7 @@ public sealed class PersonView
                 pants = shirt.Darkened(0.15f);
                 break;
             }
-            default: shirt = new Color("#1d1f24"); pants = new Color("#24262b"); _hat = 1; accent = new Color("#101216"); break; // Admin polo
+            default: shirt = new Color("#1d1f24"); pants = new Color("#24262b"); _hat = (int)Hat.Cap; accent = new Color("#101216"); break; // Admin polo
         }
         var skins = new[] { "#f6d7c3", "#eac0a0", "#d9a77e", "#c08a5f", "#9c6b45", "#7a4e2f" };
         Mi.SetInstanceShaderParameter(SkinP, Lin(new Color(r.Pick(skins))));

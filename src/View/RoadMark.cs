@@ -38,7 +38,7 @@ public sealed partial class RoadMark : Node3D
     /// Pool of plate and tick pairs, grown by AddCell and never shrunk; Show hides the entries it
     /// does not use.
     /// </summary>
-    readonly List<(MeshInstance3D Case, MeshInstance3D Tick)> _cells = [];
+    readonly List<(MeshInstance3D Plate, MeshInstance3D Tick)> _cells = [];
     /// <summary>
     /// The key leaves out depth because the strip mesh depends only on footprint width and state.
     /// </summary>
@@ -96,7 +96,7 @@ public sealed partial class RoadMark : Node3D
             plate.Visible = tick.Visible = true;
         }
         // Hides pooled entries left over from an earlier call with more contact cells.
-        for (; used < _cells.Count; used++) _cells[used].Case.Visible = _cells[used].Tick.Visible = false;
+        for (; used < _cells.Count; used++) _cells[used].Plate.Visible = _cells[used].Tick.Visible = false;
         _label.Visible = !Met;
         if (Met) return;
         var text = Loc.T("Camp road needed here");
