@@ -358,7 +358,7 @@ public static class GuestAI
         if (g.Party == null) yield break;   // left for good during the wait
         if (!served.Ok || loo.Removed) yield break;
         // Pay-per-flush and luxury-roll effects apply only to guests who were served.
-        if (served.Ok) ToiletRules(g, loo);
+        ToiletRules(g, loo);
         g.SetNeed(Need.Bladder, 100);
         // Dirt above the guest's tolerance always gives a complaint; a very clean toilet (under
         // 12) gives praise a quarter of the time.
