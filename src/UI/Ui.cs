@@ -240,7 +240,7 @@ namespace CampingManager.UI
 			{
 				(DisplayMode.Windowed, Loc.T("Windowed"), Loc.T("A window, so you can pretend you're working. (F11 or Alt+Enter toggles)")),
 				(DisplayMode.Borderless, Loc.T("Borderless"), Loc.T("Fills the screen, and alt-tab is instant. (F11 or Alt+Enter toggles)")),
-				(DisplayMode.Fullscreen, Loc.T(""), Loc.T("Takes over the whole monitor. A bit faster, but alt-tab blinks. (F11 or Alt+Enter toggles)")),
+				(DisplayMode.Fullscreen, Loc.T("Fullscreen"), Loc.T("Takes over the whole monitor. A bit faster, but alt-tab blinks. (F11 or Alt+Enter toggles)")),
 			};
 			foreach (var (mode, name, tip) in modes)
 			{
