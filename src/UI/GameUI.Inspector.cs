@@ -171,7 +171,7 @@ public sealed partial class GameUI
         tick.CustomMinimumSize = new Vector2(16, 0);
         top.AddChild(_winBinds.Text(tick, () => StepIndex(W, track, steps) < 0 ? "​" : "✔"));
         top.AddChild(_winBinds.Text(Ui.Label("", 15, Ui.Ink, true),
-            () => steps[Math.Min(StepIndex(W, track, steps), steps.Count - 1)].Name));
+            () => steps[Math.Clamp(StepIndex(W, track, steps), 0, steps.Count - 1)].Name));
         if (steps.Count > 1)
             top.AddChild(_winBinds.Text(Ui.Label("", 13, Ui.Orange),
                 () => Loc.F("level {0} of {1}", Math.Min(StepIndex(W, track, steps) + 1, steps.Count), steps.Count)));
@@ -185,7 +185,7 @@ public sealed partial class GameUI
         info.AddChild(_winBinds.Text(Ui.Label("", 13, Ui.InkSoft, wrap: true),
             () => { int i = StepIndex(W, track, steps); return i < 0 ? Loc.T(steps[0].Text) : i >= steps.Count - 1 ? Loc.T(steps[i].Text) : Loc.T(steps[i].Text) + "  🏁 " + Loc.T(steps[i + 1].Text); }));
         info.AddChild(_winBinds.Text(Ui.Label("", 13, Ui.InkSoft),
-            () => { int i = StepIndex(W, track, steps); return i >= steps.Count - 1 ? MathUtil.Money(steps.Sum(m => m.Reward)) : Loc.F("{0} of {1}", Math.Max(i, 0), steps.Count); }));
+            () => { int i = StepIndex(W, track, steps); return i >= steps.Count - 1 ? MathUtil.Money(steps.Sum(m => m.Reward)) : Loc.F("{0} of {1}", i + 1, steps.Count); }));
         info.AddChild(Ui.Spacer(6, 0));
         var bar = Ui.HBox(8);
         bar.AddChild(Ui.Spacer(16, 0));
